@@ -1,0 +1,23 @@
+using System.Windows.Forms;
+
+namespace ___codefort
+{
+    public class DocumentSummaryTreeView : TreeView
+    {
+        /// <summary>
+        /// Message 515 is answered with a zero result and never reaches the base TreeView. All
+        /// other messages go through.
+        /// </summary>
+        protected override void WndProc(ref Message m)
+        {
+            if (m.Msg == 515)
+            {
+                m.Result = System.IntPtr.Zero;
+            }
+            else
+            {
+                base.WndProc(ref m);
+            }
+        }
+    }
+}

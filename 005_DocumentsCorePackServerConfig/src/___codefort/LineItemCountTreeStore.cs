@@ -1,0 +1,19 @@
+namespace ___codefort
+{
+    using System.Collections.Generic;
+    using DocumentsCorePackServerConfig.Classes;
+
+	/// <summary>
+	/// Holds a list of LineItemCountTreeEntity items, created empty on construction.
+	/// </summary>
+	class LineItemCountTreeStore
+	{
+		List<LineItemCountTreeEntity> entities;
+
+		public LineItemCountTreeStore()
+		{
+			 entities = new List<LineItemCountTreeEntity>();
+		}
+	}
+
+}
