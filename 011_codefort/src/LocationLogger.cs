@@ -39,5 +39,19 @@ namespace ___codefort {
             // still null.
             entries = new SortedList();
         }
+
+        /// <summary>
+        /// Keeps a time-stamped entry, once the list exists, and hands it to the log handler.
+        /// </summary>
+        /// <param name="msg">message</param>
+        private void WriteEntry(string msg) {
+            string entry = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss:fff") + " " + msg;
+            if (entries != null) {
+                entries.Add(entries.Count, entry);
+            }
+            if (onLog != null) {
+                onLog(entry);
+            }
+        }
     }
 }

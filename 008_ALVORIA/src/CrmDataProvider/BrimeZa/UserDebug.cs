@@ -137,12 +137,27 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
 
         #endregion
 
-        public IDebugger StartMemberDebugging(string inMemberName)
+        /// <summary>
+        /// Starts a scope named after the calling method (its MethodName attribute, else its own
+        /// name). It starts the scope itself, as the name is read three frames up the stack.
+        /// </summary>
+        public TaggedDebugger StartMemberDebugging()
+        {
+            TaggedDebugger td = new TaggedDebugger(this, this.UserIndentLevel++);
+            td.OnWriteLogLine += new Debugger.WriteLogLine(td_OnWriteLogLine);
+            td.OnWriteLogLineExtension += new Debugger.WriteLogLineExtension(td_OnWriteLogLineExtension);
+            td.OnWriteLogObject += new Debugger.WriteLogObject(td_OnWriteLogObject);
+            td.OnWriteLogObjectExtension += new Debugger.WriteLogObjectExtension(td_OnWriteLogObjectExtension);
+            td.StartMemberDebugging(null, null);
+            return td;
+        }
+
+        public TaggedDebugger StartMemberDebugging(string inMemberName)
         {
             return StartMemberDebugging(inMemberName, null);
         }
 
-        public IDebugger StartMemberDebugging(string inMemberName, string inMessage)
+        public TaggedDebugger StartMemberDebugging(string inMemberName, string inMessage)
         {
             TaggedDebugger td;
             // The tracer gets the current level and the shared level goes up by one. Nothing in

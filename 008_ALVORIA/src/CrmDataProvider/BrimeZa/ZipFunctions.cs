@@ -131,7 +131,8 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
                                 miPutNextEntry.Invoke(zOus, new Object[] {zEnt});
 
                                 MethodInfo miWrite = zOus.GetType().GetMethod("Write",
-                                                                              BindingFlags.Instance | BindingFlags.Public);
+                                                                              BindingFlags.Instance | BindingFlags.Public, null,
+                                                                              new[] { typeof(byte[]), typeof(int), typeof(int) }, null);
                                 miWrite.Invoke(zOus, new Object[] {tmpBytes, 0, tmpBytes.Length});
                             }
 
