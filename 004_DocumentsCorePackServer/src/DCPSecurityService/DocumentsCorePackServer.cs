@@ -10,14 +10,16 @@ using System.Web.Services;
 using System.Web;
 using ALVORIA.CrmDataProvider.BrimeZa;
 using ALVORIA.CrmDataProvider.Config;
+using CryptoService = ALVORIA.Plugins.NoSandbox.Common.LicenseCryptography;
+using TraceService = ALVORIA.CrmDataProvider.BrimeZa.TaggedDebugger;
 
 [System.Web.Services.WebServiceAttribute(Namespace="http://tempuri.org/")]
 public class Security : System.Web.Services.WebService {
 
-	private string pw = "DECRYPTION_KEY_PLACEHOLDER";
+	private string pw = "PASSWORD_PLACEHOLDER";
 
 	public Security() {
-
+		Debugger.DebuggingIsActive = DebugMode;
 	}
 
 
@@ -139,7 +141,6 @@ public class Security : System.Web.Services.WebService {
 						returnValue = FXSecurity.GrantRead(folder, ntUser);
 						break;
 				}
-				ImpersonateUser.UndoImpersonation();
 			}
 
 			if (TTStack.__TTActive && __TTStack != null) {
@@ -164,6 +165,7 @@ public class Security : System.Web.Services.WebService {
 			}
 			return false;
 		} finally {
+			ImpersonateUser.UndoImpersonation();
 			if (TTStack.__TTActive && __TTStack != null) {
 				__TTStack.StopMemberDebugging(__TTReturnValue);
 			}
@@ -393,7 +395,6 @@ public class Security : System.Web.Services.WebService {
 
 			if (Impersonate(dirMaster)) {
 				returnValue = FXSecurity.InitiateDirectory(folder, ntAccount);
-				ImpersonateUser.UndoImpersonation();
 			}
 
 			if (TTStack.__TTActive && __TTStack != null) {
@@ -418,6 +419,7 @@ public class Security : System.Web.Services.WebService {
 			}
 			return false;
 		} finally {
+			ImpersonateUser.UndoImpersonation();
 			if (TTStack.__TTActive && __TTStack != null) {
 				__TTStack.StopMemberDebugging(__TTReturnValue);
 			}
@@ -542,6 +544,7 @@ public class Security : System.Web.Services.WebService {
 					}
 				}
 				
+				returnValue = returnAsUrl;
 				if (!File.Exists(returnAsUrl))
 				{
 					if (TTStack.__TTActive && __TTStack != null) {
@@ -559,7 +562,6 @@ public class Security : System.Web.Services.WebService {
 			}
 			FXSecurity.GrantModify(returnAsUrl,ntUser);
 			ImpersonateUser.UndoImpersonation();
-			returnValue = returnAsUrl;
 
 
 			if (TTStack.__TTActive && __TTStack != null) {
