@@ -10,8 +10,6 @@ using System.DirectoryServices;
 
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.WebControls;
-using Microsoft.SharePoint.Utilities;
-using Microsoft.SharePoint.WebPartPages;
 
 using ALVORIA.CrmDataProvider.AccessSecurity;
 

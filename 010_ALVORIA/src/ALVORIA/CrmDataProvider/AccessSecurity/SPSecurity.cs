@@ -706,7 +706,7 @@ namespace ALVORIA.CrmDataProvider.AccessSecurity
                 {
                     DebugMsg("[RemoveFolderSecurity] Break Role Inheritance");
                 }
-                spFolder.Item.BreakRoleInheritance(false);
+                spFolder.Item.BreakRoleInheritance(true);
 
                 SPRoleDefinition spRoleDef = spFolder.Item.Web.RoleDefinitions[inPermission];
                 if (DebugMode)
@@ -718,7 +718,7 @@ namespace ALVORIA.CrmDataProvider.AccessSecurity
                 {
                     DebugMsg("[RemoveFolderSecurity] User: " + spUser.Name);
                 }
-                SPRoleAssignment spRoleAssignment = new SPRoleAssignment(spUser);
+                SPRoleAssignment spRoleAssignment = spFolder.Item.RoleAssignments.GetAssignmentByPrincipal(spUser);
                 if (DebugMode)
                 {
                     DebugMsg("[RemoveFolderSecurity] RoleAssignment");
@@ -728,7 +728,7 @@ namespace ALVORIA.CrmDataProvider.AccessSecurity
                 {
                     DebugMsg("[RemoveFolderSecurity] Add Role");
                 }
-                spFolder.Item.RoleAssignments.Add(spRoleAssignment);
+                spRoleAssignment.Update();
 
                 if (DebugMode)
                 {
@@ -1148,7 +1148,7 @@ namespace ALVORIA.CrmDataProvider.AccessSecurity
                 {
                     DebugMsg("[RemoveDocumentLibrarySecurity] Break Role Inheritance");
                 }
-                spDocLib.BreakRoleInheritance(false);
+                spDocLib.BreakRoleInheritance(true);
 
                 SPRoleDefinition spRoleDef = spWeb.RoleDefinitions[inPermission];
                 if (DebugMode)
@@ -1160,7 +1160,7 @@ namespace ALVORIA.CrmDataProvider.AccessSecurity
                 {
                     DebugMsg("[RemoveDocumentLibrarySecurity] User: " + spUser.Name);
                 }
-                SPRoleAssignment spRoleAssignment = new SPRoleAssignment(spUser);
+                SPRoleAssignment spRoleAssignment = spDocLib.RoleAssignments.GetAssignmentByPrincipal(spUser);
                 if (DebugMode)
                 {
                     DebugMsg("[RemoveDocumentLibrarySecurity] RoleAssignment");
@@ -1170,7 +1170,7 @@ namespace ALVORIA.CrmDataProvider.AccessSecurity
                 {
                     DebugMsg("[RemoveDocumentLibrarySecurity] Break Role Inheritance");
                 }
-                spDocLib.RoleAssignments.Add(spRoleAssignment);
+                spRoleAssignment.Update();
 
                 if (DebugMode)
                 {
