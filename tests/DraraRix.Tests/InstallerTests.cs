@@ -84,6 +84,7 @@ namespace DraraRix.Tests
         {
             string dir = Path.Combine(Path.GetTempPath(), "drararix-" + Guid.NewGuid().ToString("N"));
             Assert.Equal(new[] { "ERROR" }, RunInstaller(dir));
+            Directory.Delete(dir, true);
         }
     }
 }
