@@ -7,11 +7,10 @@ using System.Diagnostics;
 using DocumentFormat.OpenXml.Packaging;
 using System.Xml.Serialization;
 using System.Web.Services.Protocols;
-using ALVORIA.CrmDataProvider.CrmSdk;
 using System.Web;
 
 
-namespace ___codefort
+namespace ALVORIA.TemplateImportManager
 {
     public class ProgressMessageEventArgs : EventArgs
     {

@@ -118,7 +118,7 @@ namespace TemplateImporter
                         {
                             currentDebugger.Information("Perform import");
                         }
-                        importer.UpdateProgress += new EventHandler<UpdateProgressEventArgs>(importer_UpdateProgress);
+                        importer.UpdateProgress += new EventHandler<ProgressMessageEventArgs>(importer_UpdateProgress);
                         importer.PerformImport();
                         if (DebugManager.DebugEnabled && currentDebugger != null)
                         {
@@ -241,7 +241,7 @@ namespace TemplateImporter
             }
         }
 
-        static void importer_UpdateProgress(object sender, UpdateProgressEventArgs e)
+        static void importer_UpdateProgress(object sender, ProgressMessageEventArgs e)
         {
             Console.WriteLine(e.Message);
         }
