@@ -40,7 +40,7 @@ namespace CrmServer
                 Type type = target.GetType().GetProperty(a.Name.LocalName).PropertyType;
                 type = Nullable.GetUnderlyingType(type) ?? type;
                 object value;
-                if (type == typeof(Label)) value = new Label(a.Value, 1033);
+                if (type == typeof(Label)) value = new Label(new LocalizedLabel(a.Value, 1033), new[] { new LocalizedLabel(a.Value, 1033) });
                 else if (type == typeof(BooleanManagedProperty)) value = new BooleanManagedProperty(bool.Parse(a.Value));
                 else if (type == typeof(string[])) value = a.Value.Split(',');
                 else if (type.IsEnum) value = Enum.Parse(type, a.Value);

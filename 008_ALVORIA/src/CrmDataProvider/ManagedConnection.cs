@@ -188,8 +188,10 @@ namespace ALVORIA.CrmDataProvider
             UserDebug user = string.IsNullOrEmpty(fileName) ? Debugger.UserDebugger : Debugger.UserDebuggerWithSpecificLogFile(fileName);
             if (debugUser != user)
             {
+                // A scope of its own level, as the static log's, that stays open for the connection.
                 debugUser = user;
-                debugScope = user.StartMemberDebugging("ManagedConnection", null);
+                debugScope = new TaggedDebugger(user, 0);
+                debugScope.MethodName = "ManagedConnection";
             }
             debugScope.Information(inMessage);
         }
