@@ -8,7 +8,7 @@ namespace ALVORIA.CrmDataProvider.Helper
     /// InitParameters.dat (BinaryFormatter), so they are serializable and live in this library.
     /// </summary>
     [Serializable]
-    public class InitParameters
+    public partial class InitParameters
     {
         public InitParameters()
         {

@@ -12,7 +12,7 @@ namespace ALVORIA.CrmDataProvider.Titan.Settings
     /// "server") with alvoria_belmetix_key records holding a key (alvoria_name) and its value
     /// (alvoria_keyvalue) each. Keys compare without case, as callers write them in several cases.
     /// </summary>
-    public class SettingsEntity
+    public partial class SettingsEntity
     {
         private ManagedConnection connection;
         private Guid settingsId;
