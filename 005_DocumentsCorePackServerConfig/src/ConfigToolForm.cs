@@ -3,6 +3,8 @@ using System.Windows.Forms;
 using System.Xml;
 using DocumentsCorePackServerConfig.LineItemCount.XMLConfigurationTool;
 using ALVORIA.CrmDataProvider;
+using ___codefort;
+using AppContext = ___codefort.AppContext;
 
 public partial class ConfigToolForm : Form
 {
@@ -339,12 +341,12 @@ public partial class ConfigToolForm : Form
             // The selected fetch index is passed through as-is, so list order must match the order
             // of the model's fields.
             fetchXMLForm.FetchXML = m_Controller.GetValueAt(lbNaviItem.SelectedItem.ToString(), lbFetchXML.SelectedIndex);
-            fetchXMLForm.SettingsEntityName = m_Controller.GetSettingsEntityName(lbNaviItem.SelectedItem.ToString(), lbFetchXML.SelectedIndex);
+            fetchXMLForm.FetchType = m_Controller.GetSettingsEntityName(lbNaviItem.SelectedItem.ToString(), lbFetchXML.SelectedIndex);
             fetchXMLForm.ShowDialog();
 
             if (fetchXMLForm.DialogResult == DialogResult.OK)
             {
-                m_Controller.SetItemDetails(lbNaviItem.SelectedItem.ToString(), fetchXMLForm.FetchXML, fetchXMLForm.SettingsEntityName, lbFetchXML.SelectedIndex);
+                m_Controller.SetItemDetails(lbNaviItem.SelectedItem.ToString(), fetchXMLForm.FetchXML, fetchXMLForm.FetchType, lbFetchXML.SelectedIndex);
             }
         }
         catch (Exception ex)
@@ -390,7 +392,7 @@ public partial class ConfigToolForm : Form
 
             if (fetchXMLForm.DialogResult == DialogResult.OK)
             {
-                m_Controller.SetItemValue(fetchXMLForm.FetchXML, lbNaviItem.SelectedItem.ToString(), fetchXMLForm.SettingsEntityName);
+                m_Controller.SetItemValue(fetchXMLForm.FetchXML, lbNaviItem.SelectedItem.ToString(), fetchXMLForm.FetchType);
             }
         }
         catch (Exception ex)

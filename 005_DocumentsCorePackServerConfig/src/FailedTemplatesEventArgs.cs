@@ -17,4 +17,9 @@ public class FailedTemplatesEventArgs : System.EventArgs
     {
         this.failedTemplates = failedTemplates;
     }
+
+    public Dictionary<string, string> FailedTemplates
+    {
+        get { return failedTemplates; }
+    }
 }

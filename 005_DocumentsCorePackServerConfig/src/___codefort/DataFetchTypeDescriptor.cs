@@ -19,6 +19,8 @@ namespace ___codefort
         private string countFetchXml;
 
         public EntityMetadata Entity { get { return this.entity; } set { this.entity = value; } }
+        public string DataFetch { get { return this.dataFetchXml; } }
+        public string CountFetch { get { return this.countFetchXml; } }
 
         public EntityTreeNodeTag()
         {
@@ -44,6 +46,8 @@ namespace ___codefort
         {
             this.spTemplate = template;
         }
+
+        public Template Template { get { return this.spTemplate; } }
 
         public override string ToString()
         {

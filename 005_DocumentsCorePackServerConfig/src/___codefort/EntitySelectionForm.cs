@@ -30,6 +30,7 @@ namespace ___codefort
         private AdvancedList<string> list = new AdvancedList<string>();
         private AdvancedList<string> fullList = new AdvancedList<string>();
         private AdvancedList<string> indList = new AdvancedList<string>();
+        public bool multiSelect;
 
         public EntitySelectionForm()
         {

@@ -14,6 +14,11 @@ namespace ___codefort
 		{
 			 entities = new List<LineItemCountTreeEntity>();
 		}
+
+		public List<LineItemCountTreeEntity> LineItemFormattingEntityList
+		{
+			get { return entities; }
+		}
 	}
 
 }

@@ -188,7 +188,7 @@ namespace ___codefort
 
             // Looks up the settings by entity logical name; null means nothing is stored for this
             // entity yet.
-            EntitySubfolderSetting subfolderSetting = EntitySubfolderSetting.GetItemFromSubfolderSetting(((ComboBoxItem)this.cbxEntities.SelectedItem).DataValue, bec);
+            EntitySubfolderSetting subfolderSetting = EntitySubfolderSetting.FindByEntityName(((ComboBoxItem)this.cbxEntities.SelectedItem).DataValue, bec);
             if (subfolderSetting != null)
             {
                 // The list box binds to the setting's own list, so later changes only show after
@@ -222,7 +222,7 @@ namespace ___codefort
             DialogResult result = uw.ShowDialog(this);
             if (result == DialogResult.OK)
             {
-                EntitySubfolderSetting subfolderSetting = EntitySubfolderSetting.GetItemFromSubfolderSetting(((ComboBoxItem)this.cbxEntities.SelectedItem).DataValue, bec);
+                EntitySubfolderSetting subfolderSetting = EntitySubfolderSetting.FindByEntityName(((ComboBoxItem)this.cbxEntities.SelectedItem).DataValue, bec);
                 // The first folder for an entity creates its setting; adding the same name again
                 // gives a duplicate entry.
                 if (subfolderSetting == null)
@@ -255,7 +255,7 @@ namespace ___codefort
             DialogResult result = uw.ShowDialog(this);
             if (result == DialogResult.OK)
             {
-                EntitySubfolderSetting subfolderSetting = EntitySubfolderSetting.GetItemFromSubfolderSetting(((ComboBoxItem)this.cbxEntities.SelectedItem).DataValue, bec);
+                EntitySubfolderSetting subfolderSetting = EntitySubfolderSetting.FindByEntityName(((ComboBoxItem)this.cbxEntities.SelectedItem).DataValue, bec);
                 if (subfolderSetting == null)
                 {
                     List<string> li = new List<string>();
@@ -286,7 +286,7 @@ namespace ___codefort
                 return;
             }
             string selectedValue = this.lbxFolders.SelectedValue.ToString();
-            EntitySubfolderSetting subfolderSetting = EntitySubfolderSetting.GetItemFromSubfolderSetting(((ComboBoxItem)this.cbxEntities.SelectedItem).DataValue, bec);
+            EntitySubfolderSetting subfolderSetting = EntitySubfolderSetting.FindByEntityName(((ComboBoxItem)this.cbxEntities.SelectedItem).DataValue, bec);
             if (subfolderSetting != null)
             {
                 // List.Remove takes away only the first matching name.

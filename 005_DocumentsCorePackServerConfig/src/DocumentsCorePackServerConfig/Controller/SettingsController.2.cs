@@ -9,6 +9,15 @@ using System.Security.Principal;
 using Microsoft.Xrm.Sdk.Metadata;
 using ALVORIA.CrmDataProvider;
 using ALVORIA.CrmDataProvider.Forms;
+using ___codefort;
+using AppContext = ___codefort.AppContext;
+using ErrorEventArgs = ___codefort.ErrorEventArgs;
+using PasswordEncryptor = ALVORIA.Plugins.NoSandbox.Common.LicenseCryptography;
+using ImpersonationHelper = ALVORIA.CrmDataProvider.Config.ImpersonateUser;
+using LogonType = ALVORIA.CrmDataProvider.Config.ImpersonateUser.LogonType;
+using LogonProvider = ALVORIA.CrmDataProvider.Config.ImpersonateUser.LogonProvider;
+using DirectoryInitializer = ALVORIA.CrmDataProvider.Config.FXSecurity;
+using RuleDefinitions = ALVORIA.CrmDataProvider.Crm5.Solutions.CustomizationXMLClasses.RuleDefinitions;
 
 namespace DocumentsCorePackServerConfig.Controller
 {
@@ -32,7 +41,7 @@ namespace DocumentsCorePackServerConfig.Controller
                     try
                     {
                         // Exceptions from the steps below are caught by the inner handler and
-                        // reported through OnInstallError. The outer handler only shows exceptions
+                        // reported through SettingsNotSaved. The outer handler only shows exceptions
                         // that get past it, for example from the lock or from the error handler
                         // itself.
                         if (DebugFlags.IsDebugMode()) { ManagedConnection.Instance.DebugMsg("SettingsController.Save start"); }
@@ -40,8 +49,8 @@ namespace DocumentsCorePackServerConfig.Controller
                         if (!HasChanged)
                         {
                             if (DebugFlags.IsDebugMode()) { ManagedConnection.Instance.DebugMsg("SettingsController.Save nothing changed"); }
-                            if (OnSaveFinished != null) {
-                                OnSaveFinished(this, new EventArgs());
+                            if (SettingsSaved != null) {
+                                SettingsSaved(this, new EventArgs());
                             }
                         }
 
@@ -127,8 +136,8 @@ namespace DocumentsCorePackServerConfig.Controller
                             if (DebugFlags.IsDebugMode()) { ManagedConnection.Instance.DebugMsg("SettingsController.Save requirements not fullfilled"); }
                             if (!AppContext.DEBUG_NO_GUI_MESSAGES)
                             {
-                                if (OnSettingsValidationError != null) {
-                                    OnSettingsValidationError(this, new ListErrorEventArgs(sSettingsNotFullfilledMsg)); 
+                                if (SaveRequirementsNotFulfilled != null) {
+                                    SaveRequirementsNotFulfilled(this, new ListErrorEventArgs(sSettingsNotFullfilledMsg)); 
                                 }
                                 return;
                             }
@@ -764,32 +773,32 @@ namespace DocumentsCorePackServerConfig.Controller
                                         // The button id ends in the setting Id in upper case, so
                                         // ids that differ only in case point to the same button.
                                         // These buttons are shown in the CRM client only.
-                                        Button btn = gridGroup.CreateOrRetrieveButton(PRINTINWORDBUTTONGRIDID + customEntity.LogicalName + ".custom." + advancedButtonSetting.Value.Id.ToUpper(), gridEnableRoles, RuleDefinitions.eDisplayRoles.CRM);
-                                        btn.SetLabel(advancedButtonSetting.Value.Label);
-                                        btn.SetToolTipDescription(advancedButtonSetting.Value.Label);
-                                        btn.SetToolTipTitle(advancedButtonSetting.Value.Label);
+                                        Button btn = gridGroup.CreateOrRetrieveButton(PRINTINWORDBUTTONGRIDID + customEntity.LogicalName + ".custom." + advancedButtonSetting.Value.UniqueId.ToUpper(), gridEnableRoles, RuleDefinitions.eDisplayRoles.CRM);
+                                        btn.SetLabel(advancedButtonSetting.Value.ButtonName);
+                                        btn.SetToolTipDescription(advancedButtonSetting.Value.ButtonName);
+                                        btn.SetToolTipTitle(advancedButtonSetting.Value.ButtonName);
                                         List<CommandDefinition.eJavaScriptCommands> mappingParameters = new List<CommandDefinition.eJavaScriptCommands>();
                                         mappingParameters.Add(CommandDefinition.eJavaScriptCommands.GRIDTYPE);
                                         mappingParameters.Add(CommandDefinition.eJavaScriptCommands.SELECTEDENTITIES);
                                         mappingParameters.Add(CommandDefinition.eJavaScriptCommands.TARGETENTITYTYPENAME);
                                         mappingParameters.Add(CommandDefinition.eJavaScriptCommands.SELECTEDENTITY);
-                                        btn.SetAction(advancedButtonSetting.Value.Library, advancedButtonSetting.Value.Function, mappingParameters);
+                                        btn.SetAction(advancedButtonSetting.Value.JsLibrary, advancedButtonSetting.Value.JsFunction, mappingParameters);
 
                                         subGridGroup = exportedSolution.Customization.Entities[customEntity.LogicalName].Grid.CreateOrRetrieveSubGridGroup();
 
-                                        Button subBtn = subGridGroup.CreateOrRetrieveButton(PRINTINWORDBUTTONSUBGRIDID + customEntity.LogicalName + ".custom." + advancedButtonSetting.Value.Id.ToUpper(), gridEnableRoles, RuleDefinitions.eDisplayRoles.CRM);
-                                        subBtn.SetLabel(advancedButtonSetting.Value.Label);
-                                        subBtn.SetToolTipDescription(advancedButtonSetting.Value.Label);
-                                        subBtn.SetToolTipTitle(advancedButtonSetting.Value.Label);
-                                        subBtn.SetAction(advancedButtonSetting.Value.Library, advancedButtonSetting.Value.Function, mappingParameters);
+                                        Button subBtn = subGridGroup.CreateOrRetrieveButton(PRINTINWORDBUTTONSUBGRIDID + customEntity.LogicalName + ".custom." + advancedButtonSetting.Value.UniqueId.ToUpper(), gridEnableRoles, RuleDefinitions.eDisplayRoles.CRM);
+                                        subBtn.SetLabel(advancedButtonSetting.Value.ButtonName);
+                                        subBtn.SetToolTipDescription(advancedButtonSetting.Value.ButtonName);
+                                        subBtn.SetToolTipTitle(advancedButtonSetting.Value.ButtonName);
+                                        subBtn.SetAction(advancedButtonSetting.Value.JsLibrary, advancedButtonSetting.Value.JsFunction, mappingParameters);
 
                                         formGroup = exportedSolution.Customization.Entities[customEntity.LogicalName].Form.CreateOrRetrieveGroup();
 
-                                        Button formBtn = formGroup.CreateOrRetrieveButton(PRINTINWORDBUTTONFORMID + customEntity.LogicalName + ".custom." + advancedButtonSetting.Value.Id.ToUpper(), formEnableRoles, RuleDefinitions.eDisplayRoles.CRM);
-                                        formBtn.SetLabel(advancedButtonSetting.Value.Label);
-                                        formBtn.SetToolTipDescription(advancedButtonSetting.Value.Label);
-                                        formBtn.SetToolTipTitle(advancedButtonSetting.Value.Label);
-                                        formBtn.SetAction(advancedButtonSetting.Value.Library, advancedButtonSetting.Value.Function);
+                                        Button formBtn = formGroup.CreateOrRetrieveButton(PRINTINWORDBUTTONFORMID + customEntity.LogicalName + ".custom." + advancedButtonSetting.Value.UniqueId.ToUpper(), formEnableRoles, RuleDefinitions.eDisplayRoles.CRM);
+                                        formBtn.SetLabel(advancedButtonSetting.Value.ButtonName);
+                                        formBtn.SetToolTipDescription(advancedButtonSetting.Value.ButtonName);
+                                        formBtn.SetToolTipTitle(advancedButtonSetting.Value.ButtonName);
+                                        formBtn.SetAction(advancedButtonSetting.Value.JsLibrary, advancedButtonSetting.Value.JsFunction);
                                     }
                                 }
                                 else
@@ -1465,7 +1474,7 @@ namespace DocumentsCorePackServerConfig.Controller
 
                                         }
 
-                                        Classes.EntitySubfolderSetting subfoldersForEntity = Classes.EntitySubfolderSetting.GetSubfoldersForEntity(entityName, SubFolderSettings);
+                                        Classes.EntitySubfolderSetting subfoldersForEntity = Classes.EntitySubfolderSetting.FindByEntityName(entityName, SubFolderSettings);
                                         if (subfoldersForEntity != null)
                                         {
                                             foreach (string subfolder in subfoldersForEntity.SubfolderList)
@@ -1508,9 +1517,9 @@ namespace DocumentsCorePackServerConfig.Controller
                                 // impersonation fails, the save stops.
                                 WindowsImpersonationContext impersonationContext = ImpersonationHelper.Impersonate(DirectorySecurityDomain, DirectorySecurityUser, DirectorySecurityPassword, LogonType.LOGON32_LOGON_NEW_CREDENTIALS, LogonProvider.LOGON32_PROVIDER_WINNT50);
                                 if (impersonationContext == null) {
-                                    if (OnInstallError != null)
+                                    if (SettingsNotSaved != null)
                                     {
-                                        OnInstallError(this, new ErrorEventArgs("Impersonation failed"));
+                                        SettingsNotSaved(this, new ErrorEventArgs("Impersonation failed"));
                                     }
                                     return;
                                 }
@@ -1530,9 +1539,9 @@ namespace DocumentsCorePackServerConfig.Controller
 
                                 if (!success)
                                 {
-                                    if (OnInstallError != null)
+                                    if (SettingsNotSaved != null)
                                     {
-                                        OnInstallError(this, new ErrorEventArgs("Was not able to apply security settings for " + FileExplorerDocumentsDefaultFolder));
+                                        SettingsNotSaved(this, new ErrorEventArgs("Was not able to apply security settings for " + FileExplorerDocumentsDefaultFolder));
                                     }
                                     return;
                                 }
@@ -1546,9 +1555,9 @@ namespace DocumentsCorePackServerConfig.Controller
                                         success = DirectoryInitializer.InitiateDirectory(entitySetting.Value, DirectorySecurityDomain + "\\" + DirectorySecurityUser);
                                         if (!success)
                                         {
-                                            if (OnInstallError != null)
+                                            if (SettingsNotSaved != null)
                                             {
-                                                OnInstallError(this, new ErrorEventArgs("Was not able to apply security settings for " + entitySetting.Value));
+                                                SettingsNotSaved(this, new ErrorEventArgs("Was not able to apply security settings for " + entitySetting.Value));
                                             }
                                             return;
                                         }
@@ -1562,9 +1571,9 @@ namespace DocumentsCorePackServerConfig.Controller
                                         success = DirectoryInitializer.InitiateDirectory(entitySetting.Value, DirectorySecurityDomain + "\\" + DirectorySecurityUser);
                                         if (!success)
                                         {
-                                            if (OnInstallError != null)
+                                            if (SettingsNotSaved != null)
                                             {
-                                                OnInstallError(this, new ErrorEventArgs("Was not able to apply security settings for " + entitySetting.Value));
+                                                SettingsNotSaved(this, new ErrorEventArgs("Was not able to apply security settings for " + entitySetting.Value));
                                             }
                                             return;
                                         }
@@ -1694,15 +1703,15 @@ namespace DocumentsCorePackServerConfig.Controller
                                 catch (System.Exception ex)
                                 {
                                     if (DebugFlags.IsDebugMode()) { ManagedConnection.Instance.DebugMsg("CreateFXDirectory initiate directory failed!!! " + ex.Message + Environment.NewLine + ex.StackTrace); }
-                                    if (OnInstallError != null) {
-                                        OnInstallError(this, new ErrorEventArgs("Initiate Directory failed: " + ex.Message)); 
+                                    if (SettingsNotSaved != null) {
+                                        SettingsNotSaved(this, new ErrorEventArgs("Initiate Directory failed: " + ex.Message)); 
                                     }
                                     return;
                                 }
                                 if (creationResult.ToLower() != "true")
                                 {
-                                    if (OnInstallError != null) {
-                                        OnInstallError(this, new ErrorEventArgs("Initiate Directory failed")); 
+                                    if (SettingsNotSaved != null) {
+                                        SettingsNotSaved(this, new ErrorEventArgs("Initiate Directory failed")); 
                                     }
                                     return;
                                 }
@@ -1746,8 +1755,8 @@ namespace DocumentsCorePackServerConfig.Controller
 
                                             if (creationResult.ToLower() != "true")
                                             {
-                                                if (OnInstallError != null) {
-                                                    OnInstallError(this, new ErrorEventArgs("Initiate Directory failed")); 
+                                                if (SettingsNotSaved != null) {
+                                                    SettingsNotSaved(this, new ErrorEventArgs("Initiate Directory failed")); 
                                                 }
                                                 return;
                                             }
@@ -1786,8 +1795,8 @@ namespace DocumentsCorePackServerConfig.Controller
 
                                             if (creationResult.ToLower() != "true")
                                             {
-                                                if (OnInstallError != null) {
-                                                    OnInstallError(this, new ErrorEventArgs("Initiate Directory failed")); 
+                                                if (SettingsNotSaved != null) {
+                                                    SettingsNotSaved(this, new ErrorEventArgs("Initiate Directory failed")); 
                                                 }
                                                 return;
                                             }
@@ -1844,17 +1853,17 @@ namespace DocumentsCorePackServerConfig.Controller
                         SetAllUnchanged();
 
                         if (DebugFlags.IsDebugMode()) { ManagedConnection.Instance.DebugMsg("SettingsController.Save settings saved"); }
-                        if (OnSaveFinished != null) {
-                            OnSaveFinished(this, new EventArgs()); 
+                        if (SettingsSaved != null) {
+                            SettingsSaved(this, new EventArgs()); 
                         }
                     }
                     catch (Exception ex)
                     {
-                        // Errors from any step are reported through OnInstallError. The settings
+                        // Errors from any step are reported through SettingsNotSaved. The settings
                         // already written stay stored.
                         if (DebugFlags.IsDebugMode()) { ManagedConnection.Instance.DebugMsg("SettingsController.Save settings not saved " + ex.Message + ex.StackTrace); }
-                        if (OnInstallError != null) {
-                            OnInstallError(this, new ErrorEventArgs(ex.Message)); 
+                        if (SettingsNotSaved != null) {
+                            SettingsNotSaved(this, new ErrorEventArgs(ex.Message)); 
                         } 
                     }
                 }

@@ -11,6 +11,7 @@ using ALVORIA.CrmDataProvider;
 using Microsoft.Xrm.Sdk;
 using Microsoft.Xrm.Sdk.Client;
 using System.Reflection;
+using AppContext = ___codefort.AppContext;
 
 
 namespace DocumentsCorePackServerConfig.Controller
@@ -106,7 +107,7 @@ namespace DocumentsCorePackServerConfig.Controller
                 ManagedConnection.Instance.DebugMsg("SettingsController.GetLanguages ");
             
             string folder = Path.Combine(AppContext.Instance.InstallationDirectory, "localization");
-            DirectoryInfo di = new DirectoryInfo(folder);
+            System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(folder);
             FileInfo[] fis = di.GetFiles("*.xml");
 
             string[] languages = new string[fis.Length];

@@ -17,6 +17,7 @@ using Microsoft.Xrm.Sdk;
 using Microsoft.Xrm.Sdk.Messages;
 using Microsoft.Xrm.Sdk.Query;
 using Debugging = ALVORIA.CrmDataProvider.ManagedConnection;
+using AppContext = ___codefort.AppContext;
 
 // ReSharper disable ConditionIsAlwaysTrueOrFalse
 // ReSharper disable HeuristicUnreachableCode
@@ -172,8 +173,8 @@ namespace DocumentsCorePackServerConfig.Controller
                     // delete
                     File.Delete(error);
                     // show list
-                    if (NotifyImportFailed != null)
-                        NotifyImportFailed(this, new FailedTemplatesEventArgs(errorFiles));
+                    if (TemplateImportFailed != null)
+                        TemplateImportFailed(this, new FailedTemplatesEventArgs(errorFiles));
                 }
                 else
                     MessageDialogs.Show(new MessageDialogs.MessageDialogRequest("Import Failed. Please check log file", SOLUTIONNAME, MessageBoxButtons.OK, MessageBoxIcon.Error));

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ALVORIA.Debugging;
 using DocumentsCorePackServerConfig.Classes;
 using System.Windows.Forms;
 using System.Xml;
@@ -8,7 +7,8 @@ using System.Xml.Serialization;
 using ALVORIA.CrmDataProvider;
 using ALVORIA.ConfigurationManagement;
 using Telerik.WinControls;
-using DocumentsCorePackServerConfig.Model;
+using ___codefort;
+using AppContext = ___codefort.AppContext;
 using Microsoft.Xrm.Sdk;
 
 namespace DocumentsCorePackServerConfig.Controller

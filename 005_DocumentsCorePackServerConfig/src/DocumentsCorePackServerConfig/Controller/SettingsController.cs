@@ -5,17 +5,12 @@ using System.Web.Services.Protocols;
 using System.Xml;
 using DocumentsCorePackServerConfig.Classes;
 using DocumentsCorePackServerConfig.Classes.Enums;
-using DocumentsCorePackServerConfig.SpsConfigServices;
 using ALVORIA.CrmDataProvider.Crm5.Solutions;
 using ALVORIA.CrmDataProvider.Crm5.Solutions.CustomizationXMLClasses;
 using ALVORIA.CrmDataProvider.Crm5.Solutions.CustomizationXMLClasses.RuleDefinitions;
 using ALVORIA.CrmDataProvider.Forms;
-using ALVORIA.Debugging;
-using ALVORIA.ConfigurationManagement;
-using ALVORIA.ConfigurationManagement.Forms;
-using ALVORIA.ConfigurationManagement.Settings;
-using DocumentsCorePackServerInstall;
-using DocumentsCorePackServerUninstall;
+using ___codefort;
+using ErrorEventArgs = ___codefort.ErrorEventArgs;
 
 namespace DocumentsCorePackServerConfig.Controller
 {
@@ -96,105 +91,6 @@ namespace DocumentsCorePackServerConfig.Controller
         /// </summary>
         private eDisplayRoles gridDisplayRoles = eDisplayRoles.Web;
         private eDisplayRoles formDisplayRoles = eDisplayRoles.Web;
-        #endregion
-        #region During Upgrade And Setup
-        /// <summary>
-        /// the current language
-        /// </summary>
-        public string Language { get; set; }
-        /// <summary>
-        /// option which datasource would be used for the templates
-        /// </summary>
-        public string DataSourceType { get; set; }
-        /// <summary>
-        /// the servername / url of the sharepoint-service    
-        /// </summary>
-        public string SPSServerName { get; set; }
-        /// <summary>
-        /// this setting defines whether the templates are to be stored locally
-        /// </summary>
-        public bool SaveTemplatesLocally { get; set; }
-        /// <summary>
-        /// settings for SingleName Math
-        /// </summary>
-        public string NamesToCut { get; set; }
-        public string ReplaceSpecialChars { get; set; }
-        /// <summary>
-        /// settings to define where the file for the SharePoint document library is to be stored
-        /// </summary>
-        public SpsSaveMethod SpsSaveMethod { get; set; }
-        /// <summary>
-        /// define whether a custom site name is to be used for every sharepoint management site
-        /// </summary>
-        public bool UseCustomSpsAspxSite { get; set; }
-        /// <summary>
-        /// define whether to use SPS for documents or (otherwise) the FileExplorer
-        /// </summary>
-        public bool UseSpsForDocuments { get; set; }
-        /// <summary>
-        /// settings for the level of ownership
-        /// </summary>
-        public bool UseUniquePermissions { get; set; }
-        /// <summary>
-        /// define whether to create document summaries and create buttons to display them
-        /// </summary>
-        public bool UseDocumentSummary { get; set; }
-        /// <summary>
-        /// settings to show the LineItemCounts for tables with line items (such as products, ...)
-        /// </summary>
-        public bool UseLineItemCount { get; set; }
-        /// <summary>
-        /// settings to (not) use the plugin and to store the username and domain
-        /// </summary>
-        public bool UsePlugin { get; set; }
-        /// <summary>
-        /// the username for the plugin
-        /// </summary>
-        public string PluginUser { get; set; }
-        /// <summary>
-        /// the password for the plugin
-        /// </summary>
-        public string PluginPassword { get; set; }
-        /// <summary>
-        /// the domain for the plugin
-        /// </summary>
-        public string PluginDomain { get; set; }
-        /// <summary>
-        /// the name for the print in word button
-        /// </summary>
-        public string PrintInWordButtonName { get; set; }
-        /// <summary>
-        /// setting to use splitbuttons
-        /// </summary>
-        public bool UseSplitButtons { get; set; }
-        /// <summary>
-        /// setting to use flyoutbuttons
-        /// </summary>
-        public bool UseFlyoutButtons { get; set; }
-        /// <summary>
-        /// the name for the fileexplorer navbar
-        /// </summary>
-        public string FileExplorerDocumentsNavBarName { get; set; }
-        /// <summary>
-        /// the name for the sharepoint navbar
-        /// </summary>
-        public string SharePointDocumentsNavBarName { get; set; }
-        /// <summary>
-        /// The name for the navar item
-        /// </summary>
-        public string OpenDocumentButtonName { get; set; }
-        /// <summary>
-        /// Setting to indicate whether to show the Open Document summary Button or whether a normal NavigationItem is to be used
-        /// </summary>
-        public bool ShowOpenDocumentButton { get; set; }
-        /// <summary>
-        /// Setting to indicate whether to use Crm4 compability attributes
-        /// </summary>
-        public bool UseCrm4CompabilityAttributesAndEntities { get; set; }
-        /// <summary>
-        /// Setting to indicate whether to use Silverlight Template Viewer
-        /// </summary>
-        public bool UseSilverLightTemplateViewer { get; set; }
         #endregion
         #region During Install
         //reference datastructures from server (no need to store folders and sharepoint lists)

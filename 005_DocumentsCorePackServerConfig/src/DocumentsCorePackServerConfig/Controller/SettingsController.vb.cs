@@ -14,12 +14,14 @@ namespace DocumentsCorePackServerConfig.Controller {
     using DocumentsCorePackServerConfig.Classes.Enums;
     using System.Xml;
     using Microsoft.Xrm.Sdk.Metadata;
+    using AppContext = ___codefort.AppContext;
+    using PasswordEncryptor = ALVORIA.Plugins.NoSandbox.Common.LicenseCryptography;
 
     public partial class SettingsController {
         /// <summary>
         /// Loads every stored setting, installs the required solutions and templates, and fills the
         /// per-entity collections. The whole run holds lockObject, so two loads never interleave.
-        /// Any exception is turned into a MessageReceived error, so SettingsLoaded is raised only
+        /// Any exception is turned into a SettingsNotLoaded error, so SettingsLoaded is raised only
         /// when every step succeeded.
         /// </summary>
         public void Load() {
@@ -43,7 +45,7 @@ namespace DocumentsCorePackServerConfig.Controller {
 
                     var dcpSolution = new SolutionImportOptions();
                     dcpSolution.SetActivatePlugins(true);
-                    dcpSolution.SetSolutionVersion(this.RequiredSolutionVersion);
+                    dcpSolution.SetSolutionVersion(RequiredSolutionVersion);
                     dcpSolution.SetSolutionFile("essentials\\DocumentsCorePackServerCore.zip");
                     // The core solution is always loaded first, with the required version, because
                     // the steps after it query solutions and read settings that it provides. A
@@ -323,12 +325,12 @@ namespace DocumentsCorePackServerConfig.Controller {
 						
                         Button gridButton = null;
                         if (gridGroup != null) {
-                            gridButton = gridGroup.RetrieveButton(this.PRINTINWORDBUTTONGRIDID + entity.LogicalName);
+                            gridButton = gridGroup.RetrieveButton(PRINTINWORDBUTTONGRIDID + entity.LogicalName);
                         }
 						
                         Button formButton = null;
                         if (formGroup != null) {
-                            formButton = formGroup.RetrieveButton(this.PRINTINWORDBUTTONFORMID + entity.LogicalName);
+                            formButton = formGroup.RetrieveButton(PRINTINWORDBUTTONFORMID + entity.LogicalName);
                         }
 
 						// An entity counts as having the Create Document button only when both the
@@ -341,12 +343,12 @@ namespace DocumentsCorePackServerConfig.Controller {
                         // not reported as a user change.
                         this.PrintInWordButtonEntities.SetUnchanged();
                         if (gridGroup != null) {
-                            var buttons = gridGroup.RetrieveButtons(this.PRINTINWORDBUTTONGRIDID + entity.LogicalName + ".custom.");
+                            var buttons = gridGroup.RetrieveButtons(PRINTINWORDBUTTONGRIDID + entity.LogicalName + ".custom.");
                             foreach (var button in buttons) {
                                 // The custom button's name is the part of its id after the "<grid
                                 // id><entity>.custom." prefix. When a button has several labels,
                                 // the loop keeps the last label value as the tooltip.
-                                var name = button.Id.Replace(this.PRINTINWORDBUTTONGRIDID + entity.LogicalName + ".custom.", "");
+                                var name = button.Id.Replace(PRINTINWORDBUTTONGRIDID + entity.LogicalName + ".custom.", "");
                                 var tooltip = string.Empty;
                                 if (button.Labels.Count > 0) {
                                     foreach (var label in button.Labels) {
@@ -424,8 +426,8 @@ namespace DocumentsCorePackServerConfig.Controller {
                         ALVORIA.CrmDataProvider.ManagedConnection.Instance.DebugMsg("Error loading settings: " + exception.Message + "/" + exception.StackTrace);
                     }
 						
-					if (this.MessageReceived != null) {
-						this.MessageReceived(this, new ___codefort.ErrorEventArgs(exception.Message));
+					if (this.SettingsNotLoaded != null) {
+						this.SettingsNotLoaded(this, new ___codefort.ErrorEventArgs(exception.Message));
 					}
 				} finally {
 					ALVORIA.CrmDataProvider.ManagedConnection.OnRaiseMessage -= new ALVORIA.CrmDataProvider.ManagedConnection.MessageEvent(this.ManagedConnection_OnRaiseMessage);

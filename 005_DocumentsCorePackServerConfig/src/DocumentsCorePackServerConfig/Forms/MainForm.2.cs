@@ -7,6 +7,8 @@ using System.IO;
 using System.Windows.Forms;
 using System.Net;
 using Microsoft.Xrm.Sdk.Metadata;
+using ___codefort;
+using AppContext = ___codefort.AppContext;
 
 namespace DocumentsCorePackServerConfig.Forms
 {
@@ -216,7 +218,7 @@ namespace DocumentsCorePackServerConfig.Forms
                 int foundTemplateIndex = -1;
                 for (int i = 0; i < listComboBox.Items.Count; i++)
                 {
-                    if (((listComboBox.Items[i] as SharePointSiteItem).SPWebTemplate.Name == DocumentsCorePackServerConfig.Controller.SettingsController.Instance.SpsSitesRootTemplate))
+                    if (((listComboBox.Items[i] as SharePointSiteItem).Template.Name == DocumentsCorePackServerConfig.Controller.SettingsController.Instance.SpsSitesRootTemplate))
                     {
                         foundTemplateIndex = i;
                         break;
@@ -230,6 +232,7 @@ namespace DocumentsCorePackServerConfig.Forms
 
             //macro
             selectAllEntitiesCheckBox.Checked = DocumentsCorePackServerConfig.Controller.SettingsController.Instance.UseDocumentSummary;
+            selectAllFoldersCheckBox.Checked = DocumentsCorePackServerConfig.Controller.SettingsController.Instance.UseLineItemCount;
             //attribut
             chbUsePlugin.Checked = DocumentsCorePackServerConfig.Controller.SettingsController.Instance.UsePlugin;
             // The account is shown only if domain, user and password are all set. Otherwise "No

@@ -12,6 +12,9 @@ using DocumentsCorePackServerConfig.Classes;
 using DocumentsCorePackServerConfig.Controller;
 using Microsoft.Xrm.Sdk.Metadata;
 using ALVORIA.CrmDataProvider;
+using ALVORIA.CrmDataProvider.Helper;
+using ___codefort;
+using AppContext = ___codefort.AppContext;
 
 namespace DocumentsCorePackServerConfig.Forms
 {
@@ -104,12 +107,12 @@ namespace DocumentsCorePackServerConfig.Forms
 			};
 			// The dialog starts from the current list. Settings are replaced only on OK, so Cancel
 			// keeps them as they were.
-			entitySelectForm.selectedEntities.Clear();
-			entitySelectForm.selectedEntities.AddRange(SettingsController.Instance.AdditionalEntities);
+			entitySelectForm.CheckedEntities.Clear();
+			entitySelectForm.CheckedEntities.AddRange(SettingsController.Instance.AdditionalEntities);
 			if (entitySelectForm.ShowDialog() == DialogResult.OK)
 			{
 				SettingsController.Instance.AdditionalEntities.Clear();
-				SettingsController.Instance.AdditionalEntities.AddRange(entitySelectForm.selectedEntities);
+				SettingsController.Instance.AdditionalEntities.AddRange(entitySelectForm.CheckedEntities);
 				this.additionalEntitiesTextBox.Text = string.Empty;
 				foreach (string additionalEntity in SettingsController.Instance.AdditionalEntities)
 				{
@@ -127,14 +130,14 @@ namespace DocumentsCorePackServerConfig.Forms
 			{
 				Text = "Select Entities don't show"
 			};
-			entitySelectForm.selectedEntities.Clear();
-			entitySelectForm.selectedEntities.AddRange(SettingsController.Instance.EntitiesDontShow);
+			entitySelectForm.CheckedEntities.Clear();
+			entitySelectForm.CheckedEntities.AddRange(SettingsController.Instance.EntitiesDontShow);
 			if (entitySelectForm.ShowDialog() == DialogResult.OK)
 			{
 				SettingsController.Instance.EntitiesDontShow.Clear();
-				SettingsController.Instance.EntitiesDontShow.AddRange(entitySelectForm.selectedEntities);
+				SettingsController.Instance.EntitiesDontShow.AddRange(entitySelectForm.CheckedEntities);
 				this.entitiesDontShowTextBox.Text = string.Empty;
-				foreach (string str in entitySelectForm.selectedEntities)
+				foreach (string str in entitySelectForm.CheckedEntities)
 				{
 					entitiesDontShowTextBox.Text = entitiesDontShowTextBox.Text + str + ",";
 				}
@@ -147,12 +150,12 @@ namespace DocumentsCorePackServerConfig.Forms
 			EntitySelectionForm entitySelectForm = new EntitySelectionForm(false);
 			entitySelectForm.multiSelect = true;
 			entitySelectForm.Text = "Select Entities";
-			entitySelectForm.selectedEntities.Clear();
-			entitySelectForm.selectedEntities.AddRange(SettingsController.Instance.SharePointDocumentsEntities);
+			entitySelectForm.CheckedEntities.Clear();
+			entitySelectForm.CheckedEntities.AddRange(SettingsController.Instance.SharePointDocumentsEntities);
 			if (entitySelectForm.ShowDialog() == DialogResult.OK)
 			{
 				SettingsController.Instance.SharePointDocumentsEntities.Clear();
-				SettingsController.Instance.SharePointDocumentsEntities.AddRange(entitySelectForm.selectedEntities);
+				SettingsController.Instance.SharePointDocumentsEntities.AddRange(entitySelectForm.CheckedEntities);
 			}
 		}
 
@@ -162,20 +165,20 @@ namespace DocumentsCorePackServerConfig.Forms
 			{
 				Text = "New folder for entities"
 			};
-			entitySelectForm.selectedEntities.Clear();
-			entitySelectForm.selectedEntities.AddRange(SettingsController.Instance.SpsNewFolderForEntitiesSelected);
-			entitySelectForm.unselectedEntities.Clear();
-			entitySelectForm.unselectedEntities.AddRange(SettingsController.Instance.SpsNewFolderForEntitiesNotSelected);
-			entitySelectForm.defaultEntities.Clear();
-			entitySelectForm.defaultEntities.AddRange(SettingsController.Instance.SpsNewFolderForEntitiesDefault);
+			entitySelectForm.CheckedEntities.Clear();
+			entitySelectForm.CheckedEntities.AddRange(SettingsController.Instance.SpsNewFolderForEntitiesSelected);
+			entitySelectForm.UncheckedEntities.Clear();
+			entitySelectForm.UncheckedEntities.AddRange(SettingsController.Instance.SpsNewFolderForEntitiesNotSelected);
+			entitySelectForm.IndeterminateEntities.Clear();
+			entitySelectForm.IndeterminateEntities.AddRange(SettingsController.Instance.SpsNewFolderForEntitiesDefault);
 			if (entitySelectForm.ShowDialog() == DialogResult.OK)
 			{
 				SettingsController.Instance.SpsNewFolderForEntitiesSelected.Clear();
 				SettingsController.Instance.SpsNewFolderForEntitiesNotSelected.Clear();
 				SettingsController.Instance.SpsNewFolderForEntitiesDefault.Clear();
-				SettingsController.Instance.SpsNewFolderForEntitiesSelected.AddRange(entitySelectForm.selectedEntities);
-				SettingsController.Instance.SpsNewFolderForEntitiesNotSelected.AddRange(entitySelectForm.unselectedEntities);
-				SettingsController.Instance.SpsNewFolderForEntitiesDefault.AddRange(entitySelectForm.defaultEntities);
+				SettingsController.Instance.SpsNewFolderForEntitiesSelected.AddRange(entitySelectForm.CheckedEntities);
+				SettingsController.Instance.SpsNewFolderForEntitiesNotSelected.AddRange(entitySelectForm.UncheckedEntities);
+				SettingsController.Instance.SpsNewFolderForEntitiesDefault.AddRange(entitySelectForm.IndeterminateEntities);
 			}
 		}
 
@@ -485,12 +488,12 @@ namespace DocumentsCorePackServerConfig.Forms
 			EntitySelectionForm entitySelectForm = new EntitySelectionForm(false);
 			entitySelectForm.multiSelect = true;
 			entitySelectForm.Text = "Select Entities";
-			entitySelectForm.selectedEntities.Clear();
-			entitySelectForm.selectedEntities.AddRange(SettingsController.Instance.FileExplorerDocumentsEntities);
+			entitySelectForm.CheckedEntities.Clear();
+			entitySelectForm.CheckedEntities.AddRange(SettingsController.Instance.FileExplorerDocumentsEntities);
 			if (entitySelectForm.ShowDialog() == DialogResult.OK)
 			{
 				SettingsController.Instance.FileExplorerDocumentsEntities.Clear();
-				SettingsController.Instance.FileExplorerDocumentsEntities.AddRange(entitySelectForm.selectedEntities);
+				SettingsController.Instance.FileExplorerDocumentsEntities.AddRange(entitySelectForm.CheckedEntities);
 			}
 		}
 

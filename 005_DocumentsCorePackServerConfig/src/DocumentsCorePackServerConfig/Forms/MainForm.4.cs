@@ -11,13 +11,15 @@ using Microsoft.Xrm.Sdk.Metadata;
 using ALVORIA.CrmDataProvider;
 using ALVORIA.CrmDataProvider.BrimeZa;
 using Telerik.WinControls;
-using Telerik.WinControls.Enumerations;
 using Telerik.WinControls.UI;
 using System.Xml;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using System.Security.Cryptography.X509Certificates;
 using DocumentsCorePackServerConfig.SiteDataSvc;
+using DocumentsCorePackServerConfig.LineItemCount.XMLConfigurationTool;
+using ___codefort;
+using AppContext = ___codefort.AppContext;
 
 #endregion
 
@@ -453,13 +455,13 @@ namespace DocumentsCorePackServerConfig.Forms
             BusinessUnitFolderDialog selectFolderView = new BusinessUnitFolderDialog( AppContext.Instance.InstallationDirectory );
             selectFolderView.Text = @"Select folder for business units";
 
-            selectFolderView.Folder.Clear();
-            selectFolderView.Folder.AddRange(SettingsController.Instance.FxBusinessUnitSpecificFolders);
+            selectFolderView.FolderOverrides.Clear();
+            selectFolderView.FolderOverrides.AddRange(SettingsController.Instance.FxBusinessUnitSpecificFolders);
 
             if (selectFolderView.ShowDialog() == DialogResult.OK)
             {
                 SettingsController.Instance.FxBusinessUnitSpecificFolders.Clear();
-                SettingsController.Instance.FxBusinessUnitSpecificFolders.AddRange(selectFolderView.Folder);
+                SettingsController.Instance.FxBusinessUnitSpecificFolders.AddRange(selectFolderView.FolderOverrides);
             }
         }
 
@@ -709,20 +711,20 @@ namespace DocumentsCorePackServerConfig.Forms
             EntitySpecificSitesDialog settingsEntitySitesConfig = new EntitySpecificSitesDialog();
             settingsEntitySitesConfig.Text = "Select Entity Specific Sites";
 
-            settingsEntitySitesConfig.EntitySpecificSites.Clear();
-            settingsEntitySitesConfig.EntitySpecificSites.AddRange(SettingsController.Instance.SpsSitesEntitySpecificConfiguration);
+            settingsEntitySitesConfig.SiteConfigurations.Clear();
+            settingsEntitySitesConfig.SiteConfigurations.AddRange(SettingsController.Instance.SpsSitesEntitySpecificConfiguration);
 
             // The dialog receives only the relation keys. These are passed for reference; only the
             // entity-specific site list is written back on OK.
             foreach (KeyValuePair<string, string> pair in SettingsController.Instance.SpsSitesRelations)
             {
-                settingsEntitySitesConfig.EntitySitesRelations.Add(pair.Key);
+                settingsEntitySitesConfig.ProcessedEntities.Add(pair.Key);
             }
 
             if (settingsEntitySitesConfig.ShowDialog() == DialogResult.OK)
             {
                 SettingsController.Instance.SpsSitesEntitySpecificConfiguration.Clear();
-                SettingsController.Instance.SpsSitesEntitySpecificConfiguration.AddRange(settingsEntitySitesConfig.EntitySpecificSites);
+                SettingsController.Instance.SpsSitesEntitySpecificConfiguration.AddRange(settingsEntitySitesConfig.SiteConfigurations);
             }
         }
 
@@ -730,20 +732,20 @@ namespace DocumentsCorePackServerConfig.Forms
         {
             EntityRelationshipDialog entitySitesRelation = new EntityRelationshipDialog();
             entitySitesRelation.Text = "Select Entity Relationship";
-            entitySitesRelation.EntityRelation.Clear();
-            entitySitesRelation.EntityRelation.AddRange(SettingsController.Instance.SpsSitesRelations);
+            entitySitesRelation.Relations.Clear();
+            entitySitesRelation.Relations.AddRange(SettingsController.Instance.SpsSitesRelations);
 
             // In the reverse direction, the relation dialog receives the entity-specific site
             // keys, and only relations are written back.
             foreach (KeyValuePair<string, DocumentsCorePackServerConfig.Classes.EntitySpecificSiteConfigurationHelper> pair in SettingsController.Instance.SpsSitesEntitySpecificConfiguration)
             {
-                entitySitesRelation.EntitySpecificSites.Add(pair.Key);
+                entitySitesRelation.EntityNames.Add(pair.Key);
             }
 
             if (entitySitesRelation.ShowDialog(this) == DialogResult.OK)
             {
                 SettingsController.Instance.SpsSitesRelations.Clear();
-                SettingsController.Instance.SpsSitesRelations.AddRange(entitySitesRelation.EntityRelation);
+                SettingsController.Instance.SpsSitesRelations.AddRange(entitySitesRelation.Relations);
             }
         }
 

@@ -14,6 +14,14 @@ using ALVORIA.CrmDataProvider.MetaData;
 using Telerik.WinControls;
 using Telerik.WinControls.UI;
 using SpsSaveMethod = DocumentsCorePackServerConfig.Classes.Enums.SpsSaveMethod;
+using ___codefort;
+using AppContext = ___codefort.AppContext;
+using ALVORIA.CrmDataProvider;
+using ImpersonationHelper = ALVORIA.CrmDataProvider.Config.ImpersonateUser;
+using Impersonation = ALVORIA.CrmDataProvider.Config.ImpersonateUser;
+using LogonType = ALVORIA.CrmDataProvider.Config.ImpersonateUser.LogonType;
+using LogonProvider = ALVORIA.CrmDataProvider.Config.ImpersonateUser.LogonProvider;
+using DirectoryInitializer = ALVORIA.CrmDataProvider.Config.FXSecurity;
 
 namespace DocumentsCorePackServerConfig.Forms
 {
@@ -362,7 +370,7 @@ namespace DocumentsCorePackServerConfig.Forms
                         if (cbEnableCRMIntegratedSharepoint.Checked)
                         {
                             // Impersonate the security user to read the NTFS security rights
-                            WindowsImpersonationContext context = ImpersonationHelper.ImpersonateUser(SettingsController.Instance.DirectorySecurityDomain, SettingsController.Instance.DirectorySecurityUser, SettingsController.Instance.DirectorySecurityPassword, LogonType.Interactive, LogonProvider.Default);
+                            WindowsImpersonationContext context = ImpersonationHelper.Impersonate(SettingsController.Instance.DirectorySecurityDomain, SettingsController.Instance.DirectorySecurityUser, SettingsController.Instance.DirectorySecurityPassword, LogonType.LOGON32_LOGON_INTERACTIVE, LogonProvider.LOGON32_PROVIDER_DEFAULT);
 
                             if (context == null)
                             {

@@ -14,7 +14,7 @@ using Telerik.WinControls.UI;
 using DocumentsCorePackServerConfig.Classes;
 using DocumentsCorePackServerConfig.UploadFileSvc;
 
-using DocumentsCorePackServerInstall.Classes;
+using ___codefort;
 
 namespace DocumentsCorePackServerConfig.Forms
 {

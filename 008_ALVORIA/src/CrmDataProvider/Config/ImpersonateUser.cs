@@ -31,6 +31,12 @@ namespace ALVORIA.CrmDataProvider.Config
         private static extern bool CloseHandle(IntPtr handle);
 
         /// <summary>
+        /// Ends any impersonation of the current thread.
+        /// </summary>
+        [DllImport("advapi32.dll", SetLastError = true)]
+        public static extern bool RevertToSelf();
+
+        /// <summary>
         /// The impersonation of ImpersonateForWebApp, kept per thread until UndoImpersonation.
         /// </summary>
         [ThreadStatic]

@@ -1,0 +1,50 @@
+using System.Collections.Generic;
+using System.Xml;
+
+namespace DocumentsCorePackServerConfig.LineItemCount.XMLConfigurationTool
+{
+    /// <summary>
+    /// Tells the form that the navigation items changed.
+    /// </summary>
+    public delegate void XMLItemsChanged();
+
+    /// <summary>
+    /// The model of the LineItemCount configuration tool: the navigation items, each with its
+    /// settings entity and fetch XMLs.
+    /// </summary>
+    public interface IXmlConfigSource
+    {
+        void OnXMLItemsChanged(XMLItemsChanged handler);
+        string[] GetConfigNames();
+        IEnumerable<string> AvailableNames { get; }
+        string[] GetFieldNames(string navItem);
+        bool HasItem(string navItem);
+        string ReadSetting(string navItem);
+        XmlDocument ConfigDocument { get; set; }
+        XmlDocument DefaultDocument { get; }
+    }
+
+    /// <summary>
+    /// The controller of the LineItemCount configuration tool. Its members are named as the
+    /// form calls them; each does what the form's button that calls it does.
+    /// </summary>
+    public interface IConfigStore
+    {
+        void DeleteConfigNode(string navItem);
+        void DeleteNaviItem(string navItem);
+        void RenameNaviItem(string oldNavItem, string newNavItem);
+        string SelectSettingsEntity(string settingsEntity);
+        void ClearItem(string navItem);
+        void AddToSettingsEntity(string navItem, string settingsEntity);
+        void RenameItem(string navItem, string settingsEntity);
+        string GetValueAt(string navItem, int index);
+        string GetSettingsEntityName(string navItem, int index);
+        void SetItemDetails(string navItem, string fetchXml, string settingsEntity, int index);
+        void SetItemOrder(string navItem, int index);
+        void SetItemValue(string fetchXml, string navItem, string settingsEntity);
+        void Save();
+        void Validate();
+        void Load();
+        void Reset();
+    }
+}
