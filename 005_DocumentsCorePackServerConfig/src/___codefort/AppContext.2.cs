@@ -93,6 +93,13 @@ namespace ___codefort
 		public SettingsEntity MscrmConfig { get { return Dalc; } }
 		public SettingsEntity ConfigurationReader { get { return Dalc; } }
 
+		private readonly TemplateGroupManager templateGroupManager = new TemplateGroupManager();
+
+		public TemplateGroupManager TemplateGroupManager
+		{
+			get { return templateGroupManager; }
+		}
+
 		/// <summary>
 		/// The line item count entities of the form.
 		/// </summary>

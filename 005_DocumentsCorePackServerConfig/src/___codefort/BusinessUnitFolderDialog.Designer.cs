@@ -1,4 +1,5 @@
 using ALVORIA.CrmDataProvider;
+using CrmDataProvider = ALVORIA.CrmDataProvider;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -50,7 +51,7 @@ namespace ___codefort
 
             try
             {
-                FolderBrowserDialogEx.SetStartDir(this.browserDialog, FolderBrowserDialogEx.CsIdl.Network);
+                FolderBrowserDialogEx.SetRootFolder(this.browserDialog, FolderBrowserDialogEx.CsIdl.Network);
 
                 if (DebugFlags.IsDebugEnabled()) ManagedConnection.Instance.DebugMsg("elw load");
 

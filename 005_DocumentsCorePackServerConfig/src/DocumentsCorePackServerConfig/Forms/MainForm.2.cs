@@ -447,52 +447,6 @@ namespace DocumentsCorePackServerConfig.Forms
 
 
 
-        /// <summary>
-        /// Runs the single-entity overload for each name and collects the names of entities whose
-        /// result starts with "ERROR". It returns "FINISHED" only if every entity succeeded.
-        /// </summary>
-        private string AddIFrames(String[] entities, string strSPServerProtocol, string strSPServerName, string varCustomASPX, bool forceTurnaTab)
-        {
-            string rc = "FINISHED";
-
-            if (ALVORIA.CrmDataProvider.ManagedConnection.DebugMode)
-            {
-                ALVORIA.CrmDataProvider.ManagedConnection.Instance.DebugMsg("try to change " + entities.Length + " entities");
-            }
-
-            foreach (String entity in entities)
-            {
-                if (ALVORIA.CrmDataProvider.ManagedConnection.DebugMode)
-                {
-                    ALVORIA.CrmDataProvider.ManagedConnection.Instance.DebugMsg("process: " + entity);
-                }
-
-                String srtTmp = AddIFrames(entity, strSPServerProtocol, strSPServerName, varCustomASPX, forceTurnaTab);
-                if (srtTmp.StartsWith("ERROR"))
-                {
-                    // The per-entity error text here is always empty, so each report line holds
-                    // only the entity name and " / ".
-                    String error = string.Empty;
-
-                    if (ALVORIA.CrmDataProvider.ManagedConnection.DebugMode)
-                    {
-                        ALVORIA.CrmDataProvider.ManagedConnection.Instance.DebugMsg("Error while adding the IFrame on " + entity + ": " + error);
-                    }
-
-                    // The "ERROR!!!" header is written only once, on the first failure. Each
-                    // failing entity then adds its own line below it.
-                    if (rc == "FINISHED")
-                    {
-                        rc = "ERROR!!!" + Environment.NewLine + Environment.NewLine;
-                    }
-
-                    rc += entity + " / " + error + Environment.NewLine;
-                }
-            }
-
-            return rc;
-        }
-
         private XmlNode CreateXmlNode(XmlDocument xmlDocument, string attributeName, string attributeValue)
         {
             return CreateXmlNode(xmlDocument, attributeName, attributeValue, XmlNodeType.Text);

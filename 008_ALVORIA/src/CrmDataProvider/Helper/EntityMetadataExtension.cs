@@ -20,6 +20,19 @@ namespace ALVORIA.CrmDataProvider.Helper
             return inEntity.OneToManyRelationships;
         }
 
+        /// <summary>
+        /// The entity's attributes, read with the filters given where the collection has none.
+        /// </summary>
+        public static AttributeMetadata[] AttributesOnDemand(this EntityMetadata inEntity, MetaDataCollection inCollection, EntityFilters inFilters)
+        {
+            if (inEntity.Attributes == null)
+            {
+                EntityMetadata full = Retrieve(inEntity, inCollection, inFilters);
+                typeof(EntityMetadata).GetProperty("Attributes").GetSetMethod(true).Invoke(inEntity, new object[] { full.Attributes ?? new AttributeMetadata[0] });
+            }
+            return inEntity.Attributes;
+        }
+
         private static EntityMetadata Retrieve(EntityMetadata inEntity, MetaDataCollection inCollection, EntityFilters inFilters)
         {
             RetrieveEntityRequest request = new RetrieveEntityRequest();

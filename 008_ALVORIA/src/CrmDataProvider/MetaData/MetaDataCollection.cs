@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
+using ALVORIA.CrmDataProvider.Titan.Settings;
+using Microsoft.Xrm.Sdk;
 using Microsoft.Xrm.Sdk.Messages;
 using Microsoft.Xrm.Sdk.Metadata;
 
@@ -43,11 +47,61 @@ namespace ALVORIA.CrmDataProvider.MetaData
         }
 
         /// <summary>
+        /// Keeps the entity metadata in the product's settings (key CrmMetaDataCacheData), and for
+        /// a collection that knows the CRM server's version that version (key CrmMetaDataCache), so
+        /// that it can tell when the cache is outdated.
+        /// </summary>
+        public void SaveToCrmCache()
+        {
+            SettingsEntity settings = SettingsEntity.RetrieveSettingsEntity(connection.Product, eProductType.Product, connection, false, false);
+            using (StringWriter text = new StringWriter())
+            {
+                using (System.Xml.XmlWriter writer = System.Xml.XmlWriter.Create(text))
+                {
+                    new DataContractSerializer(typeof(EntityMetadata[])).WriteObject(writer, entities.ToArray());
+                }
+                settings.SetValue("CrmMetaDataCacheData", text.ToString());
+            }
+            IMetaDataCacheInfo info = this as IMetaDataCacheInfo;
+            if (info != null)
+            {
+                settings.SetValue("CrmMetaDataCache", info.GetCrmServerVersion());
+            }
+        }
+
+        /// <summary>
         /// The entity of that logical name, or null where the organization has none.
         /// </summary>
         public EntityMetadata this[string inLogicalName]
         {
             get { return entities.FirstOrDefault(e => string.Equals(e.LogicalName, inLogicalName, StringComparison.OrdinalIgnoreCase)); }
+        }
+    }
+}
+
+namespace ALVORIA.CrmDataProvider.MetaData
+{
+    /// <summary>
+    /// What a metadata cache knows of the server it was read from.
+    /// </summary>
+    public interface IMetaDataCacheInfo
+    {
+        string GetCrmServerVersion();
+    }
+
+    /// <summary>
+    /// The metadata of a CRM server before update rollup 12, whose cache must be renewed when the
+    /// server's version changes.
+    /// </summary>
+    public class MetaDataCollectionPreRU12 : MetaDataCollection, IMetaDataCacheInfo
+    {
+        public MetaDataCollectionPreRU12(ManagedConnection inConnection) : base(inConnection)
+        {
+        }
+
+        string IMetaDataCacheInfo.GetCrmServerVersion()
+        {
+            return (string)Connection.CrmCommunicator.Execute(new OrganizationRequest("RetrieveVersion")).Results["Version"];
         }
     }
 }
