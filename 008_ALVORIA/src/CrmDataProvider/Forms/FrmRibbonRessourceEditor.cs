@@ -60,7 +60,16 @@ namespace ALVORIA.CrmDataProvider.Forms
             return labels.DocumentElement.HasChildNodes;
         }
 
+        /// <summary>
+        /// Makes a button known with its present label; knowing it is no change of the labels.
+        /// </summary>
         public void AddButtonId(string title, string label, string idPattern)
+        {
+            Add(title, label, idPattern);
+            SetUnchanged();
+        }
+
+        private void Add(string title, string label, string idPattern)
         {
             XmlElement button = labels.CreateElement("button");
             button.SetAttribute("id", idPattern);
@@ -111,7 +120,7 @@ namespace ALVORIA.CrmDataProvider.Forms
                 XmlElement button = Find(pair.Key);
                 if (button == null)
                 {
-                    AddButtonId(pair.Key, pair.Value, pair.Key);
+                    Add(pair.Key, pair.Value, pair.Key);
                 }
                 else
                 {

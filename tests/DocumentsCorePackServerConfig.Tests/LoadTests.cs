@@ -1,0 +1,81 @@
+using System;
+using ALVORIA.CrmDataProvider;
+using ALVORIA.CrmDataProvider.Helper;
+using ALVORIA.CrmDataProvider.Titan.Settings;
+using DocumentsCorePackServerConfig.Controller;
+using Microsoft.Xrm.Sdk;
+using Tests;
+using Xunit;
+using AppContext = ___codefort.AppContext;
+
+namespace DocumentsCorePackServerConfig.Tests
+{
+    /// <summary>
+    /// Loads the settings once from a CRM stand-in that holds some, as the tool does at its start.
+    /// </summary>
+    public class LoadedSettings : IDisposable
+    {
+        public readonly CrmStandIn Crm = new CrmStandIn();
+        public string Error;
+
+        public LoadedSettings()
+        {
+            AppContext context = AppContext.Instance;
+            ManagedConnection.Instance.InitParameters = new InitParameters { CrmServerUrl = Crm.Url, OrganisationName = Crm.Organization };
+            Entity record = new Entity("alvoria_belmetix_settings");
+            record["alvoria_name"] = "DocumentsCorePack";
+            record["alvoria_producttype"] = "server";
+            ManagedConnection.Instance.CrmCommunicator.Create(record);
+            Entity template = new Entity("alvoria_belmetix_dcptemplates");
+            template["alvoria_name"] = "Welcome";
+            ManagedConnection.Instance.CrmCommunicator.Create(template);
+            // keys in the cases the plug-in and the save write them
+            SettingsEntity settings = SettingsEntity.RetrieveSettingsEntity(eProduct.DocumentsCorePackServer, eProductType.Professional, ManagedConnection.Instance, false, false);
+            settings.SetValue("UseFXforDocuments", "true");
+            settings.SetValue("FxDocumentsDefaultFolder", "/srv/documents/");
+            settings.SetValue("printinwordbuttonname", "Create Word Document");
+            settings.SetValue("AdditionalEntities", "account,contact");
+            settings.SetValue("subfolderaccount", "Contracts;Invoices;");
+            settings.SetValue("SPSNewFolderForEachRowcontact", "false");
+
+            SettingsController.Instance.SettingsNotLoaded += delegate (object sender, ___codefort.ErrorEventArgs e) { Error = e.Message; };
+            SettingsController.Instance.Load();
+        }
+
+        public void Dispose()
+        {
+            Crm.Dispose();
+        }
+    }
+
+    public class LoadTests : IClassFixture<LoadedSettings>
+    {
+        readonly LoadedSettings loaded;
+
+        public LoadTests(LoadedSettings loaded)
+        {
+            this.loaded = loaded;
+        }
+
+        [Fact]
+        public void LoadFillsTheControllerFromTheStoredSettings()
+        {
+            Assert.Null(loaded.Error);
+            SettingsController settings = SettingsController.Instance;
+            Assert.True(settings.UseFxForDocuments);
+            Assert.Equal("/srv/documents/", settings.FileExplorerDocumentsDefaultFolder);
+            Assert.Equal(new[] { "account", "contact" }, settings.AdditionalEntities);
+            Assert.Equal(new[] { "Contracts", "Invoices" }, settings.SubFolderSettings.Find(s => s.EntityName == "account").SubfolderList);
+            Assert.Equal("Open Document", settings.OpenDocumentButtonName);
+            Assert.False(settings.HasChanged);
+        }
+
+        [Fact]
+        public void ASettingWrittenUnderOneKeyCaseIsReadUnderAnother()
+        {
+            Assert.Equal("Create Word Document", SettingsController.Instance.PrintInWordButtonName);
+            Assert.Contains("contact", SettingsController.Instance.SpsNewFolderForEntitiesNotSelected);
+            Assert.DoesNotContain("contact", SettingsController.Instance.SpsNewFolderForEntitiesDefault);
+        }
+    }
+}
