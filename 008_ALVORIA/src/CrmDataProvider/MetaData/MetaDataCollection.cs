@@ -47,20 +47,17 @@ namespace ALVORIA.CrmDataProvider.MetaData
         }
 
         /// <summary>
-        /// Keeps the entity metadata in the product's settings (key CrmMetaDataCacheData), and for
-        /// a collection that knows the CRM server's version that version (key CrmMetaDataCache), so
-        /// that it can tell when the cache is outdated.
+        /// Keeps the entity metadata in CRM, as a note (CrmMetaDataCache.xml) on the product's
+        /// settings record, and for a collection that knows the CRM server's version that version
+        /// (setting CrmMetaDataCache), so that it can tell when the cache is outdated.
         /// </summary>
         public void SaveToCrmCache()
         {
             SettingsEntity settings = SettingsEntity.RetrieveSettingsEntity(connection.Product, eProductType.Product, connection, false, false);
-            using (StringWriter text = new StringWriter())
+            using (MemoryStream xml = new MemoryStream())
             {
-                using (System.Xml.XmlWriter writer = System.Xml.XmlWriter.Create(text))
-                {
-                    new DataContractSerializer(typeof(EntityMetadata[])).WriteObject(writer, entities.ToArray());
-                }
-                settings.SetValue("CrmMetaDataCacheData", text.ToString());
+                new DataContractSerializer(typeof(EntityMetadata[])).WriteObject(xml, entities.ToArray());
+                settings.AddNote("CrmMetaDataCache", "CrmMetaDataCache.xml", xml.ToArray());
             }
             IMetaDataCacheInfo info = this as IMetaDataCacheInfo;
             if (info != null)

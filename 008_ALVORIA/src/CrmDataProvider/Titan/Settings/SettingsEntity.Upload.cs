@@ -12,11 +12,19 @@ namespace ALVORIA.CrmDataProvider.Titan.Settings
         /// </summary>
         public void UploadCrmBackedConfiguration(string inSolutionPath, Version inVersion)
         {
+            AddNote("Configuration " + inVersion, Path.GetFileName(inSolutionPath), File.ReadAllBytes(inSolutionPath));
+        }
+
+        /// <summary>
+        /// Attaches a file to the settings record (a note with the document).
+        /// </summary>
+        internal void AddNote(string inSubject, string inFileName, byte[] inContent)
+        {
             Entity note = new Entity("annotation");
-            note["subject"] = "Configuration " + inVersion;
-            note["filename"] = Path.GetFileName(inSolutionPath);
+            note["subject"] = inSubject;
+            note["filename"] = inFileName;
             note["isdocument"] = true;
-            note["documentbody"] = Convert.ToBase64String(File.ReadAllBytes(inSolutionPath));
+            note["documentbody"] = Convert.ToBase64String(inContent);
             note["objectid"] = new EntityReference("alvoria_belmetix_settings", settingsId);
             connection.CrmCommunicator.Create(note);
         }
