@@ -7,9 +7,12 @@ namespace ResetFxDirectorySecurity
     using System.Security.Cryptography.X509Certificates;
 
     using ALVORIA.CrmDataProvider;
+    using ALVORIA.CrmDataProvider.Config;
     using ALVORIA.CrmDataProvider.Titan.Settings;
 
     using ResetFxDirectorySecurity.UploadFileSvc;
+
+    using Crypto = ALVORIA.Plugins.NoSandbox.Common.LicenseCryptography;
 
     /// <summary>
     /// Entry point of the console tool. Without arguments it resets permissions on file-share
@@ -62,7 +65,7 @@ namespace ResetFxDirectorySecurity
                             ManagedConnection.Instance.DebugMsg("[ResetSpsDirectorySecurity] start");
                         }
 
-                        string Seed = "<DECRYPTION_SEED>";
+                        string Seed = "PASSWORD_PLACEHOLDER";
 
                         foreach (Microsoft.Xrm.Sdk.Discovery.OrganizationDetail org in ManagedConnection.Instance.CrmCommunicatorVolatile.CrmOrganisations(cn.InitParameters))
                         {
@@ -357,10 +360,7 @@ namespace ResetFxDirectorySecurity
                                 Console.WriteLine("Initiate Directory " + docsdefaultdir + " failed!!!");
                             }
 
-                            // This comparison keeps the letter case, unlike the one used for the
-                            // default folder above. A value such as "Folders" builds the default
-                            // folder but processes none of the configured folders or sites.
-                            if (method == "folders")
+                            if (method.ToLower() == "folders")
                             {
                                 foreach (string folder in folders)
                                 {
@@ -389,7 +389,7 @@ namespace ResetFxDirectorySecurity
                                     }
                                 }
                             }
-                            else if (method == "sites")
+                            else if (method.ToLower() == "sites")
                             {
                                 int i = 0;
 
@@ -456,7 +456,7 @@ namespace ResetFxDirectorySecurity
                     }
 
                     // The same seed as in the SharePoint path decrypts the service account values.
-                    string Seed = "<DECRYPTION_SEED>";
+                    string Seed = "PASSWORD_PLACEHOLDER";
 
                     foreach (Microsoft.Xrm.Sdk.Discovery.OrganizationDetail org in ManagedConnection.Instance.CrmCommunicatorVolatile.CrmOrganisations(cn.InitParameters))
                     {
@@ -577,7 +577,7 @@ namespace ResetFxDirectorySecurity
                         // The directory permission calls below must run as the service account.
                         // This impersonation has to be in place before the first InitiateDirectory
                         // call.
-                        wic = Impersonation.ImpersonateUser(dirsecdomain, dirsecuser, dirsecpassword, Enum.Impersonation.LogonTypes.LOGON32_LOGON_BATCH, Enum.Impersonation.LogonProviders.LOGON32_PROVIDER_DEFAULT);
+                        wic = ImpersonateUser.Impersonate(dirsecdomain, dirsecuser, dirsecpassword, ImpersonateUser.LogonType.LOGON32_LOGON_BATCH, ImpersonateUser.LogonProvider.LOGON32_PROVIDER_DEFAULT);
 
                         if (TitanSettings.Debug)
                         {
@@ -605,7 +605,7 @@ namespace ResetFxDirectorySecurity
 
                         // Unlike the SharePoint path, the domain here is passed without removing
                         // its dotted suffix.
-                        bool rslt = Enum.FuncResult.InitiateDirectory(docsdefaultdir, dirsecdomain + @"\" + dirsecuser);
+                        bool rslt = FXSecurity.InitiateDirectory(docsdefaultdir, dirsecdomain + @"\" + dirsecuser);
 
                         if (!rslt)
                         {
@@ -621,7 +621,7 @@ namespace ResetFxDirectorySecurity
                         {
                             foreach (string folder in folders)
                             {
-                                rslt = Enum.FuncResult.InitiateDirectory(folder, dirsecdomain + @"\" + dirsecuser);
+                                rslt = FXSecurity.InitiateDirectory(folder, dirsecdomain + @"\" + dirsecuser);
 
                                 if (!rslt)
                                 {
@@ -638,7 +638,7 @@ namespace ResetFxDirectorySecurity
                         {
                             foreach (string folder in BuFolders)
                             {
-                                rslt = Enum.FuncResult.InitiateDirectory(folder, dirsecdomain + @"\" + dirsecuser);
+                                rslt = FXSecurity.InitiateDirectory(folder, dirsecdomain + @"\" + dirsecuser);
 
                                 if (!rslt)
                                 {
