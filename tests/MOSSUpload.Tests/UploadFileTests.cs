@@ -1,65 +1,31 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Xml.Linq;
+using Tests;
 using Xunit;
 
 namespace MOSSUpload.Tests
 {
     /// <summary>
-    /// Serves a copy of the SharePoint stand-in (isapi and root) with host/aspnet-host.sh on free ports, lays the
-    /// service's files into its ISAPI folder as DraraRix installs them, and calls UploadFile.asmx over SOAP.
+    /// Calls UploadFile.asmx over SOAP on a copy of the SharePoint stand-in.
     /// </summary>
     public class UploadFileTests : IDisposable
     {
         const string Ns = "http://sharepoint.microsoft.com/samples/";
-        readonly string repository, dir, root, url;
+        readonly SharePointStandIn sharePoint = new SharePointStandIn();
+        readonly string root, url;
 
         public UploadFileTests()
         {
-            repository = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(repository, "host", "aspnet-host.sh")))
-            {
-                repository = Path.GetDirectoryName(repository.TrimEnd('/'));
-            }
-            dir = Path.Combine(Path.GetTempPath(), "mossupload-" + Guid.NewGuid().ToString("N"));
-            root = Path.Combine(dir, "root");
-            Directory.CreateDirectory(dir);
-            Run("cp", "-a \"" + repository + "/stubs/SharePoint/isapi\" \"" + repository + "/stubs/SharePoint/root\" \"" + repository + "/001_DraraRix/ressources/.\" \"" + dir + "\"", dir);
-            Run("mv", "UploadFile.asmx UploadFiledisco.aspx UploadFilewsdl.aspx isapi", dir);
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MOSSUpload.dll"), Path.Combine(dir, "isapi", "bin", "MOSSUpload.dll"));
-            int http = FreePort(), fastcgi = FreePort();
-            url = "http://127.0.0.1:" + http;
-            Run(Path.Combine(repository, "host", "aspnet-host.sh"), "start sharepoint " + http + " " + fastcgi + " /:root,/_vti_bin:isapi", dir);
+            root = sharePoint.Root;
+            url = sharePoint.Url;
         }
 
         public void Dispose()
         {
-            Run(Path.Combine(repository, "host", "aspnet-host.sh"), "stop sharepoint", dir);
-            Directory.Delete(dir, true);
-        }
-
-        static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        void Run(string command, string arguments, string workingDirectory)
-        {
-            ProcessStartInfo psi = new ProcessStartInfo(command, arguments);
-            psi.UseShellExecute = false;
-            psi.WorkingDirectory = workingDirectory;
-            psi.EnvironmentVariables["ASPNET_HOST_STATE"] = Path.Combine(workingDirectory, "state");
-            Process p = Process.Start(psi);
-            p.WaitForExit();
-            Assert.Equal(0, p.ExitCode);
+            sharePoint.Dispose();
         }
 
         /// <summary>Calls a web method with (name, value) pairs and returns its result text.</summary>
