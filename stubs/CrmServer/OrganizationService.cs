@@ -3,10 +3,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Security.Cryptography;
 using System.ServiceModel;
 using System.Text;
+using System.Xml.Linq;
 using Microsoft.Xrm.Sdk;
 using Microsoft.Xrm.Sdk.Metadata;
 using Microsoft.Xrm.Sdk.Query;
@@ -14,9 +16,10 @@ using Microsoft.Xrm.Sdk.Query;
 namespace CrmServer
 {
     /// <summary>
-    /// Execute answers RetrieveMultiple, ExecuteFetch, WhoAmI, RetrieveEntity and
-    /// RetrieveAllEntities by request name, with the SDK's typed response where the SDK has one;
-    /// further requests are added as the jobs need them. One request runs at a time.
+    /// Execute answers RetrieveMultiple, ExecuteFetch, WhoAmI, RetrieveEntity,
+    /// RetrieveAllEntities, ImportSolution and ExportSolution by request name, with the SDK's typed
+    /// response where the SDK has one; further requests are added as the jobs need them. One
+    /// request runs at a time.
     /// </summary>
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Single, IncludeExceptionDetailInFaults = true)]
     public class OrganizationService : IOrganizationService
@@ -108,9 +111,17 @@ namespace CrmServer
             Store.Save(entity.LogicalName);
         }
 
+        /// <summary>
+        /// Deleting a solution record uninstalls the solution: its file goes too.
+        /// </summary>
         public void Delete(string entityName, Guid id)
         {
-            Store.Records(entityName).Remove(Record(entityName, id));
+            Entity record = Record(entityName, id);
+            if (entityName == "solution")
+            {
+                File.Delete(SolutionFile((string)record["uniquename"]));
+            }
+            Store.Records(entityName).Remove(record);
             Store.Save(entityName);
         }
 
@@ -156,10 +167,72 @@ namespace CrmServer
                 case "RetrieveAllEntities":
                     response.Results["EntityMetadata"] = metadata.ToArray();
                     break;
+                case "ImportSolution":
+                    ImportSolution((byte[])request["CustomizationFile"], request.Parameters.Contains("ImportJobId") ? (Guid)request["ImportJobId"] : Guid.NewGuid());
+                    break;
+                case "ExportSolution":
+                    string file = SolutionFile((string)request["SolutionName"]);
+                    if (!File.Exists(file)) throw Fault("The solution " + request["SolutionName"] + " does not exist");
+                    response.Results["ExportSolutionFile"] = File.ReadAllBytes(file);
+                    break;
                 default:
                     throw Fault("The CRM stand-in does not answer " + request.RequestName);
             }
             return response;
+        }
+
+        /// <summary>
+        /// The file of an installed solution: &lt;data folder&gt;/&lt;organization&gt;/solutions/&lt;unique name&gt;.zip
+        /// </summary>
+        string SolutionFile(string uniqueName)
+        {
+            return Path.Combine(dataFolder, Organization, "solutions", uniqueName + ".zip");
+        }
+
+        /// <summary>
+        /// Installs a solution file (a zip with solution.xml and customizations.xml): keeps the file
+        /// and a solution record with its unique name and version, and leaves an importjob record
+        /// whose data tells the result; a file that is no solution fails the import.
+        /// </summary>
+        void ImportSolution(byte[] file, Guid importJobId)
+        {
+            XElement manifest = null;
+            string error = null;
+            try
+            {
+                using (ZipArchive zip = new ZipArchive(new MemoryStream(file), ZipArchiveMode.Read))
+                {
+                    manifest = XElement.Load(zip.GetEntry("solution.xml").Open()).Element("SolutionManifest");
+                    XElement.Load(zip.GetEntry("customizations.xml").Open());
+                }
+            }
+            catch (Exception ex)
+            {
+                error = "The file is not a solution: " + ex.Message;
+            }
+            string uniqueName = manifest != null ? (string)manifest.Element("UniqueName") : null;
+            Entity job = new Entity("importjob", importJobId);
+            job["solutionname"] = uniqueName;
+            job["data"] = new XElement("importexportxml", new XElement("solutionManifests", new XElement("solutionManifest", new XElement("UniqueName", uniqueName),
+                new XElement("result", new XAttribute("result", error == null ? "success" : "failure"), new XAttribute("errortext", error ?? ""))))).ToString();
+            Create(job);
+            if (error != null) throw Fault(error);
+
+            Directory.CreateDirectory(Path.GetDirectoryName(SolutionFile(uniqueName)));
+            File.WriteAllBytes(SolutionFile(uniqueName), file);
+            Entity solution = Store.Records("solution").FirstOrDefault(r => (string)r["uniquename"] == uniqueName);
+            if (solution == null)
+            {
+                solution = new Entity("solution");
+                solution["uniquename"] = uniqueName;
+                solution.Id = Create(solution);
+            }
+            solution = new Entity("solution", solution.Id);
+            solution["version"] = (string)manifest.Element("Version");
+            solution["ismanaged"] = (string)manifest.Element("Managed") == "1";
+            XElement name = manifest.Descendants("LocalizedName").FirstOrDefault();
+            solution["friendlyname"] = name != null ? (string)name.Attribute("description") : uniqueName;
+            Update(solution);
         }
 
         /// <summary>

@@ -140,7 +140,7 @@ namespace ALVORIA.CrmDataProvider.Crm5.Solutions
             {
                 XmlElement component = (XmlElement)components.AppendChild(solution.CreateElement("RootComponent"));
                 component.SetAttribute("type", "1");
-                component.SetAttribute("schemaName", name.InnerText);
+                component.SetAttribute("schemaName", name.InnerText.ToLowerInvariant());
             }
             files["solution.xml"] = Encoding.UTF8.GetBytes(solution.OuterXml);
             files["customizations.xml"] = Encoding.UTF8.GetBytes(Customization.Document.OuterXml);

@@ -6,7 +6,7 @@ namespace ALVORIA.CrmDataProvider.Crm5.Solutions
 {
     /// <summary>
     /// Installs the product's solutions, which this library carries as resources named by their
-    /// file (e.g. "essentials\DocumentsCorePackServerCore.zip").
+    /// file's name (e.g. "DocumentsCorePackServerCore.zip" for "essentials\DocumentsCorePackServerCore.zip").
     /// </summary>
     public class SolutionInstaller
     {
@@ -24,7 +24,8 @@ namespace ALVORIA.CrmDataProvider.Crm5.Solutions
         public bool LoadSolutionFromResource(SolutionImportOptions inOptions, bool inProtected, ManagedConnection inConnection)
         {
             MsCrmExportedSolution solution;
-            using (Stream resource = typeof(SolutionInstaller).Assembly.GetManifestResourceStream(inOptions.SolutionFile))
+            string name = inOptions.SolutionFile.Substring(inOptions.SolutionFile.LastIndexOfAny(new char[] { '\\', '/' }) + 1);
+            using (Stream resource = typeof(SolutionInstaller).Assembly.GetManifestResourceStream(name))
             {
                 if (resource == null)
                 {

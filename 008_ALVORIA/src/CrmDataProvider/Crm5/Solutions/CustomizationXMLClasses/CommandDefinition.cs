@@ -133,11 +133,11 @@ namespace ALVORIA.CrmDataProvider.Crm5.Solutions.CustomizationXMLClasses
             }
             if (inDisplayRoles == eDisplayRoles.WEB)
             {
-                AddRule(displayRules, definitions, "DisplayRule", DISPLAYRULE + eDisplayRoles.WEB, "<CrmClientTypeRule Type=\"Web\" />");
+                AddRule(displayRules, definitions, "DisplayRule", DISPLAYRULE + "WEB", "<CrmClientTypeRule Type=\"Web\" />");
             }
             else if (inDisplayRoles == eDisplayRoles.OUTLOOK)
             {
-                AddRule(displayRules, definitions, "DisplayRule", DISPLAYRULE + eDisplayRoles.OUTLOOK, "<CrmClientTypeRule Type=\"Outlook\" />");
+                AddRule(displayRules, definitions, "DisplayRule", DISPLAYRULE + "OUTLOOK", "<CrmClientTypeRule Type=\"Outlook\" />");
             }
         }
 
