@@ -1,4 +1,3 @@
-using ALVORIA.VersionControl;
 using System.Web;
 
 /// <summary>

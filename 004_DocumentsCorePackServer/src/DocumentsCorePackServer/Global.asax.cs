@@ -67,6 +67,7 @@ namespace DocumentsCorePackServer
         void Application_Start(object sender, EventArgs e)
         {
             // Code that runs on application startup
+            ALVORIA.CrmDataProvider.BrimeZa.Debugger.DebuggingIsActive = Controller.Debug;
                 FederatedAuthentication.ServiceConfigurationCreated += OnServiceConfigurationCreated;
         }
 

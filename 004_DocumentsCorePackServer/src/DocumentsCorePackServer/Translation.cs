@@ -1,5 +1,4 @@
 using System.Web.UI;
-using CrmDataProvider.Translation.__DSLanguageTableAdapters;
 using CrmDataProvider.Translation;
 using ALVORIA.CrmDataProvider;
 using CrmTranslator;

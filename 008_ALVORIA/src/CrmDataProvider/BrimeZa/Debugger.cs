@@ -7,7 +7,7 @@ using System.Collections.Generic;
 
 namespace ALVORIA.CrmDataProvider.BrimeZa
 {
-	public static class Debugger
+	public static partial class Debugger
 	{
 		/// <summary>
 		/// This is a flags enum, so targets combine. The default, eEvent | eFile, has the value 3.

@@ -12,7 +12,7 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
     using Microsoft.Xrm.Sdk;
 
     [Serializable]
-    public class TaggedDebugger: IStaticDebugger, IDebugger, ___codefort.__n534fb88963f832f3282eb4c5
+    public class TaggedDebugger: IStaticDebugger, IDebugger, ___codefort.__n534fb88963f832f3282eb4c5, MemberDebugger
     {
         #region (identic properties & fields of the same isnatnce for all TaggedDebugger instances)
 
