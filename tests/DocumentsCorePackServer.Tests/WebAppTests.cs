@@ -1,109 +1,19 @@
-using System;
-using System.Diagnostics;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Web;
 using System.Web.SessionState;
 using ALVORIA.CrmDataProvider;
-using ALVORIA.CrmDataProvider.Helper;
+using ALVORIA.CrmDataProvider.Licensing;
 using ALVORIA.CrmDataProvider.Titan.Settings;
-using DocumentsCorePackServer;
-using Microsoft.Xrm.Sdk;
 using Tests;
 using Xunit;
 
 namespace DocumentsCorePackServer.Tests
 {
     /// <summary>
-    /// A copy of the web app's folder served by host/aspnet-host.sh on free ports, its CrmServerUrl set to a
-    /// CRM stand-in that holds the product's settings (IsSolrotra on, Language de).
+    /// The web app served against a CRM stand-in whose settings have IsSolrotra on and Language de.
     /// </summary>
-    public sealed class WebApp : IDisposable
-    {
-        public readonly CrmStandIn Crm = new CrmStandIn();
-        public readonly string Url;
-        readonly string repository, dir;
-
-        public WebApp()
-        {
-            ManagedConnection connection = new ManagedConnection();
-            connection.InitParameters = new InitParameters { CrmServerUrl = Crm.Url, OrganisationName = Crm.Organization };
-            Entity record = new Entity("alvoria_belmetix_settings");
-            record["alvoria_name"] = "DocumentsCorePack";
-            record["alvoria_producttype"] = "server";
-            connection.CrmCommunicator.Create(record);
-            SettingsEntity settings = SettingsEntity.RetrieveSettingsEntity(eProduct.DocumentsCorePackServer, eProductType.Server, connection, false, false);
-            settings.SetValue("IsSolrotra", "true");
-            settings.SetValue("Language", "de");
-
-            repository = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(repository, "host", "aspnet-host.sh")))
-            {
-                repository = Path.GetDirectoryName(repository.TrimEnd('/'));
-            }
-            dir = Path.Combine(Path.GetTempPath(), "webapp-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            Run("cp", "-a \"" + repository + "/004_DocumentsCorePackServer/src/DocumentsCorePackServer\" app");
-            string config = Path.Combine(dir, "app", "web.config");
-            File.WriteAllText(config, File.ReadAllText(config).Replace("http://127.0.0.1:5555", Crm.Url));
-            int http = FreePort(), fastcgi = FreePort();
-            Url = "http://127.0.0.1:" + http;
-            Run(Path.Combine(repository, "host", "aspnet-host.sh"), "start web " + http + " " + fastcgi + " /:app");
-        }
-
-        public void Dispose()
-        {
-            Run(Path.Combine(repository, "host", "aspnet-host.sh"), "stop web");
-            Directory.Delete(dir, true);
-            Crm.Dispose();
-        }
-
-        static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        void Run(string command, string arguments)
-        {
-            ProcessStartInfo psi = new ProcessStartInfo(command, arguments);
-            psi.UseShellExecute = false;
-            psi.WorkingDirectory = dir;
-            psi.EnvironmentVariables["ASPNET_HOST_STATE"] = Path.Combine(dir, "state");
-            Process p = Process.Start(psi);
-            p.WaitForExit();
-            Assert.Equal(0, p.ExitCode);
-        }
-
-        /// <summary>
-        /// GETs the page (following redirects), or POSTs the JSON body, in the session of the cookies.
-        /// </summary>
-        public string Request(string path, CookieContainer cookies, string json = null)
-        {
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Url + path);
-            request.CookieContainer = cookies;
-            if (json != null)
-            {
-                request.Method = "POST";
-                request.ContentType = "application/json; charset=utf-8";
-                using (StreamWriter body = new StreamWriter(request.GetRequestStream()))
-                {
-                    body.Write(json);
-                }
-            }
-            using (WebResponse response = request.GetResponse())
-            using (StreamReader reader = new StreamReader(response.GetResponseStream()))
-            {
-                return reader.ReadToEnd();
-            }
-        }
-    }
-
     public class WebAppTests : IClassFixture<WebApp>
     {
         const string Record = "orgname=dcp&crmServerUrl=http://127.0.0.1:1/dcp&typename=account&id=%7B0A1B%7D";
@@ -112,6 +22,8 @@ namespace DocumentsCorePackServer.Tests
         public WebAppTests(WebApp app)
         {
             this.app = app;
+            app.Settings.SetValue("IsSolrotra", "true");
+            app.Settings.SetValue("Language", "de");
         }
 
         [Fact]
@@ -162,6 +74,29 @@ namespace DocumentsCorePackServer.Tests
             HttpContext.Current.Session["propertyClientIDResult"] = "ClientNameFromBootStrapper";
             PerDeviceBootStrap.ParseDeviceName("PC-17");
             Assert.Equal("PC-17", Controller.Instance.ClientNameFromBootStrapper);
+        }
+
+        [Fact]
+        public void TheStoredKeyIsCheckedAndRefusedAsEveryPageTestsIt()
+        {
+            app.Settings.DeleteValue("licensekeyV2011");
+            ManagedConnection connection = app.Connection;
+            LicenseResult none = connection.CheckLicense(eProduct.DocumentsCorePack, Assembly.GetExecutingAssembly());
+            Assert.Equal("No license installed", none.LicenseMessage);
+            app.Settings.SetValue("licensekeyV2011", "AAAA-BBBB-CCCC");
+            Assert.Same(none, connection.CheckLicense(eProduct.DocumentsCorePack, Assembly.GetExecutingAssembly()));
+
+            connection.ResetLicense();
+            LicenseResult key = connection.CheckLicense(eProduct.DocumentsCorePack, Assembly.GetExecutingAssembly());
+            Assert.Equal("License could not be decrypted", key.LicenseMessage);
+            Assert.Equal("AAAA-BBBB-CCCC", key.LicenseRequestInfo.LicenseKey);
+            Assert.Equal("dcp", key.LicenseRequestInfo.RequiredLicensedBU);
+            foreach (LicenseResult result in new[] { none, key })
+            {
+                // DocumentSummary and SharepointLink refuse on Invalid or Denied, IFrameSubItemCount alerts on LicenseError.
+                Assert.Equal(LicenseResult.eUserAccessStatus.Denied, result.UserAccessState);
+                Assert.Equal(LicenseResult.eLicenseStates.LicenseError, result.LicenseState);
+            }
         }
 
         [Fact]

@@ -1,10 +1,9 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Xml.Linq;
+using Tests;
 using Xunit;
 
 namespace MOSSUpload.Tests
@@ -16,50 +15,25 @@ namespace MOSSUpload.Tests
     public class UploadFileTests : IDisposable
     {
         const string Ns = "http://sharepoint.microsoft.com/samples/";
-        readonly string repository, dir, root, url;
+        readonly string repository = AspNetHost.Repository, dir, root, url;
 
         public UploadFileTests()
         {
-            repository = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(repository, "host", "aspnet-host.sh")))
-            {
-                repository = Path.GetDirectoryName(repository.TrimEnd('/'));
-            }
             dir = Path.Combine(Path.GetTempPath(), "mossupload-" + Guid.NewGuid().ToString("N"));
             root = Path.Combine(dir, "root");
             Directory.CreateDirectory(dir);
-            Run("cp", "-a \"" + repository + "/stubs/SharePoint/isapi\" \"" + repository + "/stubs/SharePoint/root\" \"" + repository + "/001_DraraRix/ressources/.\" \"" + dir + "\"", dir);
-            Run("mv", "UploadFile.asmx UploadFiledisco.aspx UploadFilewsdl.aspx isapi", dir);
+            AspNetHost.Run("cp", "-a \"" + repository + "/stubs/SharePoint/isapi\" \"" + repository + "/stubs/SharePoint/root\" \"" + repository + "/001_DraraRix/ressources/.\" \"" + dir + "\"", dir);
+            AspNetHost.Run("mv", "UploadFile.asmx UploadFiledisco.aspx UploadFilewsdl.aspx isapi", dir);
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MOSSUpload.dll"), Path.Combine(dir, "isapi", "bin", "MOSSUpload.dll"));
-            int http = FreePort(), fastcgi = FreePort();
+            int http = AspNetHost.FreePort(), fastcgi = AspNetHost.FreePort();
             url = "http://127.0.0.1:" + http;
-            Run(Path.Combine(repository, "host", "aspnet-host.sh"), "start sharepoint " + http + " " + fastcgi + " /:root,/_vti_bin:isapi", dir);
+            AspNetHost.Run(Path.Combine(repository, "host", "aspnet-host.sh"), "start sharepoint " + http + " " + fastcgi + " /:root,/_vti_bin:isapi", dir);
         }
 
         public void Dispose()
         {
-            Run(Path.Combine(repository, "host", "aspnet-host.sh"), "stop sharepoint", dir);
+            AspNetHost.Run(Path.Combine(repository, "host", "aspnet-host.sh"), "stop sharepoint", dir);
             Directory.Delete(dir, true);
-        }
-
-        static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        void Run(string command, string arguments, string workingDirectory)
-        {
-            ProcessStartInfo psi = new ProcessStartInfo(command, arguments);
-            psi.UseShellExecute = false;
-            psi.WorkingDirectory = workingDirectory;
-            psi.EnvironmentVariables["ASPNET_HOST_STATE"] = Path.Combine(workingDirectory, "state");
-            Process p = Process.Start(psi);
-            p.WaitForExit();
-            Assert.Equal(0, p.ExitCode);
         }
 
         /// <summary>Calls a web method with (name, value) pairs and returns its result text.</summary>
