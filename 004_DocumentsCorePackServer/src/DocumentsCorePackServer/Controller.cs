@@ -13,7 +13,7 @@ namespace DocumentsCorePackServer
     /// web.config names (appSetting CrmServerUrl); the settings the config tool keeps in CRM; the
     /// translation; the device name the bootstrapper found; the document summary's "show empty".
     /// </summary>
-    public class Controller
+    public partial class Controller
     {
         private readonly Translation translation = new Translation(string.Empty, string.Empty);
 
