@@ -734,7 +734,7 @@ namespace DocumentsCorePackServer.DocumentSummary
                             subNode.Styles.BorderDetails.WidthLeft = System.Web.UI.WebControls.Unit.Pixel(1);
                             subNode.Text = Controller.Instance.Translation.f_translateString("dsNoSubNodes", "This record has no related entities");
                             subNode.ToolTip = subNode.Text;
-                            string imgUrl = System.Web.HttpUtility.HtmlEncode(strServerUrl) + @"/WebResources/alvoria_dcp_icon_ballon16x16";
+                            string imgUrl = @"/WebResources/alvoria_dcp_icon_ballon16x16";
                             subNode.ImageUrl = imgUrl;
                             subNode.SelectedImageUrl = imgUrl;
                             subNode.ShowExpand = false;
