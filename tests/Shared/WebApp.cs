@@ -37,6 +37,14 @@ namespace Tests
             AspNetHost.Run(Path.Combine(AspNetHost.Repository, "host", "aspnet-host.sh"), "start web " + http + " " + fastcgi + " /:app", dir);
         }
 
+        /// <summary>
+        /// The copy of the web app's folder that is served.
+        /// </summary>
+        public string Folder
+        {
+            get { return Path.Combine(dir, "app"); }
+        }
+
         public void Dispose()
         {
             AspNetHost.Run(Path.Combine(AspNetHost.Repository, "host", "aspnet-host.sh"), "stop web", dir);
