@@ -145,8 +145,8 @@ namespace DocumentsCorePackServer.DocumentSummary
                         return;
                     }
 
-                    // LineItemCountXML is static and shared by all requests, so the config entry
-                    // is parsed only once per process unless it is still null.
+                    // LineItemCountXML is kept for the request, so the config entry of the
+                    // session's organization is parsed once per request.
                     if (!IsPostBack && AbstractEntityAssociater.LineItemCountXML == null)
                     {
                         XmlDocument xmlOriginalDocument = new XmlDocument();
@@ -166,76 +166,12 @@ namespace DocumentsCorePackServer.DocumentSummary
                         AbstractEntityAssociater.LineItemCountXML.LoadXml(xmlOriginalDocument.InnerXml);
                     }
 
-                    EntityAssociator pEA = new EntityAssociator("NavigationItems", s_ObjId);
-
-                    AbstractEntityAssociater pActualNavEntity = new ConcreteEntityDecorator(pEA);
-
-                    if (ALVORIA.CrmDataProvider.BrimeZa.Debugger.ShouldBreakInThisProject() && pcDebug != null) pcDebug.Information("[concrete activities] ********************");
-                    string sRelation = null;
-                    // Activity navigation entries and the signature link are skipped here;
-                    // activities are counted separately by the ActivityEntityDecorator below.
-                    foreach (XmlNode pNavItem in AbstractEntityAssociater.NavigationItemsXml.DocumentElement.ChildNodes)
-                    {
-                        if (pNavItem.Name == "navActivities" || pNavItem.Name == "navActivityHistory" || pNavItem.Name == "alvoria_emailsignaturelink")
-                        {
-                            continue;
-                        }
-
-                        string sNodeName = pNavItem.Name;
-                        sRelation = null;
-
-                        // A child named "inner" marks an entry without its own entity; otherwise
-                        // the child's name is the entity counted and looked up for a relation.
-                        if (pNavItem.FirstChild != null && pNavItem.FirstChild.Name != "inner")
-                        {
-                            sNodeName = pNavItem.FirstChild.Name;
-
-                            // check for relation
-                            XmlNode pRelation = DSA.Core.Utilities.BinarySearchEntityInXMLByAttributeForUniqueCode(
-                                "Name",
-                                pNavItem.FirstChild.Name,
-                                "Entity",
-                                AbstractEntityAssociater.LineItemCountXML.DocumentElement.SelectNodes(string.Format("DocumentSummary[@Name={0}]", ToXPathLiteral(s_TypeName))),
-                                true);
-                            if (pRelation != null)
-                            {
-                                // The relation is taken from the second child node of the matched
-                                // entity, so the matched node must have at least two children.
-                                sRelation = pRelation.ChildNodes[1].InnerText;
-                            }
-                        }
-
-                        pActualNavEntity.AddEntity(sNodeName, sRelation, s_ObjId, s_TypeCode, pNavItem);
-                    }
-
-                    if (ALVORIA.CrmDataProvider.BrimeZa.Debugger.ShouldBreakInThisProject() && pcDebug != null) pcDebug.Information("[activity-activities] ********************");
-                    pActualNavEntity = new ActivityEntityDecorator(pEA);
-                    pActualNavEntity.AddEntity("inner", string.Empty, s_ObjId, s_TypeCode, null);
-
-                    pEA.BuildHTMLCounts();
-                    string sKeyCounts = string.Empty;
-                    foreach (CRMEntityHTMLAssociator pAssoc in pEA.EntityAssociaterList.Values)
-                    {
-                        foreach (KeyValuePair<string, int> kvp in pAssoc)
-                        {
-                            // Zero counts are left off so labels only change when related records
-                            // exist.
-                            if (kvp.Value > 0)
-                            {
-                                // Each script appends " (n)" to the text of the second child of
-                                // the parent element with the key's id, e.g. "Contacts" becomes
-                                // "Contacts (3)"; missing elements are skipped.
-                                sKeyCounts += string.Format(" var hello = parent.document.getElementById('{0}');  if (hello != null)  hello.childNodes[1].firstChild.data = hello.childNodes[1].firstChild.data + ' (" + kvp.Value.ToString() + ")'; ", HttpUtility.JavaScriptStringEncode(kvp.Key));
-                            }
-                        }
-                    }
-
                     Page.ClientScript.RegisterClientScriptBlock(this.GetType(), "MyScript",
-                        sKeyCounts, true);
+                        CountScript(s_TypeName, s_TypeCode, s_ObjId, pcDebug), true);
 
                     // The frame is hidden in a startup script so it runs after the count script
                     // block above.
-                    sKeyCounts = " parent.document.getElementById('alvoria_LineItemIFrame').style.visibility=\"hidden\"; ";
+                    string sKeyCounts = " parent.document.getElementById('alvoria_LineItemIFrame').style.visibility=\"hidden\"; ";
                     Page.ClientScript.RegisterStartupScript(this.GetType(), "MyScript1", sKeyCounts, true);
                 }
                 else
@@ -275,6 +211,79 @@ namespace DocumentsCorePackServer.DocumentSummary
             {
                 if (ALVORIA.CrmDataProvider.BrimeZa.Debugger.ShouldBreakInThisProject() && pcDebug != null) pcDebug.StopMemberDebugging();
             }
+        }
+
+        /// <summary>
+        /// Counts the records behind each navigation item (setting NavigationItems) of the record
+        /// with the LineItemCount decorators, and gives the script that appends each count to the
+        /// parent page's item. LineItemCountXML is loaded for the request before.
+        /// </summary>
+        public static string CountScript(string s_TypeName, string s_TypeCode, string s_ObjId, ALVORIA.CrmDataProvider.BrimeZa.MemberDebugger pcDebug)
+        {
+            EntityAssociator pEA = new EntityAssociator("NavigationItems", s_ObjId);
+
+            AbstractEntityAssociater pActualNavEntity = new ConcreteEntityDecorator(pEA);
+
+            if (ALVORIA.CrmDataProvider.BrimeZa.Debugger.ShouldBreakInThisProject() && pcDebug != null) pcDebug.Information("[concrete activities] ********************");
+            string sRelation = null;
+            // Activity navigation entries and the signature link are skipped here;
+            // activities are counted separately by the ActivityEntityDecorator below.
+            foreach (XmlNode pNavItem in AbstractEntityAssociater.NavigationItemsXml.DocumentElement.ChildNodes)
+            {
+                if (pNavItem.Name == "navActivities" || pNavItem.Name == "navActivityHistory" || pNavItem.Name == "alvoria_emailsignaturelink")
+                {
+                    continue;
+                }
+
+                string sNodeName = pNavItem.Name;
+                sRelation = null;
+
+                // A child named "inner" marks an entry without its own entity; otherwise
+                // the child's name is the entity counted and looked up for a relation.
+                if (pNavItem.FirstChild != null && pNavItem.FirstChild.Name != "inner")
+                {
+                    sNodeName = pNavItem.FirstChild.Name;
+
+                    // check for relation
+                    XmlNode pRelation = DSA.Core.Utilities.BinarySearchEntityInXMLByAttributeForUniqueCode(
+                        "Name",
+                        pNavItem.FirstChild.Name,
+                        "Entity",
+                        AbstractEntityAssociater.LineItemCountXML.DocumentElement.SelectNodes(string.Format("DocumentSummary[@Name={0}]", ToXPathLiteral(s_TypeName))),
+                        true);
+                    if (pRelation != null)
+                    {
+                        // The relation is taken from the second child node of the matched
+                        // entity, so the matched node must have at least two children.
+                        sRelation = pRelation.ChildNodes[1].InnerText;
+                    }
+                }
+
+                pActualNavEntity.AddEntity(sNodeName, sRelation, s_ObjId, s_TypeCode, pNavItem);
+            }
+
+            if (ALVORIA.CrmDataProvider.BrimeZa.Debugger.ShouldBreakInThisProject() && pcDebug != null) pcDebug.Information("[activity-activities] ********************");
+            pActualNavEntity = new ActivityEntityDecorator(pEA);
+            pActualNavEntity.AddEntity("inner", string.Empty, s_ObjId, s_TypeCode, null);
+
+            pEA.BuildHTMLCounts();
+            string sKeyCounts = string.Empty;
+            foreach (CRMEntityHTMLAssociator pAssoc in pEA.EntityAssociaterList.Values)
+            {
+                foreach (KeyValuePair<string, int> kvp in pAssoc)
+                {
+                    // Zero counts are left off so labels only change when related records
+                    // exist.
+                    if (kvp.Value > 0)
+                    {
+                        // Each script appends " (n)" to the text of the second child of
+                        // the parent element with the key's id, e.g. "Contacts" becomes
+                        // "Contacts (3)"; missing elements are skipped.
+                        sKeyCounts += string.Format(" var hello = parent.document.getElementById('{0}');  if (hello != null)  hello.childNodes[1].firstChild.data = hello.childNodes[1].firstChild.data + ' (" + kvp.Value.ToString() + ")'; ", HttpUtility.JavaScriptStringEncode(kvp.Key));
+                    }
+                }
+            }
+            return sKeyCounts;
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Web;
 using System.Xml;
 
 namespace DocumentsCorePackServer.LineItemCount
@@ -10,15 +11,14 @@ namespace DocumentsCorePackServer.LineItemCount
     public abstract class AbstractEntityAssociater 
     {
         // holds the original configuration for the numbers
-        private static XmlDocument _lineItemCountXML;//register the xml file here once!
         /// <summary>
-        /// Static, so the configuration is shared by every associator in the process rather than
-        /// held per instance.
+        /// Kept for the current request, so every associator of the request shares it and each
+        /// request reads the configuration of its own organization.
         /// </summary>
         public static XmlDocument LineItemCountXML
         {
-            get { return AbstractEntityAssociater._lineItemCountXML; }
-            set { AbstractEntityAssociater._lineItemCountXML = value; }
+            get { return HttpContext.Current.Items["LineItemCountXML"] as XmlDocument; }
+            set { HttpContext.Current.Items["LineItemCountXML"] = value; }
         }
 
         //register the line item classes list here once 
@@ -29,12 +29,11 @@ namespace DocumentsCorePackServer.LineItemCount
             set { _entityAssociaterList = value; }
         }
 
-        // holds the informations for the navigation items
-        private static XmlDocument _navigationItemsXml; //register the naviation items xml file here once! 
+        // holds the informations for the navigation items, for the current request as LineItemCountXML
         public static XmlDocument NavigationItemsXml
         {
-            get { return AbstractEntityAssociater._navigationItemsXml; }
-            set { AbstractEntityAssociater._navigationItemsXml = value; }
+            get { return HttpContext.Current.Items["NavigationItemsXml"] as XmlDocument; }
+            set { HttpContext.Current.Items["NavigationItemsXml"] = value; }
         }
 
         /// <summary>

@@ -155,9 +155,10 @@ namespace DocumentsCorePackServer.LineItemCount
                         StringReader stringReader = new StringReader(resultString);
                         dsResult.ReadXml(stringReader);
 
+                        // the relation's fetch is the entity's CountFetch: its aggregate count
                         try
                         {
-                            counter = System.Convert.ToInt32(dsResult.Tables["result"].Rows.Count.ToString());
+                            counter = System.Convert.ToInt32(dsResult.Tables["count"].Rows[0]["count_Text"].ToString());
                         }
                         catch { }
                     }
