@@ -110,9 +110,11 @@ namespace DocumentsCorePackServer.Tests
             Assert.Contains("<h3>DocLocPrevCrm6: LicenseError</h3><p>No license installed</p><p>User access: Denied</p>", output.ToString());
         }
 
-        static StringWriter InSession(string path)
+        internal static StringWriter InSession(string path)
         {
             StringWriter output = new StringWriter();
+            // the application's virtual path, as the ASP.NET host sets it: Mono's web.config reading needs it
+            System.AppDomain.CurrentDomain.SetData(".appVPath", "/");
             HttpContext.Current = new HttpContext(new HttpRequest(path, "http://127.0.0.1" + path, ""), new HttpResponse(output));
             SessionStateUtility.AddHttpSessionStateToContext(HttpContext.Current, new HttpSessionStateContainer("test", new SessionStateItemCollection(),
                 new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
