@@ -4,6 +4,7 @@ using System.Linq;
 using ALVORIA.CrmDataProvider;
 using ALVORIA.CrmDataProvider.Titan.Settings;
 using System.IO;
+using DirectoryInfo = System.IO.DirectoryInfo;
 using ALVORIA.CrmDataProvider.Helper;
 using System.Runtime.Serialization.Formatters.Binary;
 using ALVORIA.CrmDataProvider.BrimeZa;
