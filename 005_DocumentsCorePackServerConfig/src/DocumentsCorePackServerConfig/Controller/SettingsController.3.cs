@@ -659,6 +659,8 @@ namespace DocumentsCorePackServerConfig.Controller
 
             // This default is filled in only when no server URL is stored yet.
             InsertDefaultValueStatic(se, "DCPServerUrl", "http://localhost");
+            // The plug-in calls the server at DCPServerUrl:WebApplicationPort; the default server's port.
+            InsertDefaultValueStatic(se, "WebApplicationPort", "80");
 
 
         }

@@ -163,7 +163,7 @@ namespace ALVORIA.Plugins.NoSandbox
                         directUrl += "/FileExplorer/FileExplorer.aspx";
 
                     else if (useSPS)
-                        directUrl += "/Sharepoint/SharepointLink.aspx";
+                        directUrl += "/SharePoint/SharepointLink.aspx";
 
                     // The id is sent in braces and upper case, e.g. {0A1B...}; noredirect asks the
                     // page to create the folder rather than redirect.
@@ -219,7 +219,7 @@ namespace ALVORIA.Plugins.NoSandbox
                             directUrl += "/FileExplorer/FileExplorer.aspx";
 
                         else if (useSPS)
-                            directUrl += "/Sharepoint/SharepointLink.aspx";
+                            directUrl += "/SharePoint/SharepointLink.aspx";
 
                         // The subfolder name is appended as is, without URL encoding.
                         directUrl += "?orgname=" + orgname + "&id=" + id.ToString("B").ToUpper() + "&typeName=" + entity.LogicalName + "&noredirect=true" + "&subfolder=" + s;
@@ -234,6 +234,7 @@ namespace ALVORIA.Plugins.NoSandbox
 
                         sr = new StreamReader(resp.GetResponseStream());
                         hostResponse = sr.ReadToEnd();
+                        resp.Close();
                     }
 
                 }
@@ -283,7 +284,7 @@ namespace ALVORIA.Plugins.NoSandbox
 
             try
             {
-                dbg.Information("GetSetting: " + settingName + "/" + defaultReturnValue);
+                if (dbg != null) dbg.Information("GetSetting: " + settingName + "/" + defaultReturnValue);
 
                 // Needed because the organization service is created only after the target is
                 // checked.
@@ -336,15 +337,15 @@ namespace ALVORIA.Plugins.NoSandbox
 
                 Microsoft.Xrm.Sdk.Messages.RetrieveMultipleResponse multipleResponse = (Microsoft.Xrm.Sdk.Messages.RetrieveMultipleResponse)this.service.Execute(multipleRequest);
 
-                dbg.Information("businessunits returned: " + multipleResponse.EntityCollection.Entities.Count.ToString());
+                if (dbg != null) dbg.Information("businessunits returned: " + multipleResponse.EntityCollection.Entities.Count.ToString());
 
                 if (multipleResponse.EntityCollection.Entities.Count == 0)
                 {
-                    dbg.Information("no settings returned. return default value");
+                    if (dbg != null) dbg.Information("no settings returned. return default value");
                     return defaultReturnValue;
                 }
 
-                dbg.Information("setting found: " + multipleResponse.EntityCollection.Entities[0]["alvoria_keyvalue"].ToString());
+                if (dbg != null) dbg.Information("setting found: " + multipleResponse.EntityCollection.Entities[0]["alvoria_keyvalue"].ToString());
                 // A matching row without a key value throws here and falls into the catch, which
                 // returns the default.
                 return multipleResponse.EntityCollection.Entities[0]["alvoria_keyvalue"].ToString();

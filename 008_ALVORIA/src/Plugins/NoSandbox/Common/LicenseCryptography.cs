@@ -8,8 +8,8 @@ namespace ALVORIA.Plugins.NoSandbox.Common
 
     public sealed class LicenseCryptography
     {
-        /// Can be anything
-        static string copyrightText = "LICENSE-PASSWORD-PLACEHOLDER";
+        /// The key the config tool encrypts the plug-in's password with
+        static string copyrightText = "ALVORIA.Plugins.NoSandbox.Common";
 
         internal static string EncryptData(string val)
         {
