@@ -10,11 +10,8 @@ using System.Web.Configuration;
 using System.IO;
 using Microsoft.Xrm.Sdk.Metadata;
 using ALVORIA.CrmDataProvider;
-using ALVORIA.CrmDataProvider.Comm;
-using ALVORIA.CrmDataProvider.InteractiveDataTypesXml;
 using ALVORIA.CrmDataProvider.MemberDebugging;
 using ALVORIA.CrmDataProvider.Titan.Settings;
-using ALVORIA.CrmDataProvider.crmHelper;
 using ALVORIA.CrmDataProvider.Licensing;
 using ALVORIA.CrmDataProvider.BrimeZa;
 
