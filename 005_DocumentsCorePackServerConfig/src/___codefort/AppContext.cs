@@ -10,6 +10,7 @@ using Microsoft.Xrm.Sdk.Discovery;
 using System.ServiceModel;
 using DocumentsCorePackServerConfig.Controller;
 using System.Windows.Forms;
+using MemberDebugLogger = ALVORIA.CrmDataProvider.BrimeZa.MemberDebugger;
 
 namespace ___codefort
 {

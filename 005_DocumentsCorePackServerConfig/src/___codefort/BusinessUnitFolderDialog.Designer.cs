@@ -1,5 +1,4 @@
 using ALVORIA.CrmDataProvider;
-using CrmDataProvider = ALVORIA.CrmDataProvider;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

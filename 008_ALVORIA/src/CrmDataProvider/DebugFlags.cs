@@ -65,18 +65,11 @@ namespace ALVORIA.CrmDataProvider
         /// <summary>
         /// A scope on the user's log, at its own level.
         /// </summary>
-        public static MemberDebugLogger GetLogger()
+        public static MemberDebugger GetLogger()
         {
             TaggedDebugger logger = new TaggedDebugger(Debugger.UserDebugger, 0);
             logger.MethodName = "DebugFlags";
             return logger;
         }
-    }
-
-    /// <summary>
-    /// The scope type of a member being debugged (TaggedDebugger implements it).
-    /// </summary>
-    public interface MemberDebugLogger : IDebugger
-    {
     }
 }

@@ -20,6 +20,7 @@ using DocumentsCorePackServerConfig.SiteDataSvc;
 using DocumentsCorePackServerConfig.LineItemCount.XMLConfigurationTool;
 using ___codefort;
 using AppContext = ___codefort.AppContext;
+using MemberDebugLogger = ALVORIA.CrmDataProvider.BrimeZa.MemberDebugger;
 
 #endregion
 

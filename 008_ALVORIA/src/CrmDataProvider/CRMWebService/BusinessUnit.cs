@@ -2,7 +2,7 @@ using System;
 using Microsoft.Xrm.Sdk;
 using Microsoft.Xrm.Sdk.Client;
 
-namespace ALVORIA.CrmDataProvider.CRMWebService
+namespace CrmDataProvider.CRMWebService
 {
     /// <summary>
     /// A CRM business unit, early bound.

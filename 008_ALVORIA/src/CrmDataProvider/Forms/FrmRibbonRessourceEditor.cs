@@ -8,7 +8,8 @@ namespace ALVORIA.CrmDataProvider.Forms
     /// The labels of the product's ribbon buttons: for each button id pattern (e.g.
     /// "belmetix.dcp.form.printinword.*") what the button is and the label it shows, edited in a
     /// grid. The labels are kept as XML (&lt;labels&gt;&lt;button id title label/&gt;...); a copy
-    /// is kept in memory, and the state when last marked unchanged tells whether they changed.
+    /// is kept in memory and handed to the Document the save writes, and the state when last marked
+    /// unchanged tells whether they changed.
     /// </summary>
     public class FrmRibbonRessourceEditor : Form
     {
@@ -38,6 +39,8 @@ namespace ALVORIA.CrmDataProvider.Forms
                 {
                     ((XmlElement)row.Tag).SetAttribute("label", row.Cells[1].Value as string ?? string.Empty);
                 }
+                SaveXmlToMemory();
+                LoadXmlIntoController();
                 DialogResult = DialogResult.OK;
             };
             Controls.Add(grid);
@@ -139,7 +142,8 @@ namespace ALVORIA.CrmDataProvider.Forms
         }
 
         /// <summary>
-        /// Takes the labels kept in memory back into the editor.
+        /// Takes the labels kept in memory back into the editor, and hands them to the ribbon
+        /// label document that the save writes into the buttons.
         /// </summary>
         public void LoadXmlIntoController()
         {
@@ -147,6 +151,7 @@ namespace ALVORIA.CrmDataProvider.Forms
             {
                 labels.LoadXml(memoryXml);
                 FillGrid();
+                Document.SetLabels(Labels);
             }
         }
 

@@ -11,10 +11,10 @@ using Microsoft.Xrm.Sdk.Metadata;
 namespace ALVORIA.CrmDataProvider.MetaData
 {
     /// <summary>
-    /// The entity metadata of the organization, read once from CRM: every entity, the ones that
-    /// can be customized, and each by its logical name.
+    /// The entity metadata of the organization, read once from CRM: every entity (what it
+    /// enumerates), the ones that can be customized, and each by its logical name.
     /// </summary>
-    public class MetaDataCollection
+    public class MetaDataCollection : IEnumerable<EntityMetadata>
     {
         private readonly ManagedConnection connection;
         private readonly List<EntityMetadata> entities;
@@ -64,6 +64,16 @@ namespace ALVORIA.CrmDataProvider.MetaData
             {
                 settings.SetValue("CrmMetaDataCache", info.GetCrmServerVersion());
             }
+        }
+
+        public IEnumerator<EntityMetadata> GetEnumerator()
+        {
+            return entities.GetEnumerator();
+        }
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
+        {
+            return entities.GetEnumerator();
         }
 
         /// <summary>
