@@ -5,7 +5,7 @@ namespace ALVORIA.CrmDataProvider
 {
     /// <summary>
     /// Client of the product's UploadFile web service in SharePoint (_vti_bin/UploadFile.asmx):
-    /// the members DirectoryInfo calls.
+    /// the members DirectoryInfo and the config tool call.
     /// </summary>
     [WebServiceBinding(Name = "UploadFileSoap", Namespace = SharePointUploadFile.Namespace)]
     public class SharePointUploadFile : SoapHttpClientProtocol
@@ -22,6 +22,21 @@ namespace ALVORIA.CrmDataProvider
         public string GenerateSite(string inSPServer, string siteURL, string siteTitle, string siteDescription, int lcid, bool useUniquePerm, bool convertIfThere, string spTemplate, string docLibName)
         {
             return (string)Invoke("GenerateSite", new object[] { inSPServer, siteURL, siteTitle, siteDescription, lcid, useUniquePerm, convertIfThere, spTemplate, docLibName })[0];
+        }
+
+        [SoapDocumentMethod(Namespace + "WebServiceVersion", RequestNamespace = Namespace, ResponseNamespace = Namespace)]
+        public string WebServiceVersion()
+        {
+            return (string)Invoke("WebServiceVersion", new object[0])[0];
+        }
+
+        /// <summary>
+        /// Gives the account alone full control of the folder at the URL; "True" on success.
+        /// </summary>
+        [SoapDocumentMethod(Namespace + "Initiate", RequestNamespace = Namespace, ResponseNamespace = Namespace)]
+        public string Initiate(string inCompleteURL, string inNTAccountOrCrmGUID)
+        {
+            return (string)Invoke("Initiate", new object[] { inCompleteURL, inNTAccountOrCrmGUID })[0];
         }
     }
 
