@@ -4,6 +4,7 @@
 #   host/aspnet-host.sh stop <name>
 # The nginx config, the logs and the process ids go to $ASPNET_HOST_STATE/<name> (default .host/<name> in the
 # repository). start returns once both ports take connections. Runs set MONO_IOMAP=all.
+# As in SharePoint, <web>/_vti_bin/... is served by the /_vti_bin application (the request's URL stays in RawUrl).
 set -euo pipefail
 state=${ASPNET_HOST_STATE:-$(cd "$(dirname "$0")/.." && pwd)/.host}/$2
 case $1 in
@@ -22,6 +23,7 @@ events {}
 http { access_log off; client_body_temp_path $state; fastcgi_temp_path $state;
   proxy_temp_path $state; uwsgi_temp_path $state; scgi_temp_path $state;
   server { listen 127.0.0.1:$3; root $root; client_max_body_size 0;
+    rewrite ^/.+(/_vti_bin/.*)\$ \$1 break;
     location / { fastcgi_pass 127.0.0.1:$4; include /etc/nginx/fastcgi_params;
       fastcgi_param PATH_INFO ""; fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name; } } }
 CONF

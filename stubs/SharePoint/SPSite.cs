@@ -138,6 +138,22 @@ namespace Microsoft.SharePoint
 
         public bool AllowUnsafeUpdates { get; set; }
 
+        /// <summary>The web's ".spweb" Title, else its folder's name.</summary>
+        public string Title
+        {
+            get
+            {
+                string title;
+                return SPStore.ReadProperties(System.IO.Path.Combine(Path, ".spweb")).TryGetValue("Title", out title) ? title : System.IO.Path.GetFileName(Path);
+            }
+        }
+
+        /// <summary>"/" for the root, else "/" and the web's path below it.</summary>
+        public string ServerRelativeUrl
+        {
+            get { return "/" + Path.Substring(SPStore.Root.Length).Replace('\\', '/').Trim('/'); }
+        }
+
         public uint Language
         {
             get
@@ -271,10 +287,11 @@ namespace Microsoft.SharePoint.WebControls
 {
     public class SPControl
     {
-        /// <summary>The web of the request's URL, with "/_vti_bin/..." cut off.</summary>
+        /// <summary>The web of the request's URL as the client sent it (the host routes "&lt;web&gt;/_vti_bin/..." to
+        /// "/_vti_bin/..."), with "/_vti_bin/..." cut off.</summary>
         public static SPWeb GetContextWeb(HttpContext context)
         {
-            string url = context.Request.Url.GetLeftPart(UriPartial.Path);
+            string url = context.Request.Url.GetLeftPart(UriPartial.Authority) + context.Request.RawUrl.Split('?')[0];
             int idx = url.IndexOf("/_vti_bin/", StringComparison.OrdinalIgnoreCase);
             return new SPSite(idx < 0 ? url : url.Substring(0, idx)).OpenWeb();
         }

@@ -9,7 +9,8 @@ namespace ___codefort
     using DocumentsCorePackServerConfig.WebsSvc;
 
     /// <summary>
-    /// Lists the webs of the SharePoint server (Webs.asmx); OK gives the address of the one chosen.
+    /// Lists the webs of the SharePoint server, its root among them (Webs.asmx); OK gives the address of the one
+    /// chosen.
     /// </summary>
     public class SiteSelectionDialog : Form
     {
@@ -51,7 +52,6 @@ namespace ___codefort
                 webs.Credentials = SettingsController.Instance.SharePointCredentials;
                 if (https)
                     webs.ClientCertificates.Add(X509Certificate.CreateFromCertFile(certPath));
-                sites.Items.Add(root);
                 foreach (XmlNode web in webs.GetAllSubWebCollection().ChildNodes)
                     sites.Items.Add(web.Attributes["Url"].Value);
             }

@@ -295,14 +295,18 @@ namespace DocumentsCorePackServerConfig.Forms
 				webRequest.Credentials = SettingsController.Instance.SharePointCredentials;
 				// The service counts as available only if the response was not redirected, meaning
 				// the final URI equals the requested URL exactly. A login or error redirect yields
-				// false.
-				if (webRequest.GetResponse().ResponseUri.AbsoluteUri == this._uploadService.Url)
+				// false. The response is closed, as an open one holds one of the two connections
+				// to the server and the third check would wait for it until it times out.
+				using (WebResponse response = webRequest.GetResponse())
 				{
-					result = true;
-				}
-				else
-				{
-					result = false;
+					if (response.ResponseUri.AbsoluteUri == this._uploadService.Url)
+					{
+						result = true;
+					}
+					else
+					{
+						result = false;
+					}
 				}
 			}
 			catch (Exception ex)

@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" Class="Microsoft.SharePoint.SoapServer.Sites, Microsoft.SharePoint" %>
