@@ -1,5 +1,7 @@
 using System;
+using System.Threading;
 using Microsoft.Xrm.Sdk;
+using Microsoft.Xrm.Sdk.Query;
 using Microsoft.Xrm.Sdk.WebServiceClient;
 
 namespace ALVORIA.CrmDataProvider
@@ -24,6 +26,53 @@ namespace ALVORIA.CrmDataProvider
             OrganizationRequest request = new OrganizationRequest("ExecuteFetch");
             request["FetchXml"] = fetchXml;
             return (string)Execute(request).Results["FetchXmlResult"];
+        }
+
+        // Mono's web requests go on in the caller's synchronization context: a WinForms program that
+        // waits for a request on its UI thread would wait for itself. The requests run without it.
+
+        protected override Guid CreateCore(Entity entity)
+        {
+            return WithoutSynchronizationContext(() => base.CreateCore(entity));
+        }
+
+        protected override Entity RetrieveCore(string entityName, Guid id, ColumnSet columnSet)
+        {
+            return WithoutSynchronizationContext(() => base.RetrieveCore(entityName, id, columnSet));
+        }
+
+        protected override EntityCollection RetrieveMultipleCore(QueryBase query)
+        {
+            return WithoutSynchronizationContext(() => base.RetrieveMultipleCore(query));
+        }
+
+        protected override void UpdateCore(Entity entity)
+        {
+            WithoutSynchronizationContext(() => { base.UpdateCore(entity); return true; });
+        }
+
+        protected override void DeleteCore(string entityName, Guid id)
+        {
+            WithoutSynchronizationContext(() => { base.DeleteCore(entityName, id); return true; });
+        }
+
+        protected override OrganizationResponse ExecuteCore(OrganizationRequest request)
+        {
+            return WithoutSynchronizationContext(() => base.ExecuteCore(request));
+        }
+
+        private static T WithoutSynchronizationContext<T>(Func<T> inRequest)
+        {
+            SynchronizationContext context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
+            try
+            {
+                return inRequest();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+            }
         }
     }
 }

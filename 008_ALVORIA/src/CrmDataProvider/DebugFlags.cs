@@ -71,5 +71,27 @@ namespace ALVORIA.CrmDataProvider
             logger.MethodName = "DebugFlags";
             return logger;
         }
+
+        /// <summary>
+        /// The licence manager's names: are its members traced (debugging on).
+        /// </summary>
+        public static bool GetTraceMethods() { return Debugger.DebuggingIsActive; }
+
+        public static void SetTraceMethods(bool inTrace)
+        {
+            Debugger.DebuggingIsActive = inTrace;
+        }
+
+        public static bool GetExceptionHandling() { return Debugger.ThrowOnException; }
+
+        /// <summary>
+        /// The user's debug context, which starts member scopes.
+        /// </summary>
+        public static UserDebug GetMainDebugger() { return Debugger.UserDebugger; }
+
+        /// <summary>
+        /// A scope on the user's log: its LastException is the user's last logged exception.
+        /// </summary>
+        public static object GetCurrentScope() { return GetLogger(); }
     }
 }
