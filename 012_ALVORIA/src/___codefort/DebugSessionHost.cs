@@ -1,4 +1,5 @@
     using ALVORIA.CrmDataProvider;
+    using ALVORIA.CrmDataProvider.BrimeZa;
     
     namespace ___codefort
     {

@@ -1,3 +1,5 @@
+using ALVORIA.ConfigurationManagement;
+
 namespace ALVORIA.LicenseManager.Forms
 {
     partial class FrmLicenseFilePreview
@@ -178,6 +180,7 @@ namespace ALVORIA.LicenseManager.Forms
         private System.Windows.Forms.Panel panel2;
         private System.Windows.Forms.Button btnInstLicense;
         private System.Windows.Forms.Button btnEditDevices;
+        private InfoListItem infoListItem1;
 
 
 

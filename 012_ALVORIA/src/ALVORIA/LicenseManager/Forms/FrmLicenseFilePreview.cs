@@ -5,9 +5,9 @@ using ALVORIA.CrmDataProvider.Licensing;
 using System.IO;
 using System.Reflection;
 using ALVORIA.CrmDataProvider;
-using ALVORIA.CrmDataProvider.Security;
 using ALVORIA.CrmDataProvider.Titan.Settings;
 using ALVORIA.CrmDataProvider.UserControls;
+using ___codefort;
 
 namespace ALVORIA.LicenseManager.Forms
 {
@@ -178,19 +178,20 @@ namespace ALVORIA.LicenseManager.Forms
         }
 
         /// <summary>
-        /// The form is hidden rather than closed, so the caller can still read InstallLicense and
-        /// SelectedLicense.
+        /// Closing a dialog ends ShowDialog without disposing the form, so the caller can still read
+        /// InstallLicense and SelectedLicense. (Mono leaves the owner disabled after a dialog that is
+        /// only hidden.)
         /// </summary>
         private void btnInstLicense_Click(object sender, EventArgs e)
         {
             InstallLicense = true;
-            this.Hide();
+            this.Close();
         }
 
         private void btnCancel_Click(object sender, EventArgs e)
         {
             InstallLicense = false;
-            this.Hide();
+            this.Close();
         }
 
         private void CheckPerUserFieldIsDefined(LicenseResult res, SettingsEntity se)

@@ -11,9 +11,10 @@ using ALVORIA.CrmDataProvider.Titan.Settings;
 using Telerik.WinControls;
 using Telerik.WinControls.UI;
 using Telerik.WinControls.Layouts;
-using Telerik.WinControls.VisualStyle;
 using ALVORIA.CrmDataProvider.Licensing;
 using ALVORIA.CrmDataProvider.Helper;
+using ALVORIA.CrmDataProvider.BrimeZa;
+using ___codefort;
 
 namespace ALVORIA.LicenseManager.Forms
 {
