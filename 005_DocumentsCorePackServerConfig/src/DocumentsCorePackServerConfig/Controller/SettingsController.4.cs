@@ -146,7 +146,8 @@ namespace DocumentsCorePackServerConfig.Controller
             {
                 MessageDialogs.Show(new MessageDialogs.MessageDialogRequest("Import was successfull", SOLUTIONNAME, MessageBoxButtons.OK, MessageBoxIcon.Information));
             }
-            else if (p.ExitCode == -1)
+            // The importer ends with -1 on failure, which Mono hands on as 255.
+            else if (p.ExitCode == -1 || p.ExitCode == 255)
             {
                 if (DebugFlags.DebugEnabled())
                     Debugging.Instance.DebugMsg("SettingsController.ImportTemplates read error report");
