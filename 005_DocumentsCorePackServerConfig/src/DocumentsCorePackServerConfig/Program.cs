@@ -25,6 +25,9 @@ namespace DocumentsCorePackServerConfig
             {
                 AppContext.InstanceName = args[instance + 1];
             }
+            // The form calls CRM on its own thread; Mono's WCF client, waited for there, hangs
+            // when the form's synchronization context is to run its completion.
+            WindowsFormsSynchronizationContext.AutoInstall = false;
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             Application.Run(new MainForm());
