@@ -67,6 +67,11 @@ namespace DocumentsCorePackServerConfig.Forms
                     }
 
                     dataGridViewEntities.Rows[row].Tag = xea;
+
+                    // The entities a template filter can be set for (TemplateFilterForm), ticked
+                    // where one is set.
+                    row = lbSharepointEntityBasedConfigurationExt.Rows.Add(xea.DisplayName.UserLocalizedLabel.Label, AppContext.Instance.PropertyServer.GetKeys("AdditionalOpenTemplateFilter" + xea.LogicalName).Count > 0, xea.SchemaName);
+                    lbSharepointEntityBasedConfigurationExt.Rows[row].Tag = xea;
                 }
             }
 

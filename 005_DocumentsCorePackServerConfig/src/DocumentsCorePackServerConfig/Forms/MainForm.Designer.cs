@@ -120,7 +120,7 @@ namespace DocumentsCorePackServerConfig.Forms
         private AdvancedTextBox spsSitesTextBox { get { return tbCommonDoclibName; } }
         private AdvancedTextBox tbNew { get { return tbxPrintInWordButtonName; } }
         private AdvancedTextBox tbOpen { get { return tbxOpenDocumentsButtonName; } }
-        private DataGridView tbSharepointEntityBasedConfigurationExt { get { return lbSharepointEntityBasedConfigurationExt; } }
+        private Panel tbSharepointEntityBasedConfigurationExt { get { return folderSelectionPanel; } }
         private DocumentSummaryTreeView entityTree { get { return tvDocumentSummary; } }
         private bool bIgnoreChanged { get { return passedInit; } }
 
@@ -233,7 +233,7 @@ namespace DocumentsCorePackServerConfig.Forms
             lbSharepointEntityBasedConfigurationExt.Columns.Add(new DataGridViewCheckBoxColumn { Name = "clmSelect", HeaderText = "Filter" });
             lbSharepointEntityBasedConfigurationExt.Columns.Add(new DataGridViewTextBoxColumn { Name = "clmSchemaName", HeaderText = "Schema name", ReadOnly = true });
             lbMetaDataCache = Place(new LinkLabel { AutoSize = true }, page, "lbMetaDataCache", "Update CRM MetadataCache", 12, 462, 10);
-            lbMetaDataCache.Click += SaveMetadataCacheAndRefresh;
+            lbMetaDataCache.LinkClicked += SaveMetadataCacheAndRefresh;
             Place(new LinkLabel { AutoSize = true }, page, "", "Blog: configuration", 400, 462, 10).LinkClicked += OpenBelmeTixBlogPost;
             Place(new LinkLabel { AutoSize = true }, page, "", "Blog: templates", 560, 462, 10).LinkClicked += OpenBelmeTixBlogArticle;
 
