@@ -2,6 +2,7 @@
 // organization a request is addressed to (the first segment of the endpoint's path).
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -163,6 +164,9 @@ namespace CrmServer
                     EntityMetadata entity = Find((string)request["LogicalName"]);
                     if (entity == null) throw Fault("Could not find entity " + request["LogicalName"]);
                     response.Results["EntityMetadata"] = entity;
+                    break;
+                case "RetrieveVersion":
+                    response.Results["Version"] = ConfigurationManager.AppSettings["Version"];
                     break;
                 case "RetrieveAllEntities":
                     response.Results["EntityMetadata"] = metadata.ToArray();

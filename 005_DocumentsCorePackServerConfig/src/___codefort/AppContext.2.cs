@@ -42,14 +42,18 @@ namespace ___codefort
 		}
 
 		/// <summary>
-		/// The entity metadata of the organization, read on first use.
+		/// The entity metadata of the organization, read on first use; that of a server before
+		/// update rollup 12 (CRM 2011 build 5.0.9690.3233) knows the version its cache in CRM is for.
 		/// </summary>
 		public MetaDataCollection CrmMetadata
 		{
 			get
 			{
 				if (metadata == null)
-					metadata = new MetaDataCollection(managedConnection);
+				{
+					Version version = new Version((string)managedConnection.CrmCommunicator.Execute(new OrganizationRequest("RetrieveVersion")).Results["Version"]);
+					metadata = version < new Version(5, 0, 9690, 3233) ? new MetaDataCollectionPreRU12(managedConnection) : new MetaDataCollection(managedConnection);
+				}
 				return metadata;
 			}
 		}
