@@ -48,7 +48,8 @@ namespace DocumentsCorePackServerConfig.Tests
         }
     }
 
-    public class LoadTests : IClassFixture<LoadedSettings>
+    [Collection("Config tool")]
+    public class LoadTests
     {
         readonly LoadedSettings loaded;
 
