@@ -30,7 +30,7 @@ namespace Tests
 
             Directory.CreateDirectory(dir);
             AspNetHost.Run("cp", "-a \"" + AspNetHost.Repository + "/004_DocumentsCorePackServer/src/DocumentsCorePackServer\" app", dir);
-            string config = Path.Combine(dir, "app", "web.config");
+            string config = Path.Combine(dir, "app", "Web.config");
             File.WriteAllText(config, File.ReadAllText(config).Replace("http://127.0.0.1:5555", Crm.Url));
             int http = AspNetHost.FreePort(), fastcgi = AspNetHost.FreePort();
             Url = "http://127.0.0.1:" + http;
