@@ -1,4 +1,5 @@
 using System;
+using ALVORIA.CrmDataProvider.Crm5.Solutions;
 
 namespace ALVORIA.CrmDataProvider
 {
@@ -8,12 +9,19 @@ namespace ALVORIA.CrmDataProvider
     public static class CrmMailMergeOverwriter
     {
         /// <summary>
-        /// Hiding the CRM's Mail Merge buttons is a ribbon customization of the configuration
-        /// solution that is not written yet; until it is, the save says so.
+        /// Installs the solution that hides the CRM's Mail Merge buttons in the application ribbon
+        /// (essentials\DocumentsCorePackServerMailMerge.zip).
         /// </summary>
         public static void Overwrite(ManagedConnection inConnection)
         {
-            throw new NotSupportedException("Disabling the CRM Mail Merge needs the ribbon customization of the configuration solution, which is not available yet.");
+            SolutionImportOptions mailMergeSolution = new SolutionImportOptions();
+            mailMergeSolution.SetActivatePlugins(false);
+            mailMergeSolution.SetSolutionVersion(new Version("2013.9"));
+            mailMergeSolution.SetSolutionFile("essentials\\DocumentsCorePackServerMailMerge.zip");
+            if (!SolutionInstaller.Instance.LoadSolutionFromResource(mailMergeSolution, false, inConnection))
+            {
+                throw new Exception("Unable to import solution: mail merge");
+            }
         }
     }
 }
