@@ -1365,7 +1365,7 @@ namespace DocumentsCorePackServerConfig.Controller
                                 // over SharePoint entities.
                                 exportedSolution.Customization.SDKMessageStepsNoSandBox.Clear();
 
-                                List<String> pluginEntities = null;
+                                List<String> pluginEntities = new List<String>();
                                 if (UseFxForDocuments)
                                 {
                                     pluginEntities = FileExplorerDocumentsEntities;
@@ -1390,7 +1390,7 @@ namespace DocumentsCorePackServerConfig.Controller
                         // site, is created for every existing record of each selected entity.
                         if (CreateAllFolders)
                         {
-                            List<String> entities = null;
+                            List<String> entities = new List<String>();
                             var managedConnection = AppContext.Instance.ManagedConnection;
                             var dcDi = new ALVORIA.CrmDataProvider.DirectoryInfo(ref managedConnection);
 

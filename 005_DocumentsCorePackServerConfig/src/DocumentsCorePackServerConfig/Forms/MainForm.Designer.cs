@@ -358,6 +358,7 @@ namespace DocumentsCorePackServerConfig.Forms
             Caption(page, "Security user", 30, 110);
             directorySecurityButton = Action(page, "", 180, 108, 240, OnDirectorySecurityButtonClicked);
             directorySecurityButton.Name = "btnDirSecUser";
+            Setting(new AdvancedCheckBox(), page, "cbCreateAllFolders", "CreateAllFolders", "Create the folders of all existing records on save", 12, 150, 400);
 
             // Document Summary
             page = Page("Document Summary");
