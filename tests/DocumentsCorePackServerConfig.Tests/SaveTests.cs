@@ -3,10 +3,8 @@ using System.IO;
 using System.IO.Compression;
 using System.Xml;
 using ALVORIA.CrmDataProvider;
-using ALVORIA.CrmDataProvider.Helper;
 using ALVORIA.CrmDataProvider.Titan.Settings;
 using ALVORIA.Plugins.NoSandbox.Common;
-using DocumentsCorePackServerConfig.Classes;
 using DocumentsCorePackServerConfig.Controller;
 using Microsoft.Xrm.Sdk;
 using Tests;
@@ -19,11 +17,11 @@ using AppContext = ___codefort.AppContext;
 namespace DocumentsCorePackServerConfig.Tests
 {
     /// <summary>
-    /// Save, as the form's save button starts it, after a Load from a CRM stand-in with two accounts.
+    /// Save, as the form's save button starts it, after the Load of LoadedSettings and with two accounts.
     /// </summary>
     public class SaveTests : IDisposable
     {
-        readonly CrmStandIn crm = new CrmStandIn();
+        LoadedSettings loaded;
         readonly string documents = Path.Combine(Path.GetTempPath(), "documents-" + Guid.NewGuid().ToString("N"));
         readonly Guid contoso;
         readonly SettingsController settings;
@@ -32,33 +30,24 @@ namespace DocumentsCorePackServerConfig.Tests
         public SaveTests()
         {
             AppContext.Reset();
-            AppContext context = AppContext.Instance;
-            ManagedConnection.Instance.InitParameters = new InitParameters { CrmServerUrl = crm.Url, OrganisationName = crm.Organization };
-            Entity record = new Entity("alvoria_belmetix_settings");
-            record["alvoria_name"] = "DocumentsCorePack";
-            record["alvoria_producttype"] = "server";
-            ManagedConnection.Instance.CrmCommunicator.Create(record);
-            Entity template = new Entity("alvoria_belmetix_dcptemplates");
-            template["alvoria_name"] = "Welcome";
-            ManagedConnection.Instance.CrmCommunicator.Create(template);
+            Run(delegate { loaded = new LoadedSettings(); });
             Entity account = new Entity("account");
             account["name"] = "Contoso";
             contoso = ManagedConnection.Instance.CrmCommunicator.Create(account);
             account["name"] = "Fabrikam";
             ManagedConnection.Instance.CrmCommunicator.Create(account);
             settings = SettingsController.Instance;
-            Run(settings.Load);
             settings.SettingsSaved += delegate { outcome = "saved"; };
             settings.SettingsNotSaved += delegate (object sender, ___codefort.ErrorEventArgs e) { outcome = "not saved: " + e.Message; };
             settings.SaveRequirementsNotFulfilled += delegate (object sender, ListErrorEventArgs e) { outcome = e.Message; };
-            settings.UseFxForDocuments = true;
             settings.FileExplorerDocumentsEntities.Add("account");
+            settings.FileExplorerDocumentsDefaultFolder = documents;
         }
 
         public void Dispose()
         {
             AppContext.Reset();
-            crm.Dispose();
+            loaded.Dispose();
             if (Directory.Exists(documents)) Directory.Delete(documents, true);
         }
 
@@ -81,7 +70,6 @@ namespace DocumentsCorePackServerConfig.Tests
         [Fact]
         public void SaveStoresTheSettingsAndImportsTheConfigurationSolution()
         {
-            settings.FileExplorerDocumentsDefaultFolder = documents;
             settings.PrintInWordButtonEntities.AddRange(new[] { "account", "contact" });
             settings.UsePlugin = true;
             settings.PluginUser = "crmservice";
@@ -95,41 +83,39 @@ namespace DocumentsCorePackServerConfig.Tests
             Assert.Equal(documents, Setting("FxDocumentsDefaultFolder"));
             Assert.Equal("Secret#1", LicenseCryptography.Decrypt(Setting("PluginPassword"), "ALVORIA.Plugins.NoSandbox.Common"));
             XmlDocument customizations = new XmlDocument();
-            using (ZipArchive solution = ZipFile.OpenRead(Path.Combine(crm.DataFolder, "dcp", "solutions", "DocumentsCorePackServerConfig.zip")))
+            using (ZipArchive solution = ZipFile.OpenRead(Path.Combine(loaded.Crm.DataFolder, "dcp", "solutions", "DocumentsCorePackServerConfig.zip")))
                 customizations.Load(solution.GetEntry("customizations.xml").Open());
             Assert.NotNull(customizations.SelectSingleNode("//Entity[Name='contact']//Button[@Id='belmetix.dcp.grid.printinword.contact']"));
             Assert.NotNull(customizations.SelectSingleNode("//Entity[Name='account']//NavBarItem[@Id='alvoria_navFileExplorer2011']"));
             Assert.NotNull(customizations.SelectSingleNode("//SdkMessageProcessingStep[PluginTypeName='ALVORIA.Plugins.NoSandbox.DirectoryCreatePlugin' and PrimaryObjectTypeCode='account']"));
-            Assert.True(File.Exists(Path.Combine(crm.DataFolder, "dcp", "solutions", "DocumentsCorePackServerMailMerge.zip")));
+            Assert.True(File.Exists(Path.Combine(loaded.Crm.DataFolder, "dcp", "solutions", "DocumentsCorePackServerMailMerge.zip")));
             Assert.Contains("<add key=\"debug\" value=\"" + settings.Debug.ToString().ToLower() + "\" />", File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Web.config")));
         }
 
         [Fact]
         public void CreateAllFoldersMakesAFolderWithItsSubfoldersPerRecord()
         {
-            settings.FileExplorerDocumentsDefaultFolder = documents;
-            settings.SubFolderSettings.Add(new EntitySubfolderSetting("account", new System.Collections.Generic.List<string> { "Contracts" }));
             settings.CreateAllFolders = true;
             Run(settings.Save);
 
             Assert.Equal("saved", outcome);
-            Assert.True(Directory.Exists(Path.Combine(documents, "Contoso" + contoso.ToString("B").ToUpper(), "Contracts")));
+            Assert.True(Directory.Exists(Path.Combine(documents, "Contoso" + contoso.ToString("B").ToUpper(), "Invoices")));
             Assert.Equal(2, Directory.GetDirectories(documents).Length);
         }
 
         [Fact]
         public void ASaveWithoutTheDefaultFolderReportsTheRequirementAndStoresNothing()
         {
+            settings.FileExplorerDocumentsDefaultFolder = "";
             Run(settings.Save);
 
             Assert.Contains(" - FileExplorer Documents Default Folder", outcome);
-            Assert.Null(Setting("UseFXforDocuments"));
+            Assert.Equal("/srv/documents/", Setting("FxDocumentsDefaultFolder"));
         }
 
         [Fact]
         public void DirectorySecurityOnTheFileShareStopsWhereTheWindowsLogonFails()
         {
-            settings.FileExplorerDocumentsDefaultFolder = documents;
             settings.UseDirectorySecurity = true;
             settings.DirectorySecurityUser = "crmservice";
             settings.DirectorySecurityPassword = "Secret#2";
