@@ -48,6 +48,7 @@ namespace DocumentsCorePackServerConfig.Tests
         }
     }
 
+    [Collection("ConfigTool")]
     public class LoadTests : IClassFixture<LoadedSettings>
     {
         readonly LoadedSettings loaded;

@@ -27,6 +27,9 @@ namespace DocumentsCorePackServerConfig
             }
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
+            // The windows call CRM on their own thread; under Mono the CRM client's calls there stall
+            // until they time out while the WinForms synchronization context is installed.
+            WindowsFormsSynchronizationContext.AutoInstall = false;
             Application.Run(new MainForm());
         }
     }

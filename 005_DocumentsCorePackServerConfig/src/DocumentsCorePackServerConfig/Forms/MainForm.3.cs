@@ -24,6 +24,7 @@ namespace DocumentsCorePackServerConfig.Forms
 		{
 			ManagedConnection.Instance.DebugMsg("saveallmethod start");
 			this.SavePrintInWordEntities();
+			this.SaveLineItemCountTree();
 			ManagedConnection.Instance.DebugMsg("after process piw entities");
 			// In server mode the print-in-Word entities are processed first, then every
 			// document-related setting is cleared and the plugin is unregistered before the change

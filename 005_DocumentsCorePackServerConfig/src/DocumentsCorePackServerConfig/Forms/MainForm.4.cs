@@ -339,6 +339,31 @@ namespace DocumentsCorePackServerConfig.Forms
         }
 
         /// <summary>
+        /// Takes the tree into the LineItemCountXML setting: a DocumentSummary for each entity
+        /// with a checked relationship, built as the Document Summary's are.
+        /// </summary>
+        private void SaveLineItemCountTree()
+        {
+            XmlDocument lineItemCount = new XmlDocument();
+            lineItemCount.AppendChild(lineItemCount.CreateElement("LineItemCount"));
+            foreach (TreeNode entityNode in entitiesTreeView.Nodes)
+            {
+                foreach (TreeNode relationshipNode in entityNode.Nodes)
+                {
+                    if (relationshipNode.Checked)
+                    {
+                        lineItemCount.DocumentElement.AppendChild(lineItemCount.ImportNode(BuildDocumentSummary(entityNode.Tag as EntityMetadata, entityNode.Nodes).DocumentElement, true));
+                        break;
+                    }
+                }
+            }
+            if (lineItemCount.DocumentElement.HasChildNodes || SettingsController.Instance.LineItemCountSettings.DocumentElement != null)
+            {
+                SettingsController.Instance.LineItemCountSettings = lineItemCount;
+            }
+        }
+
+        /// <summary>
         ///     Show user control to enter user name and password
         /// </summary>
         private bool ShowPluginCredentialsDialog()
@@ -775,6 +800,7 @@ namespace DocumentsCorePackServerConfig.Forms
             if (!AppContext.IsUninstallSettings)
             {
                 SavePrintInWordEntities();
+                SaveLineItemCountTree();
             }
 
             if (SettingsController.Instance.HasChanged)

@@ -12,11 +12,12 @@ namespace DocumentsCorePackServerConfig
     public class LineItemCountRunner : IConfigStore
     {
         private readonly LineItemCounter model;
+        private readonly ConfigToolForm form;
 
         public LineItemCountRunner(IXmlConfigSource model)
         {
             this.model = (LineItemCounter)model;
-            ConfigToolForm form = new ConfigToolForm(this, model);
+            form = new ConfigToolForm(this, model);
             form.RefreshNavItemList();
             form.ShowDialog();
         }
@@ -28,7 +29,18 @@ namespace DocumentsCorePackServerConfig
 
         private XmlElement Fetch(string navItem, int index)
         {
-            return (XmlElement)Item(navItem).SelectNodes("inner")[index];
+            return (XmlElement)model.Fetches(navItem).SelectNodes("inner")[index];
+        }
+
+        /// <summary>
+        /// Lists the items again and selects the item, which lists its fetches.
+        /// </summary>
+        private void ShowItems(string navItem)
+        {
+            model.RaiseItemsChanged();
+            form.FetchXmlListBox.Items.Clear();
+            form.SettingsEntityFetchXmlTextBox.Text = string.Empty;
+            form.NavItemListBox.SelectedItem = navItem;
         }
 
         /// <summary>
@@ -40,13 +52,13 @@ namespace DocumentsCorePackServerConfig
             {
                 model.ConfigDocument.DocumentElement.AppendChild(model.ConfigDocument.CreateElement(navItem));
             }
-            model.RaiseItemsChanged();
+            ShowItems(navItem);
         }
 
         public void DeleteNaviItem(string navItem)
         {
             model.ConfigDocument.DocumentElement.RemoveChild(Item(navItem));
-            model.RaiseItemsChanged();
+            ShowItems(null);
         }
 
         public void RenameNaviItem(string oldNavItem, string newNavItem)
@@ -54,47 +66,58 @@ namespace DocumentsCorePackServerConfig
             model.ConfigDocument.DocumentElement.SelectSingleNode(newNavItem);
             XmlElement old = Item(oldNavItem);
             XmlElement renamed = model.ConfigDocument.CreateElement(newNavItem);
-            foreach (XmlAttribute attribute in old.Attributes)
-            {
-                renamed.SetAttribute(attribute.Name, attribute.Value);
-            }
             while (old.HasChildNodes)
             {
                 renamed.AppendChild(old.FirstChild);
             }
             model.ConfigDocument.DocumentElement.ReplaceChild(renamed, old);
-            model.RaiseItemsChanged();
+            ShowItems(newNavItem);
         }
 
         /// <summary>
-        /// The LineItemCountXML entry of that name, as XML.
+        /// The settings entity's default fetch: its CountFetch in LineItemCountXML.
         /// </summary>
         public string SelectSettingsEntity(string settingsEntity)
         {
-            XmlElement root = SettingsController.Instance.LineItemCountSettings.DocumentElement;
-            foreach (XmlNode entry in root == null ? (XmlNodeList)new XmlDocument().ChildNodes : root.ChildNodes)
-            {
-                if (entry.Attributes != null && entry.Attributes["Name"] != null && entry.Attributes["Name"].Value == settingsEntity)
-                {
-                    return entry.OuterXml;
-                }
-            }
-            return string.Empty;
+            return model.GetCountFetch(settingsEntity);
         }
 
+        /// <summary>
+        /// Takes the settings entity from the item; its fetches stay with the item.
+        /// </summary>
         public void ClearItem(string navItem)
         {
-            Item(navItem).RemoveAttribute("settingsentity");
+            if (model.HasItem(navItem))
+            {
+                XmlNode settingsEntity = Item(navItem).FirstChild;
+                while (settingsEntity.HasChildNodes)
+                {
+                    Item(navItem).AppendChild(settingsEntity.FirstChild);
+                }
+                Item(navItem).RemoveChild(settingsEntity);
+            }
         }
 
+        /// <summary>
+        /// Gives the item the settings entity, which takes the item's fetches.
+        /// </summary>
         public void AddToSettingsEntity(string navItem, string settingsEntity)
         {
-            Item(navItem).SetAttribute("settingsentity", settingsEntity);
+            XmlElement entity = model.ConfigDocument.CreateElement(settingsEntity);
+            while (Item(navItem).HasChildNodes)
+            {
+                entity.AppendChild(Item(navItem).FirstChild);
+            }
+            Item(navItem).AppendChild(entity);
         }
 
+        /// <summary>
+        /// Replaces the item's settings entity by another, which keeps the fetches.
+        /// </summary>
         public void RenameItem(string navItem, string settingsEntity)
         {
-            Item(navItem).SetAttribute("settingsentity", settingsEntity);
+            ClearItem(navItem);
+            AddToSettingsEntity(navItem, settingsEntity);
         }
 
         public string GetValueAt(string navItem, int index)
@@ -120,18 +143,20 @@ namespace DocumentsCorePackServerConfig
         /// </summary>
         public void SetItemOrder(string navItem, int index)
         {
-            Item(navItem).RemoveChild(Fetch(navItem, index));
+            model.Fetches(navItem).RemoveChild(Fetch(navItem, index));
+            ShowItems(navItem);
         }
 
         /// <summary>
-        /// Adds a fetch XML to the item.
+        /// Adds a fetch XML to the item; its type is the record type codes it is for ("1;2").
         /// </summary>
         public void SetItemValue(string fetchXml, string navItem, string settingsEntity)
         {
             XmlElement fetch = model.ConfigDocument.CreateElement("inner");
             fetch.AppendChild(model.ConfigDocument.CreateCDataSection(fetchXml));
             SetType(fetch, settingsEntity);
-            Item(navItem).AppendChild(fetch);
+            model.Fetches(navItem).AppendChild(fetch);
+            ShowItems(navItem);
         }
 
         private static void SetType(XmlElement fetch, string settingsEntity)
@@ -143,37 +168,31 @@ namespace DocumentsCorePackServerConfig
         }
 
         /// <summary>
-        /// Writes the items to the NavigationItems setting.
+        /// Writes the items to the NavigationItems setting at once.
         /// </summary>
         public void Save()
         {
-            SettingsController.Instance.NavigationItemsSettings = model.ConfigDocument;
             AppContext.Instance.Dalc.SetValue("NavigationItems", model.ConfigDocument.OuterXml);
+            SettingsController.Instance.NavigationItemsSettings = (XmlDocument)model.ConfigDocument.Clone();
         }
 
         /// <summary>
-        /// Takes the count fetches of the LineItemCountXML entries into navigation items named as
-        /// their entities, each with the entry as its settings entity.
+        /// Imports the default items (the fetches of LineItemCountXML) that the items lack.
         /// </summary>
         public void Validate()
         {
-            XmlElement root = SettingsController.Instance.LineItemCountSettings.DocumentElement;
-            if (root == null)
-                return;
-            foreach (XmlElement entry in root.SelectNodes("*[@Name]"))
+            foreach (XmlNode item in model.DefaultDocument.DocumentElement.ChildNodes)
             {
-                foreach (XmlElement entity in entry.SelectNodes("Entity[@Name and CountFetch]"))
+                if (Item(item.Name) == null)
                 {
-                    string navItem = entity.GetAttribute("Name");
-                    DeleteConfigNode(navItem);
-                    SetItemValue(entity.SelectSingleNode("CountFetch").InnerText, navItem, entry.GetAttribute("Name"));
+                    model.ConfigDocument.DocumentElement.AppendChild(model.ConfigDocument.ImportNode(item, true));
                 }
             }
-            model.RaiseItemsChanged();
+            ShowItems(null);
         }
 
         /// <summary>
-        /// Keeps the current items (the form asks before overwriting them with the defaults).
+        /// Saves the current items (the form asks before overwriting them with the defaults).
         /// </summary>
         public void Load()
         {
@@ -181,12 +200,12 @@ namespace DocumentsCorePackServerConfig
         }
 
         /// <summary>
-        /// Goes back to the default items.
+        /// Overwrites the items with the default items.
         /// </summary>
         public void Reset()
         {
-            model.ConfigDocument.LoadXml(model.DefaultDocument.OuterXml);
-            model.RaiseItemsChanged();
+            model.ConfigDocument = (XmlDocument)model.DefaultDocument.Clone();
+            ShowItems(null);
         }
     }
 }

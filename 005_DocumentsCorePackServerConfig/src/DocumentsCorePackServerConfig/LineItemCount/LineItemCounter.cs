@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using System.Xml;
 using DocumentsCorePackServerConfig.Controller;
 
@@ -6,25 +7,36 @@ namespace DocumentsCorePackServerConfig.LineItemCount.XMLConfigurationTool
 {
     /// <summary>
     /// The navigation items whose counts the web application shows (setting NavigationItems), in
-    /// the shape it reads: &lt;navItems&gt;&lt;navActivities settingsentity="..."&gt;&lt;inner
-    /// type="..."&gt;fetch XML&lt;/inner&gt;...&lt;/navActivities&gt;...&lt;/navItems&gt;. A nav
-    /// item's settings entity is one of the entries of the LineItemCountXML setting (by Name).
-    /// The default document is the items as they were stored when the tool opened.
+    /// the shape it reads: &lt;navItems&gt;&lt;navContacts&gt;&lt;contact&gt;&lt;inner
+    /// type="1;2"&gt;fetch XML&lt;/inner&gt;...&lt;/contact&gt;&lt;/navContacts&gt;...&lt;/navItems&gt;.
+    /// An item's settings entity is its first child where that is no inner node: a related entity
+    /// of the LineItemCountXML setting, whose CountFetch is the item's default fetch. The item's
+    /// additional fetches (inner nodes) are within that child, or within the item where it has
+    /// none. The default document holds one item per related entity of LineItemCountXML, named
+    /// "nav" and its display collection name (navContacts), with that entity as settings entity.
+    /// The tool edits a copy of the items the SettingsController read.
     /// </summary>
     public class LineItemCounter : IXmlConfigSource
     {
-        private XmlDocument configDocument;
+        private XmlDocument configDocument = new XmlDocument();
         private readonly XmlDocument defaultDocument = new XmlDocument();
+        private readonly XmlDocument lineItemCount = SettingsController.Instance.LineItemCountSettings;
         private XMLItemsChanged itemsChanged;
 
         public LineItemCounter()
         {
-            configDocument = SettingsController.Instance.NavigationItemsSettings;
-            if (configDocument.DocumentElement == null)
+            configDocument.LoadXml(SettingsController.Instance.NavigationItemsSettings.DocumentElement == null ? "<navItems />" : SettingsController.Instance.NavigationItemsSettings.OuterXml);
+            defaultDocument.AppendChild(defaultDocument.CreateElement("navItems"));
+            // Without a saved LineItemCountXML there is no document element: the caller reports
+            // that the LineItemCount changes must be saved first.
+            foreach (XmlElement entity in lineItemCount.DocumentElement.SelectNodes("DocumentSummary/Entity"))
             {
-                configDocument.AppendChild(configDocument.CreateElement("navItems"));
+                string navItem = "nav" + Regex.Replace(entity.GetAttribute("DisplayCollectionName"), @"\W", "");
+                if (defaultDocument.DocumentElement.SelectSingleNode(navItem) == null && defaultDocument.DocumentElement.SelectSingleNode("*/" + entity.GetAttribute("Name")) == null)
+                {
+                    defaultDocument.DocumentElement.AppendChild(defaultDocument.CreateElement(navItem)).AppendChild(defaultDocument.CreateElement(entity.GetAttribute("Name")));
+                }
             }
-            defaultDocument.LoadXml(configDocument.OuterXml);
         }
 
         public void OnXMLItemsChanged(XMLItemsChanged handler)
@@ -41,30 +53,41 @@ namespace DocumentsCorePackServerConfig.LineItemCount.XMLConfigurationTool
         }
 
         /// <summary>
-        /// The names of the LineItemCountXML entries.
+        /// The related entities of the LineItemCountXML entries, each once.
         /// </summary>
         public string[] GetConfigNames()
         {
             List<string> names = new List<string>();
-            XmlDocument lineItemCount = SettingsController.Instance.LineItemCountSettings;
-            if (lineItemCount.DocumentElement != null)
+            foreach (XmlElement entity in lineItemCount.DocumentElement.SelectNodes("DocumentSummary/Entity"))
             {
-                foreach (XmlNode entry in lineItemCount.DocumentElement.ChildNodes)
+                if (!names.Contains(entity.GetAttribute("Name")))
                 {
-                    if (entry.Attributes != null && entry.Attributes["Name"] != null)
-                    {
-                        names.Add(entry.Attributes["Name"].Value);
-                    }
+                    names.Add(entity.GetAttribute("Name"));
                 }
             }
             return names.ToArray();
+        }
+
+        /// <summary>
+        /// The CountFetch of the related entity in LineItemCountXML, empty where it has none.
+        /// </summary>
+        internal string GetCountFetch(string settingsEntity)
+        {
+            foreach (XmlElement entity in lineItemCount.DocumentElement.SelectNodes("DocumentSummary/Entity"))
+            {
+                if (entity.GetAttribute("Name") == settingsEntity && entity["CountFetch"] != null)
+                {
+                    return entity["CountFetch"].InnerText;
+                }
+            }
+            return string.Empty;
         }
 
         public IEnumerable<string> AvailableNames
         {
             get
             {
-                foreach (XmlNode item in configDocument.DocumentElement.ChildNodes)
+                foreach (XmlNode item in configDocument.DocumentElement.SelectNodes("*"))
                 {
                     yield return item.Name;
                 }
@@ -72,11 +95,11 @@ namespace DocumentsCorePackServerConfig.LineItemCount.XMLConfigurationTool
         }
 
         /// <summary>
-        /// fetch1 ... fetchN, one per fetch XML of the item.
+        /// fetch1 ... fetchN, one per additional fetch of the item.
         /// </summary>
         public string[] GetFieldNames(string navItem)
         {
-            XmlNodeList fetches = Item(navItem).SelectNodes("inner");
+            XmlNodeList fetches = Fetches(navItem).SelectNodes("inner");
             string[] names = new string[fetches.Count];
             for (int i = 0; i < names.Length; i++)
             {
@@ -87,13 +110,13 @@ namespace DocumentsCorePackServerConfig.LineItemCount.XMLConfigurationTool
 
         public bool HasItem(string navItem)
         {
-            XmlElement item = (XmlElement)configDocument.DocumentElement.SelectSingleNode(navItem);
-            return item != null && item.HasAttribute("settingsentity");
+            XmlElement item = Item(navItem);
+            return item != null && item.FirstChild is XmlElement && item.FirstChild.Name != "inner";
         }
 
         public string ReadSetting(string navItem)
         {
-            return Item(navItem).GetAttribute("settingsentity");
+            return Item(navItem).FirstChild.Name;
         }
 
         public XmlDocument ConfigDocument
@@ -110,6 +133,14 @@ namespace DocumentsCorePackServerConfig.LineItemCount.XMLConfigurationTool
         internal XmlElement Item(string navItem)
         {
             return (XmlElement)configDocument.DocumentElement.SelectSingleNode(navItem);
+        }
+
+        /// <summary>
+        /// The element that holds the item's inner nodes: its settings entity, else the item.
+        /// </summary>
+        internal XmlElement Fetches(string navItem)
+        {
+            return HasItem(navItem) ? (XmlElement)Item(navItem).FirstChild : Item(navItem);
         }
     }
 }
