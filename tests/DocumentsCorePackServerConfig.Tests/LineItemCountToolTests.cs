@@ -77,12 +77,12 @@ namespace DocumentsCorePackServerConfig.Tests
         }
 
         /// <summary>
-        /// Opens the tool on the items (null: those the controller holds), runs the steps on the open form, closes it and
+        /// Opens the tool on the items (null: those stored), runs the steps on the open form, closes it and
         /// gives the items it holds then.
         /// </summary>
         static string Run(string navigationItems, Action<ConfigToolForm, IConfigStore, IXmlConfigSource> steps)
         {
-            if (navigationItems != null) SettingsController.Instance.NavigationItemsSettings = Xml(navigationItems);
+            if (navigationItems != null) AppContext.Instance.Dalc.SetValue("NavigationItems", navigationItems);
             IXmlConfigSource model = new LineItemCounter();
             Exception error = null;
             EventHandler opened = null;

@@ -1,5 +1,4 @@
 using System.Xml;
-using DocumentsCorePackServerConfig.Controller;
 using DocumentsCorePackServerConfig.LineItemCount.XMLConfigurationTool;
 using AppContext = ___codefort.AppContext;
 
@@ -39,6 +38,7 @@ namespace DocumentsCorePackServerConfig
         {
             model.RaiseItemsChanged();
             form.FetchXmlListBox.Items.Clear();
+            form.SettingsEntityComboBox.SelectedIndex = 0;
             form.SettingsEntityFetchXmlTextBox.Text = string.Empty;
             form.NavItemListBox.SelectedItem = navItem;
         }
@@ -173,7 +173,6 @@ namespace DocumentsCorePackServerConfig
         public void Save()
         {
             AppContext.Instance.Dalc.SetValue("NavigationItems", model.ConfigDocument.OuterXml);
-            SettingsController.Instance.NavigationItemsSettings = (XmlDocument)model.ConfigDocument.Clone();
         }
 
         /// <summary>

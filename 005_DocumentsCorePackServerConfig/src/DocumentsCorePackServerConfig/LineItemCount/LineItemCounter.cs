@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Xml;
 using DocumentsCorePackServerConfig.Controller;
+using AppContext = ___codefort.AppContext;
 
 namespace DocumentsCorePackServerConfig.LineItemCount.XMLConfigurationTool
 {
@@ -14,7 +15,7 @@ namespace DocumentsCorePackServerConfig.LineItemCount.XMLConfigurationTool
     /// additional fetches (inner nodes) are within that child, or within the item where it has
     /// none. The default document holds one item per related entity of LineItemCountXML, named
     /// "nav" and its display collection name (navContacts), with that entity as settings entity.
-    /// The tool edits a copy of the items the SettingsController read.
+    /// The tool reads the items from the settings store and saves them there at once.
     /// </summary>
     public class LineItemCounter : IXmlConfigSource
     {
@@ -25,7 +26,8 @@ namespace DocumentsCorePackServerConfig.LineItemCount.XMLConfigurationTool
 
         public LineItemCounter()
         {
-            configDocument.LoadXml(SettingsController.Instance.NavigationItemsSettings.DocumentElement == null ? "<navItems />" : SettingsController.Instance.NavigationItemsSettings.OuterXml);
+            string navigationItems = AppContext.Instance.ConfigurationReader.GetValue("NavigationItems", string.Empty);
+            configDocument.LoadXml(string.IsNullOrEmpty(navigationItems) ? "<navItems />" : navigationItems);
             defaultDocument.AppendChild(defaultDocument.CreateElement("navItems"));
             // Without a saved LineItemCountXML there is no document element: the caller reports
             // that the LineItemCount changes must be saved first.
