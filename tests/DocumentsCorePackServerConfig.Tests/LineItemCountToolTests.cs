@@ -47,7 +47,7 @@ namespace DocumentsCorePackServerConfig.Tests
     /// <summary>
     /// The LineItemCount tool as MainForm's button opens it, its buttons' calls made on the open form.
     /// </summary>
-    [Collection("Config tool")]
+    [Collection("LineItemCount tool")]
     public class LineItemCountToolTests : IClassFixture<LineItemCountToolStandIn>
     {
         // as MainForm's LineItemCount tree saves it: contacts and opportunities of accounts, opportunities of contacts
