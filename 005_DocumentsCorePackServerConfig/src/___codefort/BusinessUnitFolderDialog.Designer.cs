@@ -80,7 +80,7 @@ namespace ___codefort
 
                 foreach (Microsoft.Xrm.Sdk.Entity ent in rmresp.EntityCollection.Entities)
                 {
-                    bu = (CrmDataProvider.CRMWebService.BusinessUnit)ent;
+                    bu = ent.ToEntity<CrmDataProvider.CRMWebService.BusinessUnit>();
                     buList.Add(bu);
                 }
                 
@@ -122,7 +122,7 @@ namespace ___codefort
                 }
                 else
                 {
-                    this.businessUnitDirecorties.Add(guid, folder);
+                    this.businessUnitDirecorties.Add(guid, folder, true);
                 }
 
             }

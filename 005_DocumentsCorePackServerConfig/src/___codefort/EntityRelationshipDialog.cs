@@ -89,7 +89,7 @@ namespace ___codefort
                 }
                 else
                 {
-                    Relations.Add(entitySchemaName, relation);
+                    Relations.Add(entitySchemaName, relation, true);
                 }
             }
            

@@ -56,6 +56,14 @@ namespace ___codefort
             return value.ToString();
         }
 
+        /// <summary>
+        /// What "X" leaves for the entity in Values; null takes the entity out.
+        /// </summary>
+        protected virtual T Unset
+        {
+            get { return null; }
+        }
+
         private void OnLoad(object sender, EventArgs e)
         {
             foreach (EntityMetadata entity in allEntities ? AppContext.Instance.CrmMetadata.Entities : AppContext.Instance.CrmMetadata.CustomizeableEntities)
@@ -76,7 +84,7 @@ namespace ___codefort
                 return;
             DataGridViewRow row = grid.Rows[e.RowIndex];
             object[] entry = (object[])row.Tag;
-            T value = e.ColumnIndex == 2 ? Pick((string)entry[0], (string)row.Cells[0].Value) : null;
+            T value = e.ColumnIndex == 2 ? Pick((string)entry[0], (string)row.Cells[0].Value) : Unset;
             if (value != null || e.ColumnIndex == 3)
             {
                 entry[1] = value;
@@ -137,6 +145,14 @@ namespace ___codefort
             AttributeListForm dialog = new AttributeListForm(entity);
             dialog.Text = "Attribute of " + displayName;
             return dialog.ShowDialog(this) == DialogResult.OK ? dialog.SelectedValue : null;
+        }
+
+        /// <summary>
+        /// "(default)" stays in EntityAttributes, so that the save deletes the stored attribute.
+        /// </summary>
+        protected override string Unset
+        {
+            get { return DocumentsCorePackServerConfig.Controller.SettingsController.DEFAULT_VALUE_STRING; }
         }
     }
 

@@ -1268,7 +1268,10 @@ namespace DocumentsCorePackServerConfig.Controller
                         {
                             foreach (KeyValuePair<string, string> element in DocumentSummaryDisplayAttribute)
                             {
-                                AppContext.Instance.ORGANIZATIONSETTINGS.SetValue("DocumentSummaryDisplayAttribute" + element.Key, element.Value);
+                                if (element.Value != DEFAULT_VALUE_STRING)
+                                {
+                                    AppContext.Instance.ORGANIZATIONSETTINGS.SetValue("DocumentSummaryDisplayAttribute" + element.Key, element.Value);
+                                }
                             }
                         }
                         useLineItemCount.SaveValue();

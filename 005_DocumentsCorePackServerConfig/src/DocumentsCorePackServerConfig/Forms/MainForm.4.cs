@@ -405,8 +405,7 @@ namespace DocumentsCorePackServerConfig.Forms
         private void EditSubFolderSettings(object sender, LinkLabelLinkClickedEventArgs e)
         {
             SubfolderConfigForm subFolderController = new SubfolderConfigForm();
-            subFolderController.Subfolders.Clear();
-            subFolderController.Subfolders.AddRange(SettingsController.Instance.SubFolderSettings);
+            subFolderController.Subfolders = SettingsController.Instance.SubFolderSettings;
 
             if (subFolderController.ShowDialog() == DialogResult.OK)
             {
