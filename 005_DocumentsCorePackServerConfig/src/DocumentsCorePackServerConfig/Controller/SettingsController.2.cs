@@ -928,8 +928,8 @@ namespace DocumentsCorePackServerConfig.Controller
                             }
 
                             // The same delete-then-rewrite rule applies to the entity-specific
-                            // site configuration, relations, site names, file-share folders and
-                            // display attributes below.
+                            // site configuration, relations, site names, file-share folders,
+                            // subfolders and display attributes below.
                             if (SpsSitesEntitySpecificConfiguration.HasChanged)
                             {
                                 AppContext.Instance.ORGANIZATIONSETTINGS.DeleteValue("SPSSitesEntitySpecificSiteUrl" + customEntity.LogicalName);
@@ -951,6 +951,11 @@ namespace DocumentsCorePackServerConfig.Controller
                             if (FxEntitySpecificFolders.HasChanged)
                             {
                                 AppContext.Instance.ORGANIZATIONSETTINGS.DeleteValue("FxFolder" + customEntity.LogicalName);
+                            }
+
+                            if (SubFolderSettings.HasChanged)
+                            {
+                                AppContext.Instance.ORGANIZATIONSETTINGS.DeleteValue("subfolder" + customEntity.LogicalName);
                             }
 
                             if (DocumentSummaryDisplayAttribute.HasChanged)
