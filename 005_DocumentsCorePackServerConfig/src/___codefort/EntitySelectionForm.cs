@@ -48,6 +48,9 @@ namespace ___codefort
             this.allEntities = allEntities;
             this.threeState = threeState;
             this.InitializeComponent();
+            // Under Mono a click cycles a cell's three states only where the column is
+            // three-state; otherwise it leaves a bool, which OK cannot read as a CheckState.
+            this.clmSelect.ThreeState = threeState;
         }
 
         /// <summary>
