@@ -25,7 +25,9 @@ namespace ___codefort
                 if (attribute is LookupAttributeMetadata && attribute.DisplayName != null && attribute.DisplayName.UserLocalizedLabel != null)
                     lookups.Items.Add(attribute.DisplayName.UserLocalizedLabel.Label);
             }
-            Button ok = new Button { Text = "OK", Location = new Point(184, 286), DialogResult = DialogResult.OK };
+            // OK stays off until a lookup is chosen: the caller reads the choice into its grid.
+            Button ok = new Button { Text = "OK", Location = new Point(184, 286), DialogResult = DialogResult.OK, Enabled = false };
+            lookups.SelectedIndexChanged += delegate { ok.Enabled = lookups.SelectedItem != null; };
             Button cancel = new Button { Text = "Cancel", Location = new Point(272, 286), DialogResult = DialogResult.Cancel };
             Controls.Add(lookups);
             Controls.Add(ok);
