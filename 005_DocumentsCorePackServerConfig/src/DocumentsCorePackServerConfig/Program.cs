@@ -25,6 +25,9 @@ namespace DocumentsCorePackServerConfig
             {
                 AppContext.InstanceName = args[instance + 1];
             }
+            // CRM is called from the window's own thread too; under Mono its web client then waits
+            // for work posted back to that thread, which a window's synchronization context blocks.
+            WindowsFormsSynchronizationContext.AutoInstall = false;
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             Application.Run(new MainForm());
