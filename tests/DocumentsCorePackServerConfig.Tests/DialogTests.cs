@@ -4,12 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using ALVORIA.CrmDataProvider;
-using ALVORIA.CrmDataProvider.Helper;
 using ALVORIA.CrmDataProvider.Titan.Settings;
 using DocumentsCorePackServerConfig.Controller;
 using DocumentsCorePackServerConfig.Forms;
-using Microsoft.Xrm.Sdk;
 using Tests;
 using Xunit;
 using AppContext = ___codefort.AppContext;
@@ -38,16 +35,7 @@ namespace DocumentsCorePackServerConfig.Tests
                 + "<record id='" + Headquarters + "'><name>Headquarters</name><isdisabled type='Boolean'>false</isdisabled></record>"
                 + "<record id='" + Sales + "'><name>Sales</name><isdisabled type='Boolean'>false</isdisabled></record>"
                 + "<record id='33333333-0000-4000-8000-00000000000c'><name>Closed</name><isdisabled type='Boolean'>true</isdisabled></record></businessunit>");
-            AppContext context = AppContext.Instance;
-            ManagedConnection.Instance.InitParameters = new InitParameters { CrmServerUrl = Crm.Url, OrganisationName = Crm.Organization };
-            Entity record = new Entity("alvoria_belmetix_settings");
-            record["alvoria_name"] = "DocumentsCorePack";
-            record["alvoria_producttype"] = "server";
-            ManagedConnection.Instance.CrmCommunicator.Create(record);
-            Entity template = new Entity("alvoria_belmetix_dcptemplates");
-            template["alvoria_name"] = "Welcome";
-            ManagedConnection.Instance.CrmCommunicator.Create(template);
-            SettingsEntity settings = SettingsEntity.RetrieveSettingsEntity(eProduct.DocumentsCorePackServer, eProductType.Professional, ManagedConnection.Instance, false, false);
+            SettingsEntity settings = LoadedSettings.Organization(Crm);
             foreach (string pair in new[] { "UseFXforDocuments=true", "FxDocumentsDefaultFolder=/srv/documents/", "FXSeparateByBu=true",
                 FxBuFolder(Headquarters) + "=/srv/hq", "FxFolderaccount=/srv/accounts", "FxFoldercontact=/srv/contacts",
                 "subfolderaccount=Offers;Orders", "subfoldercontact=Letters", "UseSPSforDocuments=true", "SPSSaveMethod=CrmIntegrated", "SPSSitesRelationcontact=Company Name" })

@@ -20,17 +20,8 @@ namespace DocumentsCorePackServerConfig.Tests
 
         public LoadedSettings()
         {
-            AppContext context = AppContext.Instance;
-            ManagedConnection.Instance.InitParameters = new InitParameters { CrmServerUrl = Crm.Url, OrganisationName = Crm.Organization };
-            Entity record = new Entity("alvoria_belmetix_settings");
-            record["alvoria_name"] = "DocumentsCorePack";
-            record["alvoria_producttype"] = "server";
-            ManagedConnection.Instance.CrmCommunicator.Create(record);
-            Entity template = new Entity("alvoria_belmetix_dcptemplates");
-            template["alvoria_name"] = "Welcome";
-            ManagedConnection.Instance.CrmCommunicator.Create(template);
             // keys in the cases the plug-in and the save write them
-            SettingsEntity settings = SettingsEntity.RetrieveSettingsEntity(eProduct.DocumentsCorePackServer, eProductType.Professional, ManagedConnection.Instance, false, false);
+            SettingsEntity settings = Organization(Crm);
             settings.SetValue("UseFXforDocuments", "true");
             settings.SetValue("FxDocumentsDefaultFolder", "/srv/documents/");
             settings.SetValue("printinwordbuttonname", "Create Word Document");
@@ -40,6 +31,24 @@ namespace DocumentsCorePackServerConfig.Tests
 
             SettingsController.Instance.SettingsNotLoaded += delegate (object sender, ___codefort.ErrorEventArgs e) { Error = e.Message; };
             SettingsController.Instance.Load();
+        }
+
+        /// <summary>
+        /// Points the tool at the stand-in, whose organization gets the product's settings record
+        /// and a template; returns the settings.
+        /// </summary>
+        public static SettingsEntity Organization(CrmStandIn crm)
+        {
+            AppContext context = AppContext.Instance;
+            ManagedConnection.Instance.InitParameters = new InitParameters { CrmServerUrl = crm.Url, OrganisationName = crm.Organization };
+            Entity record = new Entity("alvoria_belmetix_settings");
+            record["alvoria_name"] = "DocumentsCorePack";
+            record["alvoria_producttype"] = "server";
+            ManagedConnection.Instance.CrmCommunicator.Create(record);
+            Entity template = new Entity("alvoria_belmetix_dcptemplates");
+            template["alvoria_name"] = "Welcome";
+            ManagedConnection.Instance.CrmCommunicator.Create(template);
+            return SettingsEntity.RetrieveSettingsEntity(eProduct.DocumentsCorePackServer, eProductType.Professional, ManagedConnection.Instance, false, false);
         }
 
         public void Dispose()
