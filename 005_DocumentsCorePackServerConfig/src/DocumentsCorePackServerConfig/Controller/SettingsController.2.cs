@@ -928,8 +928,8 @@ namespace DocumentsCorePackServerConfig.Controller
                             }
 
                             // The same delete-then-rewrite rule applies to the entity-specific
-                            // site configuration, relations, site names, file-share folders and
-                            // display attributes below.
+                            // site configuration, relations, site names, file-share folders,
+                            // subfolders and display attributes below.
                             if (SpsSitesEntitySpecificConfiguration.HasChanged)
                             {
                                 AppContext.Instance.ORGANIZATIONSETTINGS.DeleteValue("SPSSitesEntitySpecificSiteUrl" + customEntity.LogicalName);
@@ -951,6 +951,11 @@ namespace DocumentsCorePackServerConfig.Controller
                             if (FxEntitySpecificFolders.HasChanged)
                             {
                                 AppContext.Instance.ORGANIZATIONSETTINGS.DeleteValue("FxFolder" + customEntity.LogicalName);
+                            }
+
+                            if (SubFolderSettings.HasChanged)
+                            {
+                                AppContext.Instance.ORGANIZATIONSETTINGS.DeleteValue("subfolder" + customEntity.LogicalName);
                             }
 
                             if (DocumentSummaryDisplayAttribute.HasChanged)
@@ -1268,7 +1273,10 @@ namespace DocumentsCorePackServerConfig.Controller
                         {
                             foreach (KeyValuePair<string, string> element in DocumentSummaryDisplayAttribute)
                             {
-                                AppContext.Instance.ORGANIZATIONSETTINGS.SetValue("DocumentSummaryDisplayAttribute" + element.Key, element.Value);
+                                if (element.Value != DEFAULT_VALUE_STRING)
+                                {
+                                    AppContext.Instance.ORGANIZATIONSETTINGS.SetValue("DocumentSummaryDisplayAttribute" + element.Key, element.Value);
+                                }
                             }
                         }
                         useLineItemCount.SaveValue();
@@ -1365,7 +1373,7 @@ namespace DocumentsCorePackServerConfig.Controller
                                 // over SharePoint entities.
                                 exportedSolution.Customization.SDKMessageStepsNoSandBox.Clear();
 
-                                List<String> pluginEntities = null;
+                                List<String> pluginEntities = new List<String>();
                                 if (UseFxForDocuments)
                                 {
                                     pluginEntities = FileExplorerDocumentsEntities;
@@ -1390,7 +1398,7 @@ namespace DocumentsCorePackServerConfig.Controller
                         // site, is created for every existing record of each selected entity.
                         if (CreateAllFolders)
                         {
-                            List<String> entities = null;
+                            List<String> entities = new List<String>();
                             var managedConnection = AppContext.Instance.ManagedConnection;
                             var dcDi = new ALVORIA.CrmDataProvider.DirectoryInfo(ref managedConnection);
 
