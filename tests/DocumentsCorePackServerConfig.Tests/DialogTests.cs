@@ -78,7 +78,7 @@ namespace DocumentsCorePackServerConfig.Tests
         /// Runs open; the dialog it shows is answered, then its button of that text is pressed.
         /// Any other window that opens, or one left after a minute, is closed as a failure.
         /// </summary>
-        static void Answer(Action open, Action<Form> answer, string button = "OK")
+        internal static void Answer(Action open, Action<Form> answer, string button = "OK")
         {
             List<Form> before = Application.OpenForms.Cast<Form>().ToList();
             DateTime deadline = DateTime.Now.AddMinutes(1);
@@ -156,7 +156,7 @@ namespace DocumentsCorePackServerConfig.Tests
         /// <summary>
         /// Saves and reads the keys back from CRM (null where one is not set).
         /// </summary>
-        static string[] Saved(params string[] keys)
+        internal static string[] Saved(params string[] keys)
         {
             string error = null;
             EventHandler<___codefort.ErrorEventArgs> failed = delegate (object sender, ___codefort.ErrorEventArgs e) { error = e.Message; };
