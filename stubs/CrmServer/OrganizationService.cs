@@ -1,5 +1,5 @@
-// CRM stand-in (stubs/CrmServer): the SDK's IOrganizationService, answered from the store of the
-// organization a request is addressed to (the first segment of the endpoint's path).
+// CRM stand-in (stubs/CrmServer): the SDK's IOrganizationService of one organization, answered from
+// its store.
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -25,33 +25,20 @@ namespace CrmServer
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Single, IncludeExceptionDetailInFaults = true)]
     public class OrganizationService : IOrganizationService
     {
-        private readonly string dataFolder;
+        private readonly string organization;
+        private readonly string folder;
         private readonly List<EntityMetadata> metadata;
-        private readonly Dictionary<string, Store> stores = new Dictionary<string, Store>(StringComparer.OrdinalIgnoreCase);
+        private readonly Store store;
 
-        public OrganizationService(string dataFolder, string metadataFile)
+        /// <summary>
+        /// The service of one organization, its records in &lt;data folder&gt;/&lt;organization&gt;.
+        /// </summary>
+        public OrganizationService(string dataFolder, string organization, List<EntityMetadata> metadata)
         {
-            this.dataFolder = dataFolder;
-            metadata = Metadata.Load(metadataFile);
-        }
-
-        string Organization
-        {
-            get { return OperationContext.Current.EndpointDispatcher.EndpointAddress.Uri.Segments[1].TrimEnd('/'); }
-        }
-
-        Store Store
-        {
-            get
-            {
-                Store store;
-                if (!stores.TryGetValue(Organization, out store))
-                {
-                    store = new Store(Path.Combine(dataFolder, Organization), PrimaryIdAttribute);
-                    stores[Organization] = store;
-                }
-                return store;
-            }
+            this.organization = organization;
+            folder = Path.Combine(dataFolder, organization);
+            this.metadata = metadata;
+            store = new Store(folder, PrimaryIdAttribute);
         }
 
         EntityMetadata Find(string entityName)
@@ -72,7 +59,7 @@ namespace CrmServer
 
         Entity Record(string entityName, Guid id)
         {
-            Entity record = Store.Records(entityName).FirstOrDefault(r => r.Id == id);
+            Entity record = store.Records(entityName).FirstOrDefault(r => r.Id == id);
             if (record == null) throw Fault(entityName + " With Id = " + id + " Does Not Exist");
             return record;
         }
@@ -83,7 +70,7 @@ namespace CrmServer
         /// </summary>
         public Guid Create(Entity entity)
         {
-            if (entity.Id != Guid.Empty && Store.Records(entity.LogicalName).Any(r => r.Id == entity.Id)) throw Fault("Cannot insert duplicate key " + entity.Id);
+            if (entity.Id != Guid.Empty && store.Records(entity.LogicalName).Any(r => r.Id == entity.Id)) throw Fault("Cannot insert duplicate key " + entity.Id);
             Entity record = new Entity(entity.LogicalName, entity.Id == Guid.Empty ? Guid.NewGuid() : entity.Id);
             record.Attributes.AddRange(entity.Attributes);
             record[PrimaryIdAttribute(entity.LogicalName)] = record.Id;
@@ -92,8 +79,8 @@ namespace CrmServer
             {
                 record["statecode"] = new OptionSetValue(0);
             }
-            Store.Records(entity.LogicalName).Add(record);
-            Store.Save(entity.LogicalName);
+            store.Records(entity.LogicalName).Add(record);
+            store.Save(entity.LogicalName);
             return record.Id;
         }
 
@@ -109,7 +96,7 @@ namespace CrmServer
             {
                 record[a.Key] = a.Value;
             }
-            Store.Save(entity.LogicalName);
+            store.Save(entity.LogicalName);
         }
 
         /// <summary>
@@ -122,14 +109,14 @@ namespace CrmServer
             {
                 File.Delete(SolutionFile((string)record["uniquename"]));
             }
-            Store.Records(entityName).Remove(record);
-            Store.Save(entityName);
+            store.Records(entityName).Remove(record);
+            store.Save(entityName);
         }
 
         public EntityCollection RetrieveMultiple(QueryBase query)
         {
             if (!(query is QueryExpression)) throw Fault("The CRM stand-in answers QueryExpression only, not " + query.GetType().Name);
-            return Query.Run(Store, (QueryExpression)query);
+            return Query.Run(store, (QueryExpression)query);
         }
 
         public void Associate(string entityName, Guid entityId, Relationship relationship, EntityReferenceCollection relatedEntities)
@@ -153,7 +140,7 @@ namespace CrmServer
                     response.Results["EntityCollection"] = RetrieveMultiple((QueryBase)request["Query"]);
                     break;
                 case "ExecuteFetch":
-                    response.Results["FetchXmlResult"] = Fetch.Run(Store, (string)request["FetchXml"]);
+                    response.Results["FetchXmlResult"] = Fetch.Run(store, (string)request["FetchXml"]);
                     break;
                 case "WhoAmI":
                     response.Results["UserId"] = Id("systemuser");
@@ -190,7 +177,7 @@ namespace CrmServer
         /// </summary>
         string SolutionFile(string uniqueName)
         {
-            return Path.Combine(dataFolder, Organization, "solutions", uniqueName + ".zip");
+            return Path.Combine(folder, "solutions", uniqueName + ".zip");
         }
 
         /// <summary>
@@ -224,7 +211,7 @@ namespace CrmServer
 
             Directory.CreateDirectory(Path.GetDirectoryName(SolutionFile(uniqueName)));
             File.WriteAllBytes(SolutionFile(uniqueName), file);
-            Entity solution = Store.Records("solution").FirstOrDefault(r => (string)r["uniquename"] == uniqueName);
+            Entity solution = store.Records("solution").FirstOrDefault(r => (string)r["uniquename"] == uniqueName);
             if (solution == null)
             {
                 solution = new Entity("solution");
@@ -246,7 +233,7 @@ namespace CrmServer
         {
             using (MD5 md5 = MD5.Create())
             {
-                return new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes(Organization + "/" + name)));
+                return new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes(organization + "/" + name)));
             }
         }
     }
