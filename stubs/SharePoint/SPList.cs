@@ -168,7 +168,6 @@ namespace Microsoft.SharePoint
     public class SPFolderCollection : IEnumerable
     {
         private List<SPFolder> folders = new List<SPFolder>();
-        private List<string> names = new List<string>();
 
         internal SPFolderCollection(SPWeb web, string dir)
         {
@@ -177,7 +176,6 @@ namespace Microsoft.SharePoint
                 if (!Path.GetFileName(sub).StartsWith(".") && !SPStore.IsWeb(sub))
                 {
                     folders.Add(new SPFolder(web, sub));
-                    names.Add(Path.GetFileName(sub));
                 }
             }
         }
@@ -186,11 +184,12 @@ namespace Microsoft.SharePoint
         {
             get
             {
-                if (!names.Contains(urlOfFolder))
+                SPFolder folder = folders.Find(delegate(SPFolder f) { return f.Name == urlOfFolder; });
+                if (folder == null)
                 {
                     throw new ArgumentException("Folder " + urlOfFolder + " does not exist.");
                 }
-                return folders[names.IndexOf(urlOfFolder)];
+                return folder;
             }
         }
 
