@@ -32,7 +32,7 @@ namespace ALVORIA.CrmDataProvider.Crm5.Solutions.CustomizationXMLClasses
         {
             get
             {
-                XmlElement label = LocLabel(Id + ".LabelText", false);
+                XmlElement label = CustomizationEntity.Child(Group.Entity.Ribbon, "LocLabels").ChildNodes.OfType<XmlElement>().FirstOrDefault(l => l.GetAttribute("Id") == Id + ".LabelText");
                 if (label == null)
                 {
                     return new List<ButtonLabel>();
@@ -46,29 +46,10 @@ namespace ALVORIA.CrmDataProvider.Crm5.Solutions.CustomizationXMLClasses
             get { return new CommandDefinition(Group.Entity, Id + ".Command"); }
         }
 
-        private XmlElement LocLabel(string inId, bool inCreate)
-        {
-            XmlElement labels = CustomizationEntity.Child(Group.Entity.Ribbon, "LocLabels");
-            XmlElement label = labels.ChildNodes.OfType<XmlElement>().FirstOrDefault(l => l.GetAttribute("Id") == inId);
-            if (label == null && inCreate)
-            {
-                label = (XmlElement)labels.AppendChild(labels.OwnerDocument.CreateElement("LocLabel"));
-                label.SetAttribute("Id", inId);
-            }
-            return label;
-        }
-
         private void SetLocLabel(string inName, string inText)
         {
-            XmlElement titles = CustomizationEntity.Child(LocLabel(Id + "." + inName, true), "Titles");
-            string language = Group.Entity.Customizations.Language.ToString();
-            XmlElement title = titles.ChildNodes.OfType<XmlElement>().FirstOrDefault(t => t.GetAttribute("languagecode") == language);
-            if (title == null)
-            {
-                title = (XmlElement)titles.AppendChild(titles.OwnerDocument.CreateElement("Title"));
-                title.SetAttribute("languagecode", language);
-            }
-            title.SetAttribute("description", inText);
+            XmlElement label = CustomizationEntity.Child(CustomizationEntity.Child(Group.Entity.Ribbon, "LocLabels"), "LocLabel", "Id", Id + "." + inName);
+            CustomizationEntity.Child(CustomizationEntity.Child(label, "Titles"), "Title", "languagecode", Group.Entity.Customizations.Language.ToString()).SetAttribute("description", inText);
         }
 
         public void SetLabel(string inText)

@@ -33,6 +33,20 @@ namespace ALVORIA.CrmDataProvider.Crm5.Solutions.CustomizationXMLClasses
             return child;
         }
 
+        /// <summary>
+        /// The child element of that name whose attribute has the value; it is added when missing.
+        /// </summary>
+        internal static XmlElement Child(XmlElement inParent, string inName, string inAttribute, string inValue)
+        {
+            XmlElement child = inParent.ChildNodes.OfType<XmlElement>().FirstOrDefault(c => c.LocalName == inName && c.GetAttribute(inAttribute) == inValue);
+            if (child == null)
+            {
+                child = (XmlElement)inParent.AppendChild(inParent.OwnerDocument.CreateElement(inName));
+                child.SetAttribute(inAttribute, inValue);
+            }
+            return child;
+        }
+
         public GridRibbon Grid
         {
             get { return new GridRibbon(this); }

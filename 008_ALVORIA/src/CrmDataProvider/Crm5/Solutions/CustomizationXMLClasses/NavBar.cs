@@ -90,14 +90,7 @@ namespace ALVORIA.CrmDataProvider.Crm5.Solutions.CustomizationXMLClasses
         /// </summary>
         public void SetLanguageTitle(int inLanguageCode, string inTitle)
         {
-            XmlElement titles = CustomizationEntity.Child(Element, "Titles");
-            XmlElement title = titles.ChildNodes.OfType<XmlElement>().FirstOrDefault(t => t.GetAttribute("LCID") == inLanguageCode.ToString());
-            if (title == null)
-            {
-                title = (XmlElement)titles.AppendChild(titles.OwnerDocument.CreateElement("Title"));
-                title.SetAttribute("LCID", inLanguageCode.ToString());
-            }
-            title.SetAttribute("Text", inTitle);
+            CustomizationEntity.Child(CustomizationEntity.Child(Element, "Titles"), "Title", "LCID", inLanguageCode.ToString()).SetAttribute("Text", inTitle);
         }
 
         public void Delete()
