@@ -20,7 +20,6 @@ namespace ___codefort
 
 		private static string certFilePath = string.Empty;
 		private MetaDataCollection metadata;
-		private SettingsEntity settings;
 
 		/// <summary>
 		/// The client certificate for SharePoint over https (a .cer file).
@@ -75,19 +74,19 @@ namespace ___codefort
 		{
 			get
 			{
-				if (settings == null)
+				if (settingsEntity == null)
 				{
-					settings = SettingsEntity.RetrieveSettingsEntity(eProduct.DocumentsCorePackServer, eProductType.Professional, managedConnection, false, false);
-					if (settings == null)
+					settingsEntity = SettingsEntity.RetrieveSettingsEntity(eProduct.DocumentsCorePackServer, eProductType.Professional, managedConnection, false, false);
+					if (settingsEntity == null)
 					{
 						Entity record = new Entity("alvoria_belmetix_settings");
 						record["alvoria_name"] = managedConnection.ProductDisplayName;
 						record["alvoria_producttype"] = "server";
 						managedConnection.CrmCommunicator.Create(record);
-						settings = SettingsEntity.RetrieveSettingsEntity(eProduct.DocumentsCorePackServer, eProductType.Professional, managedConnection, false, false);
+						settingsEntity = SettingsEntity.RetrieveSettingsEntity(eProduct.DocumentsCorePackServer, eProductType.Professional, managedConnection, false, false);
 					}
 				}
-				return settings;
+				return settingsEntity;
 			}
 		}
 
