@@ -20,13 +20,10 @@ namespace DocumentsCorePackServerConfig.Controller
     /// <summary>
     /// The list of settings a save still needs, as one message.
     /// </summary>
-    public class ListErrorEventArgs : EventArgs
+    public class ListErrorEventArgs : ___codefort.ErrorEventArgs
     {
-        public ListErrorEventArgs(string message)
+        public ListErrorEventArgs(string message) : base(message)
         {
-            this.Message = message;
         }
-
-        public string Message { get; private set; }
     }
 }
