@@ -1,11 +1,7 @@
 using System;
 using System.Net;
 using System.Text.RegularExpressions;
-using System.Web;
-using System.Xml;
 using ALVORIA.CrmDataProvider;
-using DocumentsCorePackServer.DocumentSummary;
-using DocumentsCorePackServer.LineItemCount;
 using Microsoft.Xrm.Sdk;
 using Tests;
 using Xunit;
@@ -87,12 +83,8 @@ namespace DocumentsCorePackServer.Tests
         /// </summary>
         string CountScript(Guid account)
         {
-            WebAppTests.InSession("/DocumentSummary/IFrameSubItemCount.aspx");
-            HttpContext.Current.Session["ORGNAME"] = app.Crm.Organization;
             ManagedConnection.Instance.InitParameters = app.Connection.InitParameters;
-            AbstractEntityAssociater.LineItemCountXML = new XmlDocument();
-            AbstractEntityAssociater.LineItemCountXML.LoadXml(Controller.Instance.f_GetWebConfigEntry("LineItemCountXML"));
-            return IFrameSubItemCount.CountScript("account", "1", account.ToString("B"), null);
+            return WebApp.CountScript(app.Crm.Organization, account);
         }
 
         static string Counts(string script)

@@ -2,7 +2,6 @@ using System.IO;
 using System.Net;
 using System.Reflection;
 using System.Web;
-using System.Web.SessionState;
 using ALVORIA.CrmDataProvider;
 using ALVORIA.CrmDataProvider.Licensing;
 using ALVORIA.CrmDataProvider.Titan.Settings;
@@ -68,7 +67,7 @@ namespace DocumentsCorePackServer.Tests
             Assert.Equal("{\"d\":null}", app.Request("/BootStrap/PerDeviceBootStrap.aspx/ParseDeviceName", session, "{\"inDeviceName\":\"PC-17\"}"));
 
             // the page method sets the device name on the controller the session names
-            InSession("/BootStrap/PerDeviceBootStrap.aspx");
+            WebApp.InSession("/BootStrap/PerDeviceBootStrap.aspx");
             HttpContext.Current.Session["controllerName"] = "DocumentsCorePackServer.Controller";
             HttpContext.Current.Session["instanceAccessor"] = "Instance";
             HttpContext.Current.Session["propertyClientIDResult"] = "ClientNameFromBootStrapper";
@@ -104,21 +103,10 @@ namespace DocumentsCorePackServer.Tests
         {
             Assert.Contains("No license result.", app.Request("/nolicense.licresp", new CookieContainer()));
 
-            StringWriter output = InSession("/nolicense.licresp");
+            StringWriter output = WebApp.InSession("/nolicense.licresp");
             HttpContext.Current.Session["lrat"] = new ManagedConnection().CheckLicense(eProduct.DocLocPrevCrm6, Assembly.GetExecutingAssembly(), null);
             new LicenseResponseHandler().ProcessRequest(HttpContext.Current);
             Assert.Contains("<h3>DocLocPrevCrm6: LicenseError</h3><p>No license installed</p><p>User access: Denied</p>", output.ToString());
-        }
-
-        internal static StringWriter InSession(string path)
-        {
-            StringWriter output = new StringWriter();
-            // the application's virtual path, as the ASP.NET host sets it: Mono's web.config reading needs it
-            System.AppDomain.CurrentDomain.SetData(".appVPath", "/");
-            HttpContext.Current = new HttpContext(new HttpRequest(path, "http://127.0.0.1" + path, ""), new HttpResponse(output));
-            SessionStateUtility.AddHttpSessionStateToContext(HttpContext.Current, new HttpSessionStateContainer("test", new SessionStateItemCollection(),
-                new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
-            return output;
         }
     }
 }

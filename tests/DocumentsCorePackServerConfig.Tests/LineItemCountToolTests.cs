@@ -1,17 +1,12 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Web;
-using System.Web.SessionState;
 using System.Windows.Forms;
 using System.Xml;
 using System.Xml.XPath;
 using ALVORIA.CrmDataProvider;
 using ALVORIA.CrmDataProvider.Helper;
 using ALVORIA.CrmDataProvider.Titan.Settings;
-using DocumentsCorePackServer.DocumentSummary;
-using DocumentsCorePackServer.LineItemCount;
 using DocumentsCorePackServerConfig.Controller;
 using DocumentsCorePackServerConfig.LineItemCount.XMLConfigurationTool;
 using Microsoft.Xrm.Sdk;
@@ -204,13 +199,7 @@ namespace DocumentsCorePackServerConfig.Tests
                 tool.Save();
             });
 
-            AppDomain.CurrentDomain.SetData(".appVPath", "/");
-            HttpContext.Current = new HttpContext(new HttpRequest("/", "http://127.0.0.1/", ""), new HttpResponse(new StringWriter()));
-            SessionStateUtility.AddHttpSessionStateToContext(HttpContext.Current, new HttpSessionStateContainer("test", new SessionStateItemCollection(),
-                new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
-            HttpContext.Current.Session["ORGNAME"] = standIn.Crm.Organization;
-            AbstractEntityAssociater.LineItemCountXML = Xml(DocumentsCorePackServer.Controller.Instance.f_GetWebConfigEntry("LineItemCountXML"));
-            string script = IFrameSubItemCount.CountScript("account", "1", account.ToString("B"), null);
+            string script = WebApp.CountScript(standIn.Crm.Organization, account);
             Assert.Contains("getElementById('navContacts');  if (hello != null)  hello.childNodes[1].firstChild.data = hello.childNodes[1].firstChild.data + ' (2)';", script);
             Assert.Contains("getElementById('navOpportunities');  if (hello != null)  hello.childNodes[1].firstChild.data = hello.childNodes[1].firstChild.data + ' (1)';", script);
         }

@@ -1,12 +1,18 @@
 // Test helper: the web app (004) served from a copy of its folder by host/aspnet-host.sh on free ports, its
-// appSetting CrmServerUrl pointing at a CRM stand-in that holds the product's settings record (Settings). A test
-// project links this file, CrmStandIn.cs and AspNetHost.cs, and references the web app and stubs/CrmServer.
+// appSetting CrmServerUrl pointing at a CRM stand-in that holds the product's settings record (Settings); and a
+// request in a session for the web app's code called in the tests' process (InSession, CountScript). A test project links this
+// file, CrmStandIn.cs and AspNetHost.cs, and references the web app and stubs/CrmServer.
 using System;
 using System.IO;
 using System.Net;
+using System.Web;
+using System.Web.SessionState;
+using System.Xml;
 using ALVORIA.CrmDataProvider;
 using ALVORIA.CrmDataProvider.Helper;
 using ALVORIA.CrmDataProvider.Titan.Settings;
+using DocumentsCorePackServer.DocumentSummary;
+using DocumentsCorePackServer.LineItemCount;
 using Microsoft.Xrm.Sdk;
 
 namespace Tests
@@ -73,6 +79,33 @@ namespace Tests
             {
                 return reader.ReadToEnd();
             }
+        }
+
+        /// <summary>
+        /// A request of the path, with a session, as the current one in the tests' process; gives its output.
+        /// </summary>
+        public static StringWriter InSession(string path)
+        {
+            StringWriter output = new StringWriter();
+            // the application's virtual path, as the ASP.NET host sets it: Mono's web.config reading needs it
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            HttpContext.Current = new HttpContext(new HttpRequest(path, "http://127.0.0.1" + path, ""), new HttpResponse(output));
+            SessionStateUtility.AddHttpSessionStateToContext(HttpContext.Current, new HttpSessionStateContainer("test", new SessionStateItemCollection(),
+                new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
+            return output;
+        }
+
+        /// <summary>
+        /// The counts of IFrameSubItemCount behind its licence check for the account, in a request of the organization's
+        /// session, from the LineItemCountXML of its settings.
+        /// </summary>
+        public static string CountScript(string organization, Guid account)
+        {
+            InSession("/DocumentSummary/IFrameSubItemCount.aspx");
+            HttpContext.Current.Session["ORGNAME"] = organization;
+            AbstractEntityAssociater.LineItemCountXML = new XmlDocument();
+            AbstractEntityAssociater.LineItemCountXML.LoadXml(DocumentsCorePackServer.Controller.Instance.f_GetWebConfigEntry("LineItemCountXML"));
+            return IFrameSubItemCount.CountScript("account", "1", account.ToString("B"), null);
         }
     }
 }
