@@ -77,15 +77,11 @@ namespace DocumentsCorePackServerConfig.Tests
             Assert.Equal(new[] { "account", "contact" }, settings.AdditionalEntities);
             Assert.Equal(new[] { "Contracts", "Invoices" }, settings.SubFolderSettings.Find(s => s.EntityName == "account").SubfolderList);
             Assert.Equal("Open Document", settings.OpenDocumentButtonName);
+            // settings written under one key case are read under another
+            Assert.Equal("Create Word Document", settings.PrintInWordButtonName);
+            Assert.Contains("contact", settings.SpsNewFolderForEntitiesNotSelected);
+            Assert.DoesNotContain("contact", settings.SpsNewFolderForEntitiesDefault);
             Assert.False(settings.HasChanged);
-        }
-
-        [Fact]
-        public void ASettingWrittenUnderOneKeyCaseIsReadUnderAnother()
-        {
-            Assert.Equal("Create Word Document", SettingsController.Instance.PrintInWordButtonName);
-            Assert.Contains("contact", SettingsController.Instance.SpsNewFolderForEntitiesNotSelected);
-            Assert.DoesNotContain("contact", SettingsController.Instance.SpsNewFolderForEntitiesDefault);
         }
     }
 }
