@@ -137,7 +137,7 @@ namespace DocumentsCorePackServerConfig.Tests
 
         static void Click(DataGridViewRow row, int column)
         {
-            typeof(DataGridView).GetMethod("OnCellClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(row.DataGridView, new object[] { new DataGridViewCellEventArgs(column, row.Index) });
+            SharePointTests.Call(row.DataGridView, "OnCellClick", new DataGridViewCellEventArgs(column, row.Index));
         }
 
         static void Choose<T>(Form dialog, string text) where T : ListControl
@@ -188,7 +188,6 @@ namespace DocumentsCorePackServerConfig.Tests
         [Fact]
         public void NewFolderPerRecordHasThreeStates()
         {
-            MethodInfo space = typeof(DataGridViewCheckBoxCell).GetMethod("OnKeyUp", BindingFlags.NonPublic | BindingFlags.Instance);
             Answer("OnSelectNewFolderForEntitiesClick", d =>
             {
                 // the space key, as a user ticks a cell: default, unticked, ticked
@@ -196,7 +195,7 @@ namespace DocumentsCorePackServerConfig.Tests
                 {
                     DataGridViewCell cell = Row(d, entity).Cells["clmSelect"];
                     Grid(d).CurrentCell = cell;
-                    space.Invoke(cell, new object[] { new KeyEventArgs(Keys.Space), cell.RowIndex });
+                    SharePointTests.Call(cell, "OnKeyUp", new KeyEventArgs(Keys.Space), cell.RowIndex);
                     Grid(d).EndEdit();
                 }
             });

@@ -87,7 +87,7 @@ namespace DocumentsCorePackServerConfig.Tests
                 ConfigToolForm form = (ConfigToolForm)Application.OpenForms["ConfigToolForm"];
                 try
                 {
-                    steps(form, (IConfigStore)typeof(ConfigToolForm).GetField("m_Controller", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form), model);
+                    steps(form, SharePointTests.Field<IConfigStore>(form, "m_Controller"), model);
                 }
                 catch (Exception e)
                 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
-using System.Reflection;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
 using System.Xml;
@@ -88,12 +87,11 @@ namespace DocumentsCorePackServerConfig.Tests
             MainForm form = (MainForm)FormatterServices.GetUninitializedObject(typeof(MainForm));
             GC.SuppressFinalize(form);
             TreeView tree = new TreeView();
-            typeof(MainForm).GetMethod("LoadEntityTree", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { tree });
+            SharePointTests.Call(form, "LoadEntityTree", tree);
             TreeNode account = tree.Nodes["account"];
             foreach (TreeNode relationship in account.Nodes)
                 relationship.Checked = true;
-            XmlDocument summary = (XmlDocument)typeof(MainForm).GetMethod("BuildDocumentSummary", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(EntityMetadata), typeof(TreeNodeCollection) }, null)
-                .Invoke(form, new object[] { account.Tag, account.Nodes });
+            XmlDocument summary = (XmlDocument)SharePointTests.Call(form, "BuildDocumentSummary", account.Tag, account.Nodes);
 
             Assert.Equal("accountid", summary.DocumentElement.GetAttribute("PrimaryKey"));
             XmlNodeList entities = summary.SelectNodes("/DocumentSummary/Entity");
