@@ -40,11 +40,11 @@ namespace DocumentsCorePackServer.Tests
         [Fact]
         public void TheTreeShowsTheRelatedRecordsWithCountsAndLoadsThemOnDemandBehindTheLicenceCheck()
         {
-            Guid account = Create("account", "name", "Contoso");
-            Guid maria = Create("contact", "fullname", "Maria Weber", "parentcustomerid", new EntityReference("account", account));
-            Create("contact", "fullname", "Jan Berger", "parentcustomerid", new EntityReference("account", account));
-            Guid task = Create("task", "subject", "Send the offer");
-            Create("activityparty", "activityid", new EntityReference("task", task), "partyid", new EntityReference("account", account));
+            Guid account = app.Create("account", "name", "Contoso");
+            Guid maria = app.Create("contact", "fullname", "Maria Weber", "parentcustomerid", new EntityReference("account", account));
+            app.Create("contact", "fullname", "Jan Berger", "parentcustomerid", new EntityReference("account", account));
+            Guid task = app.Create("task", "subject", "Send the offer");
+            app.Create("activityparty", "activityid", new EntityReference("task", task), "partyid", new EntityReference("account", account));
             app.Settings.SetValue("DocumentSummaryaccount", "<DocumentSummary Name='account' DisplayName='Account' DisplayCollectionName='Accounts' ObjectTypeCode='1' PrimaryField='name' PrimaryKey='accountid'>"
                 + Related("contact", "Contacts", 2, "fullname", "contactid", "parentcustomerid") + Related("opportunity", "Opportunities", 3, "name", "opportunityid", "customerid")
                 + Related("task", "Tasks", 4212, "subject", "activityid", null) + "</DocumentSummary>");
@@ -84,17 +84,9 @@ namespace DocumentsCorePackServer.Tests
             page = PostBack(url, session, page, "__EVENTTARGET=cbxShowEmpty&cbxShowEmpty=on");
             Assert.Contains("<span title=\"Opportunities\">Opportunities (0)</span>", page);
             Assert.DoesNotContain("Maria Weber", page);
-            Create("contact", "fullname", "Eva Roth", "parentcustomerid", new EntityReference("account", account));
+            app.Create("contact", "fullname", "Eva Roth", "parentcustomerid", new EntityReference("account", account));
             page = PostBack(url, session, page, "cbxShowEmpty=on&ibtnRefresh.x=1&ibtnRefresh.y=1");
             Assert.Contains("Contacts (3)", page);
-        }
-
-        Guid Create(string entity, string name, object value, string otherName = null, object otherValue = null)
-        {
-            Entity record = new Entity(entity);
-            record[name] = value;
-            if (otherName != null) record[otherName] = otherValue;
-            return app.Connection.CrmCommunicator.Create(record);
         }
 
         /// <summary>

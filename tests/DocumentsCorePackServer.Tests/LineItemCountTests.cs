@@ -31,16 +31,16 @@ namespace DocumentsCorePackServer.Tests
         [Fact]
         public void ThePageEndsOnItsLicenceAlertBehindWhichEachNavigationItemGetsItsCountWithoutDuplicates()
         {
-            Guid account = Create("account", "name", "Contoso");
-            Create("contact", "parentcustomerid", new EntityReference("account", account));
-            Create("contact", "parentcustomerid", new EntityReference("account", account));
-            Create("contact", "parentcustomerid", new EntityReference("account", Create("account", "name", "Fabrikam")));
+            Guid account = app.Create("account", "name", "Contoso");
+            app.Create("contact", "parentcustomerid", new EntityReference("account", account));
+            app.Create("contact", "parentcustomerid", new EntityReference("account", account));
+            app.Create("contact", "parentcustomerid", new EntityReference("account", app.Create("account", "name", "Fabrikam")));
             foreach (int state in new[] { 0, 1, 1 })
             {
-                Create("task", "statecode", new OptionSetValue(state), "regardingobjectid", new EntityReference("account", account));
+                app.Create("task", "statecode", new OptionSetValue(state), "regardingobjectid", new EntityReference("account", account));
                 // a phone call of the account is found by its regarding and by its party
-                Guid call = Create("phonecall", "statecode", new OptionSetValue(state), "regardingobjectid", new EntityReference("account", account));
-                Create("activityparty", "activityid", new EntityReference("phonecall", call), "partyid", new EntityReference("account", account));
+                Guid call = app.Create("phonecall", "statecode", new OptionSetValue(state), "regardingobjectid", new EntityReference("account", account));
+                app.Create("activityparty", "activityid", new EntityReference("phonecall", call), "partyid", new EntityReference("account", account));
             }
             app.Settings.SetValue("NavigationItems", "<navItems><navContacts><contact /></navContacts>"
                 + "<navActivities>" + Inner("1", Fetch("task", "regardingobjectid", 0) + Fetch("phonecall", "regardingobjectid", 0) + Fetch("phonecall", "party", 0)) + "</navActivities>"
@@ -60,15 +60,15 @@ namespace DocumentsCorePackServer.Tests
         [Fact]
         public void ARecordFoundByMoreThanOneFetchCountsOnceAndOpenActivitiesAreNoHistory()
         {
-            Guid account = Create("account", "name", "Contoso");
+            Guid account = app.Create("account", "name", "Contoso");
             // one opportunity of the account is its customer's and its parent account's, one only its customer's
-            Create("opportunity", "customerid", new EntityReference("account", account), "parentaccountid", new EntityReference("account", account));
-            Create("opportunity", "customerid", new EntityReference("account", account));
+            app.Create("opportunity", "customerid", new EntityReference("account", account), "parentaccountid", new EntityReference("account", account));
+            app.Create("opportunity", "customerid", new EntityReference("account", account));
             // the history's fetch finds the open task as well
-            Create("task", "statecode", new OptionSetValue(0), "regardingobjectid", new EntityReference("account", account));
-            Create("task", "statecode", new OptionSetValue(1), "regardingobjectid", new EntityReference("account", account));
-            Guid email = Create("email", "statecode", new OptionSetValue(1), "regardingobjectid", new EntityReference("account", account));
-            Create("activityparty", "activityid", new EntityReference("email", email), "partyid", new EntityReference("account", account));
+            app.Create("task", "statecode", new OptionSetValue(0), "regardingobjectid", new EntityReference("account", account));
+            app.Create("task", "statecode", new OptionSetValue(1), "regardingobjectid", new EntityReference("account", account));
+            Guid email = app.Create("email", "statecode", new OptionSetValue(1), "regardingobjectid", new EntityReference("account", account));
+            app.Create("activityparty", "activityid", new EntityReference("email", email), "partyid", new EntityReference("account", account));
             app.Settings.SetValue("NavigationItems", "<navItems><navOpportunities>" + Inner("1", Fetch("opportunity", "customerid", -1) + Fetch("opportunity", "parentaccountid", -1))
                 + Inner("2", Fetch("opportunity", "customerid", -1)) + "</navOpportunities>"
                 + "<navActivities>" + Inner("1", Fetch("task", "regardingobjectid", 0)) + "</navActivities>"
@@ -90,16 +90,6 @@ namespace DocumentsCorePackServer.Tests
         static string Counts(string script)
         {
             return Regex.Replace(script, @" var hello = parent\.document\.getElementById\('(\w+)'\);.*?\+ ' (\(\d+\))'; ", "$1 $2 ");
-        }
-
-        Guid Create(string entity, params object[] attributes)
-        {
-            Entity record = new Entity(entity);
-            for (int i = 0; i < attributes.Length; i += 2)
-            {
-                record[(string)attributes[i]] = attributes[i + 1];
-            }
-            return app.Connection.CrmCommunicator.Create(record);
         }
 
         /// <summary>

@@ -90,9 +90,7 @@ namespace Plugins.Tests
                 app.Settings.SetValue("SPSDocumentsDefaultFolder", "Accounts");
                 app.Settings.SetValue("SPSSitesRootTemplate", "STS#0");
                 app.Settings.SetValue("SPSSitesDocLibName", "Documents");
-                Entity account = new Entity("account");
-                account["name"] = "Adventure Works";
-                Guid id = app.Connection.CrmCommunicator.Create(account);
+                Guid id = app.Create("account", "name", "Adventure Works");
                 ManagedConnection connection = app.Connection;
                 DirectoryInfo directoryInfo = new DirectoryInfo(ref connection);
                 string name = id.ToString("N").ToUpper();

@@ -59,6 +59,19 @@ namespace Tests
         }
 
         /// <summary>
+        /// Creates a record of the entity with the (attribute, value) pairs in the stand-in.
+        /// </summary>
+        public Guid Create(string entity, params object[] attributes)
+        {
+            Entity record = new Entity(entity);
+            for (int i = 0; i < attributes.Length; i += 2)
+            {
+                record[(string)attributes[i]] = attributes[i + 1];
+            }
+            return Connection.CrmCommunicator.Create(record);
+        }
+
+        /// <summary>
         /// GETs the page (following redirects), or POSTs the JSON body, in the session of the cookies.
         /// </summary>
         public string Request(string path, CookieContainer cookies, string json = null)
