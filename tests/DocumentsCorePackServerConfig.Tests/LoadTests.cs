@@ -1,8 +1,10 @@
 using System;
+using System.Windows.Forms;
 using ALVORIA.CrmDataProvider;
 using ALVORIA.CrmDataProvider.Helper;
 using ALVORIA.CrmDataProvider.Titan.Settings;
 using DocumentsCorePackServerConfig.Controller;
+using DocumentsCorePackServerConfig.Forms;
 using Microsoft.Xrm.Sdk;
 using Tests;
 using Xunit;
@@ -82,6 +84,42 @@ namespace DocumentsCorePackServerConfig.Tests
             Assert.Contains("contact", settings.SpsNewFolderForEntitiesNotSelected);
             Assert.DoesNotContain("contact", settings.SpsNewFolderForEntitiesDefault);
             Assert.False(settings.HasChanged);
+        }
+    }
+
+    /// <summary>
+    /// With nothing listening at the CRM address the load fails; the tool says so and closes its window.
+    /// </summary>
+    public class FailedLoadTests : IDisposable
+    {
+        public FailedLoadTests()
+        {
+            AppContext.Reset();
+        }
+
+        public void Dispose()
+        {
+            AppContext.Reset();
+        }
+
+        [Fact]
+        public void TheWindowClosesAfterAFailedLoad()
+        {
+            AppContext context = AppContext.Instance;
+            ManagedConnection.Instance.InitParameters = new InitParameters { CrmServerUrl = "http://127.0.0.1:" + AspNetHost.FreePort(), OrganisationName = "dcp" };
+            string error = null;
+            SettingsController.Instance.SettingsNotLoaded += delegate (object sender, ___codefort.ErrorEventArgs e) { error = e.Message; };
+            SettingsController.Instance.Load();
+            Assert.NotNull(error);
+
+            // as Program.Main does
+            WindowsFormsSynchronizationContext.AutoInstall = false;
+            using (MainForm form = new MainForm())
+            {
+                FormClosingEventArgs closing = new FormClosingEventArgs(CloseReason.UserClosing, false);
+                SharePointTests.Call(form, "OnFormClosing", form, closing);
+                Assert.False(closing.Cancel);
+            }
         }
     }
 }

@@ -340,7 +340,8 @@ namespace DocumentsCorePackServerConfig.Forms
 
         /// <summary>
         /// Takes the tree into the LineItemCountXML setting: a DocumentSummary for each entity
-        /// with a checked relationship, built as the Document Summary's are.
+        /// with a checked relationship, built as the Document Summary's are. Before the settings are
+        /// loaded (or when the load failed) the tree is empty and the setting absent: nothing is taken.
         /// </summary>
         private void SaveLineItemCountTree()
         {
@@ -357,7 +358,7 @@ namespace DocumentsCorePackServerConfig.Forms
                     }
                 }
             }
-            if (lineItemCount.DocumentElement.HasChildNodes || SettingsController.Instance.LineItemCountSettings.DocumentElement != null)
+            if (lineItemCount.DocumentElement.HasChildNodes || SettingsController.Instance.LineItemCountSettings?.DocumentElement != null)
             {
                 SettingsController.Instance.LineItemCountSettings = lineItemCount;
             }
