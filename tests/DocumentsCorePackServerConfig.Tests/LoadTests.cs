@@ -95,6 +95,8 @@ namespace DocumentsCorePackServerConfig.Tests
         public FailedLoadTests()
         {
             AppContext.Reset();
+            // no idle timer of the CRM address's connections, as CrmStandIn's
+            System.Net.ServicePointManager.MaxServicePointIdleTime = System.Threading.Timeout.Infinite;
         }
 
         public void Dispose()

@@ -18,6 +18,10 @@ namespace Tests
 
         public CrmStandIn(string organizations = "dcp")
         {
+            // Idle connections are closed by Dispose, not after an idle time: Mono keeps a timer of that time (100 s) per
+            // idle connection, still live when the runner unloads the tests' domain; the domain's timer thread, aborted
+            // while it sorts them, then hangs the runner.
+            ServicePointManager.MaxServicePointIdleTime = System.Threading.Timeout.Infinite;
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             Port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -42,6 +46,7 @@ namespace Tests
 
         public void Dispose()
         {
+            ServicePointManager.FindServicePoint(new Uri(Url)).CloseConnectionGroup(null);
             if (!process.HasExited) process.Kill();
             process.WaitForExit();
             if (Directory.Exists(DataFolder)) Directory.Delete(DataFolder, true);

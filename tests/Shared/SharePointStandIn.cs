@@ -17,6 +17,8 @@ namespace Tests
 
         public SharePointStandIn()
         {
+            // idle connections closed by Dispose, not by a timer, as CrmStandIn's
+            System.Net.ServicePointManager.MaxServicePointIdleTime = System.Threading.Timeout.Infinite;
             dir = Path.Combine(Path.GetTempPath(), "mossupload-" + Guid.NewGuid().ToString("N"));
             Root = Path.Combine(dir, "root");
             Directory.CreateDirectory(dir);
@@ -30,6 +32,7 @@ namespace Tests
 
         public void Dispose()
         {
+            System.Net.ServicePointManager.FindServicePoint(new Uri(Url)).CloseConnectionGroup(null);
             AspNetHost.Run(Path.Combine(repository, "host", "aspnet-host.sh"), "stop sharepoint", dir);
             Directory.Delete(dir, true);
         }

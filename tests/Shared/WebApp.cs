@@ -53,6 +53,7 @@ namespace Tests
 
         public void Dispose()
         {
+            ServicePointManager.FindServicePoint(new Uri(Url)).CloseConnectionGroup(null);
             AspNetHost.Run(Path.Combine(AspNetHost.Repository, "host", "aspnet-host.sh"), "stop web", dir);
             Directory.Delete(dir, true);
             Crm.Dispose();
