@@ -102,6 +102,8 @@ namespace DocumentsCorePackServerConfig.Tests
         public void Dispose()
         {
             AppContext.Reset();
+            // the cancelled timeout timers of its requests dropped now, as CrmStandIn's
+            System.Threading.Tasks.Task.Delay(1).Wait();
         }
 
         [Fact]

@@ -50,6 +50,11 @@ namespace Tests
             if (!process.HasExited) process.Kill();
             process.WaitForExit();
             if (Directory.Exists(DataFolder)) Directory.Delete(DataFolder, true);
+            // Each request's timeout timer, once cancelled, stays in Mono's timer list until the timer thread next
+            // wakes, which may be 100 s on: thousands by the end of an assembly, which that thread would still be
+            // sorting when the runner unloads the domain (aborted there, it hangs the runner). A short timer wakes it
+            // now, and it drops them.
+            System.Threading.Tasks.Task.Delay(1).Wait();
         }
     }
 }

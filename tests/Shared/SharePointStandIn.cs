@@ -35,6 +35,8 @@ namespace Tests
             System.Net.ServicePointManager.FindServicePoint(new Uri(Url)).CloseConnectionGroup(null);
             AspNetHost.Run(Path.Combine(repository, "host", "aspnet-host.sh"), "stop sharepoint", dir);
             Directory.Delete(dir, true);
+            // the cancelled timeout timers of its requests dropped now, as CrmStandIn's
+            System.Threading.Tasks.Task.Delay(1).Wait();
         }
     }
 }
