@@ -85,11 +85,12 @@ namespace DraraRix
                     {
                         // Keep this list in step with the install list below.
                         string[] fileNames = new string[] { "UploadFile.asmx", "UploadFiledisco.aspx", "UploadFilewsdl.aspx", "MOSSUpload.dll" };
+                        bool uninstalled = true;
                         foreach (string fileName in fileNames)
                         {
                             // The library is deleted from bin and the other files from the root.
                             // Each delete has its own try so one failure does not stop the rest,
-                            // and the success message below is shown either way.
+                            // and the success message below is shown only when every delete worked.
                             if (fileName.ToLower() == "mossupload.dll")
                             {
                                 try
@@ -100,6 +101,7 @@ namespace DraraRix
                                 catch (Exception err)
                                 {
                                     MessageBox.Show(this, err.Message, "Error deleting file", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                    uninstalled = false;
                                 }
                                 continue;
 
@@ -112,9 +114,10 @@ namespace DraraRix
                             catch (Exception err)
                             {
                                 MessageBox.Show(this, err.Message, "Error deleting file", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                uninstalled = false;
                             }
                         }
-                        MessageBox.Show(this, "WebService uninstalled successfully", "WebService Install", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                        if (uninstalled) MessageBox.Show(this, "WebService uninstalled successfully", "WebService Install", MessageBoxButtons.OK, MessageBoxIcon.Information);
                         Environment.Exit(0);
                     }
                     else if (result == DialogResult.No)

@@ -27,6 +27,8 @@ namespace ALVORIA.TemplateImportManager
     {
         bool successful;
         Dictionary<string, string> templatesWithErrors;
+        public bool Successful { get { return successful; } }
+        public Dictionary<string, string> TemplatesWithErrors { get { return templatesWithErrors; } }
 
         public ImportResultEventArgs(bool successfull, Dictionary<string, string> templatesWithErrors)
         {
@@ -39,7 +41,7 @@ namespace ALVORIA.TemplateImportManager
     {
         public event EventHandler<ProgressMessageEventArgs> UpdateProgress;
 
-        EventHandler<ImportResultEventArgs> importCompleted;
+        public event EventHandler<ImportResultEventArgs> importCompleted;
         int templateCount;
         /// <summary>
         /// Never reset, so a second PerformImport on the same instance keeps counting past
@@ -126,9 +128,8 @@ namespace ALVORIA.TemplateImportManager
                     // One failure keeps the batch result false, e.g. true & false & true gives
                     // false.
                     importSucceeded &= success;
-                    // Add throws on a duplicate key, so a file already recorded as failed in an
-                    // earlier run escapes to the outer catch and ends the loop.
-                    if (!success) { TemplatesWithError.Add(templatefile.FullName, mesg); }
+                    // A file already recorded as failed in an earlier run keeps its newest message.
+                    if (!success) { TemplatesWithError[templatefile.FullName] = mesg; }
                 }
             }
             catch (System.Exception ex)
@@ -142,12 +143,11 @@ namespace ALVORIA.TemplateImportManager
                 {
                     ManagedConnection.Instance.DebugMsg("PerformImport StackTrace: " + ex.StackTrace);
                 }
+                importSucceeded = false;
                 // The failure result has no error dictionary, so handlers must accept null.
                 if (importCompleted != null) { importCompleted(this, new ImportResultEventArgs(false, null)); }
+                return;
             }
-            // Also runs after the outer catch has already raised a failure result, so listeners
-            // may get two results for one call. The second carries the importSucceeded gathered
-            // before the error.
             if (importCompleted != null) { importCompleted(this, new ImportResultEventArgs(importSucceeded, TemplatesWithError)); }
         }
     }

@@ -340,7 +340,7 @@ namespace ResetFxDirectorySecurity
 
                             if (dirsecdomain.Contains("."))
                             {
-                                dirsecdomain = dirsecdomain.Remove(dirsecdomain.LastIndexOf("."));
+                                dirsecdomain = dirsecdomain.Remove(dirsecdomain.IndexOf("."));
                             }
 
                             string username = dirsecdomain + @"\" + dirsecuser;

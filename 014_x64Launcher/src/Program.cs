@@ -31,10 +31,11 @@ namespace x64Launcher
 				string arg = args[j].Trim('"');
 				// Surrounding quotes were stripped above, so an argument that still contains a
 				// space is quoted again. For example, "C:\My Dir" becomes "C:\My Dir" with quotes,
-				// while -q passes unchanged.
+				// while -q passes unchanged. Trailing backslashes are doubled so that they do not
+				// escape the closing quote: "C:\My Dir\" becomes "C:\My Dir\\" with quotes.
 				if (arg.Trim().Contains(" "))
 				{
-					arg = "\"" + arg + "\"";
+					arg = "\"" + arg + new string('\\', arg.Length - arg.TrimEnd('\\').Length) + "\"";
 				}
 				// Each argument gets a trailing separator, and the trim below removes the last
 				// one.

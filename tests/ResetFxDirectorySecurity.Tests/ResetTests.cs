@@ -32,7 +32,7 @@ namespace ResetFxDirectorySecurity.Tests
         /// <summary>
         /// The directory security account, encrypted with the config tool's key.
         /// </summary>
-        static readonly string[] Account = { "DirSecUser", Encrypt("crmservice"), "DirSecDomain", Encrypt("DEMO.local"), "DirSecPassword", Encrypt("secret") };
+        static readonly string[] Account = { "DirSecUser", Encrypt("crmservice"), "DirSecDomain", Encrypt("DEMO.corp.local"), "DirSecPassword", Encrypt("secret") };
 
         static string Encrypt(string value)
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -111,6 +112,38 @@ namespace TemplateImporter.Tests
             string[] report = File.ReadAllLines(Path.Combine(bin, "TemplateImporterErrorReport.txt"));
             Assert.StartsWith(broken + "||", report.Single());
             Assert.Contains("<alvoria_name>Good</alvoria_name>", File.ReadAllText(Path.Combine(crm.DataFolder, crm.Organization, "alvoria_belmetix_dcptemplates.xml")));
+        }
+
+        [Fact]
+        public void ASecondImportOnTheSameImporterStillImportsTheFilesAfterOneThatFailsAgain()
+        {
+            string good = Template("Good.docx", "contact");
+            File.WriteAllText(Path.Combine(templates, "Broken.docx"), "not a Word document");
+            FileInfo[] files = { new FileInfo(Path.Combine(templates, "Broken.docx")), new FileInfo(good) };
+            ManagedConnection.Instance.InitParameters = Parameters;
+            var importer = new ALVORIA.TemplateImportManager.TemplateImporter(ManagedConnection.Instance, files);
+            var results = new List<bool>();
+            importer.importCompleted += (sender, e) => results.Add(e.Successful);
+
+            importer.PerformImport();
+            importer.PerformImport();
+
+            Assert.Equal(new[] { false, false }, results);
+            Assert.Equal(files[0].FullName, importer.GetErrorDocuments().Single().Key);
+            Assert.Equal(2, ManagedConnection.Instance.CrmCommunicator.RetrieveMultiple(new QueryExpression("alvoria_belmetix_dcptemplates")).Entities.Count);
+        }
+
+        [Fact]
+        public void AnImportWithoutFilesEndsInOneFailedResult()
+        {
+            var importer = new ALVORIA.TemplateImportManager.TemplateImporter(ManagedConnection.Instance);
+            var results = new List<ALVORIA.TemplateImportManager.ImportResultEventArgs>();
+            importer.importCompleted += (sender, e) => results.Add(e);
+
+            importer.PerformImport();
+
+            Assert.False(results.Single().Successful);
+            Assert.False(importer.CompletedSuccessfully());
         }
 
         [Fact]

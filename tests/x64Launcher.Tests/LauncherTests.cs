@@ -28,10 +28,11 @@ namespace x64Launcher.Tests
             Process.Start("chmod", "+x \"" + script + "\"").WaitForExit();
 
             // The inner quotes reach the launcher as part of the argument, as on a Windows command line.
-            Process p = Launch("\"" + script + "\" \"\\\"two words\\\"\" -q");
+            // A quoted folder keeps its trailing backslash.
+            Process p = Launch("\"" + script + "\" \"\\\"two words\\\"\" \"my dir\\\\\" -q");
 
             Assert.Equal(7, p.ExitCode);
-            Assert.Equal(new[] { "[two words]", "[-q]" }, File.ReadAllLines(Path.Combine(dir, "args.txt")));
+            Assert.Equal(new[] { "[two words]", "[my dir\\]", "[-q]" }, File.ReadAllLines(Path.Combine(dir, "args.txt")));
             string logDir = Path.Combine(Path.GetTempPath(), "logvendor.example", "log");
             FileInfo log = new DirectoryInfo(logDir).GetFiles("install_static_launcher_*.log")[0];
             foreach (FileInfo f in new DirectoryInfo(logDir).GetFiles("install_static_launcher_*.log"))

@@ -1657,11 +1657,11 @@ namespace DocumentsCorePackServerConfig.Controller
 
                                     var impersonationDomainstring = DirectorySecurityDomain;
 
-                                    // Drops the last dot segment of the domain. For example,
-                                    // "corp.example" becomes "corp", and "a.b.c" becomes "a.b".
+                                    // Keeps the first dot segment of the domain. For example,
+                                    // "corp.example" and "corp.example.com" become "corp".
                                     if (impersonationDomainstring.Contains("."))
                                     {
-                                        impersonationDomainstring = impersonationDomainstring.Remove(impersonationDomainstring.LastIndexOf("."));
+                                        impersonationDomainstring = impersonationDomainstring.Remove(impersonationDomainstring.IndexOf("."));
                                     }
 
                                     string auth = impersonationDomainstring + "\\" + DirectorySecurityUser;
@@ -1754,7 +1754,7 @@ namespace DocumentsCorePackServerConfig.Controller
                                             var impersonationDomainstring = DirectorySecurityDomain;
                                             if (impersonationDomainstring.Contains("."))
                                             {
-                                                impersonationDomainstring = impersonationDomainstring.Remove(impersonationDomainstring.LastIndexOf("."));
+                                                impersonationDomainstring = impersonationDomainstring.Remove(impersonationDomainstring.IndexOf("."));
                                             }
 
                                             var auth = impersonationDomainstring + "\\" + DirectorySecurityUser;
@@ -1777,7 +1777,7 @@ namespace DocumentsCorePackServerConfig.Controller
                                     var impersonationDomainstring = DirectorySecurityDomain;
                                     if (impersonationDomainstring.Contains("."))
                                     {
-                                        impersonationDomainstring = impersonationDomainstring.Remove(impersonationDomainstring.LastIndexOf("."));
+                                        impersonationDomainstring = impersonationDomainstring.Remove(impersonationDomainstring.IndexOf("."));
                                     }
 
                                     var auth = impersonationDomainstring + "\\" + DirectorySecurityUser;
