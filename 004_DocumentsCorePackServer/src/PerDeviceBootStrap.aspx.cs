@@ -41,8 +41,9 @@ public class PerDeviceBootStrap : System.Web.UI.Page
                 debug.Information("***********render before replace: " + html);
             }
 
-            html = html.Replace("/WebResources/alvoria_", serverUrl + "/WebResources/alvoria_");
-            html = html.Replace("&#47;WebResources&#47;alvoria_", "&#47;" + serverUrl + "&#47;WebResources&#47;alvoria_");
+            string encodedServerUrl = HttpUtility.HtmlEncode(serverUrl);
+            html = html.Replace("/WebResources/alvoria_", encodedServerUrl + "/WebResources/alvoria_");
+            html = html.Replace("&#47;WebResources&#47;alvoria_", encodedServerUrl + "&#47;WebResources&#47;alvoria_");
 
             if (__n78f6b603b4e1acf29ab25904.__n18dd7926f4ec98933fb7efb0() && debug != null)
             {
@@ -139,7 +140,7 @@ public class PerDeviceBootStrap : System.Web.UI.Page
 
         url += "bootStrap=ok";
 
-        return url.Replace("'", "");
+        return HttpUtility.JavaScriptStringEncode(url.Replace("'", ""));
     }
 
     [WebMethod]
@@ -156,7 +157,8 @@ public class PerDeviceBootStrap : System.Web.UI.Page
             {
                 objType = System.Web.Compilation.BuildManager.GetType(controllerName, false);
             }
-            if (objType != null)
+            // the device name goes only to the controller of this web app, whose pages send the user here
+            if (objType == typeof(DocumentsCorePackServer.Controller))
             {
                     PropertyInfo prop = objType.GetProperty(instanceAccessor, BindingFlags.Public | BindingFlags.Static);
                     if (prop != null)

@@ -35,6 +35,12 @@ namespace DocumentsCorePackServer.Tests
             Assert.Contains("<td id=\"uploadDocumentTd\" style=\"white-space: nowrap;display:none;\">", page);
             Assert.Contains("src=\"http://127.0.0.1:1/dcp/WebResources/alvoria_dcp_icon_folder16x16\"", page);
 
+            // an apostrophe in the query stays inside the script's strings and the image addresses
+            page = app.Request("/FileExplorer/ShowFX.aspx?orgname=dcp&crmServerUrl=http://127.0.0.1:1/o'neil&typename=o'neil&id=%7B0A1B%7D&url=x", new CookieContainer());
+            Assert.Contains("var crmServerUrl = 'http://127.0.0.1:1/o\\u0027neil';", page);
+            Assert.Contains("_type = 'o\\u0027neil';", page);
+            Assert.Contains("src=\"http://127.0.0.1:1/o&#39;neil/WebResources/alvoria_dcp_icon_folder16x16\"", page);
+
             // without orgname Page_Load returns before its labels and scripts
             page = app.Request("/FileExplorer/ShowFX.aspx?crmServerUrl=http://127.0.0.1:1/dcp&url=x", new CookieContainer());
             Assert.Contains("<span id=\"lblOpen\"></span>", page);
@@ -73,6 +79,18 @@ namespace DocumentsCorePackServer.Tests
             HttpContext.Current.Session["propertyClientIDResult"] = "ClientNameFromBootStrapper";
             PerDeviceBootStrap.ParseDeviceName("PC-17");
             Assert.Equal("PC-17", Controller.Instance.ClientNameFromBootStrapper);
+
+            // and to no other type the session names
+            HttpContext.Current.Session["controllerName"] = typeof(Device).AssemblyQualifiedName;
+            HttpContext.Current.Session["propertyClientIDResult"] = "Name";
+            PerDeviceBootStrap.ParseDeviceName("PC-18");
+            Assert.Null(Device.Instance.Name);
+        }
+
+        public class Device
+        {
+            public static Device Instance { get; } = new Device();
+            public string Name { get; set; }
         }
 
         [Fact]

@@ -231,7 +231,7 @@ namespace DocumentsCorePackServer.DocumentSummary
                     if (df != null) df.Information("***********render before replace: " + html);
                     string encodedServerUrl = System.Web.HttpUtility.HtmlEncode(strServerUrl);
                     html = html.Replace("/WebResources/alvoria_", encodedServerUrl + "/WebResources/alvoria_");
-                    html = html.Replace("&#47;WebResources&#47;alvoria_", "&#47;" + encodedServerUrl + "&#47;WebResources&#47;alvoria_");
+                    html = html.Replace("&#47;WebResources&#47;alvoria_", encodedServerUrl + "&#47;WebResources&#47;alvoria_");
                     if (df != null) df.Information("***********render after replace: " + html);
                     writer.Write(html);
 

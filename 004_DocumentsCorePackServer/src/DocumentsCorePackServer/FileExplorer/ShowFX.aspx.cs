@@ -71,8 +71,9 @@ namespace DocumentsCorePackServer.FileExplorer
                     debug.Information("***********render before replace: " + html);
                 }
 
-                html = html.Replace("/WebResources/alvoria_", serverUrl + "/WebResources/alvoria_");
-                html = html.Replace("&#47;WebResources&#47;alvoria_", "&#47;" + serverUrl + "&#47;WebResources&#47;alvoria_");
+                string encodedServerUrl = HttpUtility.HtmlEncode(serverUrl);
+                html = html.Replace("/WebResources/alvoria_", encodedServerUrl + "/WebResources/alvoria_");
+                html = html.Replace("&#47;WebResources&#47;alvoria_", encodedServerUrl + "&#47;WebResources&#47;alvoria_");
 
                 if (__n78f6b603b4e1acf29ab25904.__n18dd7926f4ec98933fb7efb0() && debug != null)
                 {
@@ -116,7 +117,7 @@ namespace DocumentsCorePackServer.FileExplorer
 		}
         public string AccessibleCrmServerName()
         {
-            return "var crmServerUrl = '" + serverUrl + "';";
+            return "var crmServerUrl = '" + HttpUtility.JavaScriptStringEncode(serverUrl) + "';";
         }
         [ALVORIA.CrmDataProvider.BrimeZa.MethodName("ShowFX.Page_Load")]
         protected void Page_Load(object sender, EventArgs e)
@@ -242,13 +243,13 @@ namespace DocumentsCorePackServer.FileExplorer
 
         public string GetIframeSrc()
         {
-            string src = fxIFrame.Attributes["src"].Replace("\\", "\\\\").Replace("'", "\\'");
+            string src = HttpUtility.JavaScriptStringEncode(fxIFrame.Attributes["src"]);
             return "var iframeSrc = '" + src + "';";
         }
 
         public string SetVars()
         {
-            return "_type = '" + typeName + "'; _id = '" + recordId + "'; _orgname = '" + Controller.Instance.ManagedConnection.InitParameters.OrganisationName + "'; _isPolaris = " + this.isPolarisClient.ToString().ToLower() + ";";
+            return "_type = '" + HttpUtility.JavaScriptStringEncode(typeName) + "'; _id = '" + HttpUtility.JavaScriptStringEncode(recordId) + "'; _orgname = '" + HttpUtility.JavaScriptStringEncode(Controller.Instance.ManagedConnection.InitParameters.OrganisationName) + "'; _isPolaris = " + this.isPolarisClient.ToString().ToLower() + ";";
         }
     }
 }

@@ -174,7 +174,7 @@ namespace DocumentsCorePackServer.SharePoint
 
                             if (!noredirect)
                             {
-                                Response.Redirect("./../error.aspx?errnum=0&desc=Error Checking License: " + exm + "&crmServerUrl=" + _MSCRMSERVERURL, false);
+                                Response.Redirect("./../error.aspx?errnum=0&desc=" + HttpUtility.UrlEncode("Error Checking License: " + exm) + "&crmServerUrl=" + HttpUtility.UrlEncode(_MSCRMSERVERURL), false);
                                 return;
                             }
                             else
@@ -490,10 +490,13 @@ namespace DocumentsCorePackServer.SharePoint
                         __DEBUGGING_DATA__.Information("ListComponentUrl: " + inspsurl);
 
                     string resultUrl = string.Empty;
-                    if (_MSCRMSERVERURL.EndsWith("/"))
-                        resultUrl = _MSCRMSERVERURL + "WebResources/" + webResource;
+                    // the redirect stays on this page's host: a CRM server elsewhere is taken as a path here
+                    Uri crmServerUri = new Uri(Request.Url, _MSCRMSERVERURL);
+                    string crmServerUrl = crmServerUri.Host == Request.Url.Host ? _MSCRMSERVERURL : crmServerUri.AbsolutePath;
+                    if (crmServerUrl.EndsWith("/"))
+                        resultUrl = crmServerUrl + "WebResources/" + webResource;
                     else
-                        resultUrl = _MSCRMSERVERURL + "/WebResources/" + webResource;
+                        resultUrl = crmServerUrl + "/WebResources/" + webResource;
 
                     if (MemberDebugEnabled.Enabled)
                         __DEBUGGING_DATA__.Information("WebresourceUrl: " + resultUrl);
