@@ -71,11 +71,12 @@ namespace DocumentsCorePackServer.Tests
             app.Create("activityparty", "activityid", new EntityReference("email", email), "partyid", new EntityReference("account", account));
             app.Settings.SetValue("NavigationItems", "<navItems><navOpportunities>" + Inner("1", Fetch("opportunity", "customerid", -1) + Fetch("opportunity", "parentaccountid", -1))
                 + Inner("2", Fetch("opportunity", "customerid", -1)) + "</navOpportunities>"
+                + "<navDeals>" + Inner("2", Fetch("opportunity", "customerid", -1)) + Inner("1", Fetch("opportunity", "customerid", -1) + Fetch("opportunity", "parentaccountid", -1)) + "</navDeals>"
                 + "<navActivities>" + Inner("1", Fetch("task", "regardingobjectid", 0)) + "</navActivities>"
                 + "<navActivityHistory>" + Inner("1", Fetch("task", "regardingobjectid", -1)) + "</navActivityHistory>"
                 + "<alvoria_emailsignaturelink>" + Inner("1", Fetch("email", "regardingobjectid", 1) + Fetch("email", "party", 1)) + "</alvoria_emailsignaturelink></navItems>");
 
-            Assert.Equal("navOpportunities (2) navActivityHistory (1) alvoria_emailsignaturelink (1) navActivities (1) ", Counts(CountScript(account)));
+            Assert.Equal("navOpportunities (2) navDeals (2) navActivityHistory (1) alvoria_emailsignaturelink (1) navActivities (1) ", Counts(CountScript(account)));
         }
 
         /// <summary>

@@ -100,9 +100,8 @@ namespace DocumentsCorePackServer.LineItemCount
                     FillList(this.ActiveGUIDs, this.SbActiveGUIDs.ToString());
 
                     #region dup code
-                    // Every id that occurs more than once loses exactly one copy, because
-                    // List.Remove deletes only the first match. Example: a, a, a, b becomes a, a,
-                    // b.
+                    // Every id that occurs more than once is removed until one copy is left.
+                    // Example: a, a, a, b becomes a, b.
                     List<string> removers = new List<string>();
                     foreach (string guid in this.ActiveGUIDs)
                     {
@@ -117,7 +116,10 @@ namespace DocumentsCorePackServer.LineItemCount
                     }
                     foreach (string remover in removers)
                     {
-                        this.ActiveGUIDs.Remove(remover);
+                        while (this.ActiveGUIDs.IndexOf(remover) != this.ActiveGUIDs.LastIndexOf(remover))
+                        {
+                            this.ActiveGUIDs.Remove(remover);
+                        }
                     }
                     //////////////////////////
                     //ActivityEntityDecorator
@@ -198,11 +200,11 @@ namespace DocumentsCorePackServer.LineItemCount
 
                     // removing the guids that are in the active process list
                     i = 0;
-                    // Removes each active id from the history list once; i counts how many were
+                    // Removes each active id from the history list, every copy; i counts the ids
                     // removed.
                     foreach (string guid in this.ActiveGUIDs)
                     {
-                        if (this.HistoryGUIDs.Remove(guid))
+                        if (this.HistoryGUIDs.RemoveAll(g => g == guid) > 0)
                         {
                             i++;
                         }
@@ -241,7 +243,10 @@ namespace DocumentsCorePackServer.LineItemCount
                     }
                     foreach (string remover in removers)
                     {
-                        this.HistoryGUIDs.Remove(remover);
+                        while (this.HistoryGUIDs.IndexOf(remover) != this.HistoryGUIDs.LastIndexOf(remover))
+                        {
+                            this.HistoryGUIDs.Remove(remover);
+                        }
                     }
 
                     // Overwrites the value set above, so the stored count is the deduplicated
@@ -335,7 +340,10 @@ namespace DocumentsCorePackServer.LineItemCount
                     }
                     foreach (string remover in removers)
                     {
-                        this.HistoryGUIDsEM.Remove(remover);
+                        while (this.HistoryGUIDsEM.IndexOf(remover) != this.HistoryGUIDsEM.LastIndexOf(remover))
+                        {
+                            this.HistoryGUIDsEM.Remove(remover);
+                        }
                     }
 
                     if (xmlNodeParent != null)

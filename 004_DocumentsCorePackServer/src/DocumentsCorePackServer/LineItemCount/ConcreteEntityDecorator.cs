@@ -118,9 +118,9 @@ namespace DocumentsCorePackServer.LineItemCount
                                 msg.Append(resultString);
                                 ALVORIA.CrmDataProvider.ManagedConnection.Instance.DebugMsg(msg.ToString());
                             }
-                            // Only the key of the first child, and only if it returned a non-empty
-                            // result, is kept for the duplicate correction below.
-                            if (i == 1)
+                            // The key of the first child that returned a result is kept for the
+                            // duplicate correction below.
+                            if (innerName == string.Empty)
                             {
                                 innerName = name + "inner" + i.ToString();
                             }
@@ -138,10 +138,10 @@ namespace DocumentsCorePackServer.LineItemCount
                     counter = 0;
                     resultString = Controller.Instance.ManagedConnection.CrmCommunicator.Fetch(xmlFetch.InnerXml.Replace("[GUID]", objId));
 
-                    // An empty result returns before the duplicate correction at the end runs.
+                    // An empty result counts no records; the duplicate correction at the end still runs.
                     if (string.IsNullOrEmpty(resultString))
                     {
-                        return;
+                        resultString = "<resultset morerecords=\"0\" />";
                     }
 
                     // clean the non needed stuff from xml for able to handle it easier
@@ -193,8 +193,8 @@ namespace DocumentsCorePackServer.LineItemCount
                 // whose result will be added to each other.
                 // for these cases the duplicates will be eliminated
                 int z = 0;
-                // Applied only to the first inner key, even when the duplicates came from other
-                // inner queries; the removers list is built but nothing is removed from guids.
+                // Subtracted from one inner key: the item counts the sum of its inner keys, so a
+                // record that several inner queries found counts once.
                 if (!string.IsNullOrEmpty(innerName))
                 {
                     List<string> removers = new List<string>();
