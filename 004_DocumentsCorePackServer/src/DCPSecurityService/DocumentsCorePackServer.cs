@@ -561,7 +561,6 @@ public class Security : System.Web.Services.WebService {
 				returnValue = "Error(FindFXDirectory): " + e.Message;
 			}
 			FXSecurity.GrantModify(returnAsUrl,ntUser);
-			ImpersonateUser.UndoImpersonation();
 
 
 			if (TTStack.__TTActive && __TTStack != null) {
@@ -594,6 +593,7 @@ public class Security : System.Web.Services.WebService {
 			}
 			return "false";
 		} finally {
+			ImpersonateUser.UndoImpersonation();
 			if (TTStack.__TTActive && __TTStack != null) {
 				__TTStack.StopMemberDebugging(__TTReturnValue);
 			}
