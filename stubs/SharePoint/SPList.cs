@@ -127,6 +127,11 @@ namespace Microsoft.SharePoint
             get { return SPList.Of(path) == null ? null : new SPListItem(web, path); }
         }
 
+        public SPWeb ParentWeb
+        {
+            get { return web; }
+        }
+
         public Guid UniqueId
         {
             get { return SPStore.IdOf(path); }

@@ -67,10 +67,12 @@ namespace Microsoft.SharePoint
         internal SPRoleAssignmentCollection(SPSecurableObject owner)
         {
             this.owner = owner;
+            List<string> logins = SPStore.ReadLines(Path.Combine(SPStore.Root, ".spusers"));
             foreach (string line in SPStore.ReadLines(owner.SecuritySource))
             {
                 string[] parts = line.Split('=');
-                SPRoleAssignment assignment = new SPRoleAssignment(new SPPrincipal(parts[0]));
+                // a user's ID as SPUserCollection gives it, a group's 0
+                SPRoleAssignment assignment = new SPRoleAssignment(new SPPrincipal(parts[0]) { ID = logins.IndexOf(parts[0]) + 1 });
                 foreach (string role in parts[1].Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
                 {
                     assignment.RoleDefinitionBindings.Add(new SPRoleDefinitionCollection()[role]);
@@ -278,6 +280,8 @@ namespace Microsoft.SharePoint
         }
 
         public string Name { get; private set; }
+
+        public int ID { get; internal set; }
     }
 
     public class SPUser : SPPrincipal
@@ -286,8 +290,6 @@ namespace Microsoft.SharePoint
         {
             ID = id;
         }
-
-        public int ID { get; private set; }
     }
 
     public class SPGroup : SPPrincipal

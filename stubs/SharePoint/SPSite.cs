@@ -102,7 +102,7 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPSite
+    public class SPSite : IDisposable
     {
         private string serverRelativeUrl;
 
@@ -125,16 +125,24 @@ namespace Microsoft.SharePoint
                     web = dir;
                 }
             }
-            return new SPWeb(web);
+            return new SPWeb(web) { Site = this };
+        }
+
+        /// <summary>Nothing to release: the stand-in keeps no handle open.</summary>
+        public void Dispose()
+        {
         }
     }
 
     /// <summary>A web: a folder with a ".spweb" file (Title, Description, Language, Template); the root is always one.</summary>
-    public class SPWeb : SPSecurableObject
+    public class SPWeb : SPSecurableObject, IDisposable
     {
         internal SPWeb(string dir) : base(dir)
         {
         }
+
+        /// <summary>The site that opened the web.</summary>
+        public SPSite Site { get; internal set; }
 
         public bool AllowUnsafeUpdates { get; set; }
 
@@ -215,6 +223,11 @@ namespace Microsoft.SharePoint
         }
 
         public void Update()
+        {
+        }
+
+        /// <summary>Nothing to release: the stand-in keeps no handle open.</summary>
+        public void Dispose()
         {
         }
 
