@@ -62,6 +62,8 @@ namespace MOSSUpload.Tests
                 "targetFolder", "Documents/Accounts", "ItemName", "Title", "ItemValue", "Quote 4711", "Overwrite", "false");
             Assert.StartsWith("Quote 4711 created ", created);
             Assert.Equal("Quote 4711", File.ReadAllText(Path.Combine(root, "Documents", "Accounts", "Quote.txt")));
+            Assert.StartsWith(" created ", Soap("UploadDocument", "fileName", "Note.txt", "fileContents", Convert.ToBase64String(Encoding.UTF8.GetBytes("Note")),
+                "targetFolder", "Documents/Accounts", "ItemName", "", "ItemValue", "", "Overwrite", "false"));
 
             Assert.Equal("Quote 4711", Encoding.UTF8.GetString(Convert.FromBase64String(Soap("CheckOut", "fileUrl", "Documents/Accounts/Quote.txt"))));
             Assert.Equal("LongTerm", Soap("GetCheckOutStatus", "fileUrl", "Documents/Accounts/Quote.txt"));
@@ -70,14 +72,25 @@ namespace MOSSUpload.Tests
         }
 
         [Fact]
-        public void RemoveSecurityTakesOneRoleOfOneUserFromAnInheritingFolder()
+        public void RemoveSecurityTakesOneRoleOfOneUserFromAnInheritingFolderOrLibrary()
         {
-            string roles = @"Owners=Full Control Members=Contribute Visitors=Read DEMO\administrator=Full Control DEMO\jdoe=";
+            string roles = @"Owners=Full Control Members=Contribute Visitors=Read";
+            Assert.Equal("true", Soap("RemoveSecurity", "inCompleteURL", url + "/Documents", "inNTAccountOrCrmGUID", @"DEMO\administrator", "inPermission", "Full Control"));
+            Assert.Equal(roles, Security("Documents"));
+            roles += @" DEMO\jdoe=";
             Assert.Equal("true", Soap("GrantRead", "inCompleteURL", url + "/Documents", "inNTAccountOrCrmGUID", @"DEMO\jdoe"));
             Assert.Equal("true", Soap("GrantContribute", "inCompleteURL", url + "/Documents", "inNTAccountOrCrmGUID", @"DEMO\jdoe"));
             Assert.Equal("true", Soap("RemoveSecurity", "inCompleteURL", url + "/Documents/Accounts", "inNTAccountOrCrmGUID", @"DEMO\jdoe", "inPermission", "Read"));
             Assert.Equal(roles + "Contribute", Security("Documents/Accounts"));
             Assert.Equal(roles + "Read;Contribute", Security("Documents"));
+        }
+
+        [Fact]
+        public void InitiateDocumentLibraryLeavesTheGivenUsersOwnRolesToTheLibrary()
+        {
+            File.AppendAllText(Path.Combine(root, ".spsecurity"), @"DEMO\jdoe=Read" + Environment.NewLine);
+            Assert.Equal("True", Soap("InitiateDocumentLibrary", "inCompleteURL", url + "/Documents", "inNTAccountOrCrmGUID", @"DEMO\jdoe"));
+            Assert.Equal(@"DEMO\jdoe=Read;Full Control", Security("Documents"));
         }
     }
 }

@@ -48,8 +48,8 @@ namespace MOSSUpload
 		[WebMethod]
 		public string GetLCID(string inSPServer)
 		{
-			SPSite siteObject = new SPSite(inSPServer);
-			SPWeb webObject = siteObject.OpenWeb();
+			using SPSite siteObject = new SPSite(inSPServer);
+			using SPWeb webObject = siteObject.OpenWeb();
 			return webObject.Language.ToString();
 		}
 
@@ -295,7 +295,10 @@ namespace MOSSUpload
                     int Counter = 0;
                     foreach (string SingleItem in ItemName.Split('|'))
                     {
-                        fileUpload.Item[SingleItem] = ItemValue.Split('|')[Counter];
+                        if (SingleItem.Length > 0)
+                        {
+                            fileUpload.Item[SingleItem] = ItemValue.Split('|')[Counter];
+                        }
                         Counter++;
                     }
 

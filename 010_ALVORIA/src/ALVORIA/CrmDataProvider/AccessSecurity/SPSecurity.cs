@@ -577,6 +577,8 @@ namespace ALVORIA.CrmDataProvider.AccessSecurity
                     DebugMsg("[RemoveAllAccessForFolder] Destination: " + inDirectoryURL);
                 }
                 SPFolder spTLFolder = TopLevelFolder(inSPServer, inDirectoryURL);
+                using SPSite spSite = spTLFolder.ParentWeb.Site;
+                using SPWeb spWeb = spTLFolder.ParentWeb;
                 SPUser excludingUser = null;
                 try
                 {
@@ -695,6 +697,8 @@ namespace ALVORIA.CrmDataProvider.AccessSecurity
                     DebugMsg("[RemoveFolderSecurity] Start");
                 }
                 SPFolder spFolder = TopLevelFolder(inSPServer, inDirectoryURL);
+                using SPSite spSite = spFolder.ParentWeb.Site;
+                using SPWeb spWeb = spFolder.ParentWeb;
                 if (DebugMode)
                 {
                     DebugMsg("[RemoveFolderSecurity]" + spFolder.ContainingDocumentLibrary.ToString() + "   " + spFolder.UniqueId.ToString());
@@ -784,6 +788,8 @@ namespace ALVORIA.CrmDataProvider.AccessSecurity
                     DebugMsg("[AddFolderSecurity] Start");
                 }
                 SPFolder spFolder = TopLevelFolder(inSPServer, inDirectoryURL);
+                using SPSite spSite = spFolder.ParentWeb.Site;
+                using SPWeb spWeb = spFolder.ParentWeb;
                 if (DebugMode)
                 {
                     DebugMsg("[AddFolderSecurity] " + spFolder.ContainingDocumentLibrary.ToString() + "   " + spFolder.UniqueId.ToString());
@@ -1044,20 +1050,29 @@ namespace ALVORIA.CrmDataProvider.AccessSecurity
                     DebugMsg("[RemoveAllAccessLibrary] Start");
                     DebugMsg("[RemoveAllAccessLibrary] Destination: " + inDocLibURL);
                 }
-                SPSite spSite = new SPSite(inSPServer);
+                using SPSite spSite = new SPSite(inSPServer);
                 if (DebugMode)
                 {
                     DebugMsg("[RemoveAllAccessLibrary] Open Web");
                 }
-                SPWeb spWeb = spSite.OpenWeb();
+                using SPWeb spWeb = spSite.OpenWeb();
                 spWeb.AllowUnsafeUpdates = true;
                 SPDocumentLibrary spDocLib = (SPDocumentLibrary)spWeb.Lists[inDocLibURL];
+                SPUser excludingUser = null;
+                try
+                {
+                    excludingUser = spWeb.SiteUsers[GetNTAccountFromIdentifies(exludingNTAccountOrCrmGUID)];
+                }
+                catch (Exception exu)
+                {
+                }
 
                 if (DebugMode)
                 {
                     DebugMsg("[RemoveAllAccessLibrary] Break Role Inheritance");
                 }
-                spDocLib.BreakRoleInheritance(false);
+                // copied, so that the excluded user keeps an inherited access
+                spDocLib.BreakRoleInheritance(true);
 
                 if (DebugMode)
                 {
@@ -1075,7 +1090,10 @@ namespace ALVORIA.CrmDataProvider.AccessSecurity
                     {
                         DebugMsg("[RemoveAllAccessLibrary] Remove User Access: " + spDocLib.RoleAssignments[intCount].Member.Name.ToString());
                     }
-                    spDocLib.RoleAssignments.Remove(intCount);
+                    if (excludingUser == null || spDocLib.RoleAssignments[intCount].Member.ID != excludingUser.ID)
+                    {
+                        spDocLib.RoleAssignments.Remove(intCount);
+                    }
                 }
                 if (DebugMode)
                 {
@@ -1131,12 +1149,12 @@ namespace ALVORIA.CrmDataProvider.AccessSecurity
                     DebugMsg("[RemoveDocumentLibrarySecurity] Start");
                     DebugMsg("[RemoveDocumentLibrarySecurity] Destination: " + inDocLibURL);
                 }
-                SPSite spSite = new SPSite(inSPServer);
+                using SPSite spSite = new SPSite(inSPServer);
                 if (DebugMode)
                 {
                     DebugMsg("[RemoveDocumentLibrarySecurity] Open Web");
                 }
-                SPWeb spWeb = spSite.OpenWeb();
+                using SPWeb spWeb = spSite.OpenWeb();
                 spWeb.AllowUnsafeUpdates = true;
                 SPDocumentLibrary spDocLib = (SPDocumentLibrary)spWeb.Lists[inDocLibURL];
 
@@ -1226,12 +1244,12 @@ namespace ALVORIA.CrmDataProvider.AccessSecurity
                     DebugMsg("[AddDocumentLibrarySecurity] Start");
                     DebugMsg("[AddDocumentLibrarySecurity] Destination: " + inDocLibURL);
                 }
-                SPSite spSite = new SPSite(inSPServer);
+                using SPSite spSite = new SPSite(inSPServer);
                 if (DebugMode)
                 {
                     DebugMsg("[AddDocumentLibrarySecurity] Open Web");
                 }
-                SPWeb spWeb = spSite.OpenWeb();
+                using SPWeb spWeb = spSite.OpenWeb();
                 spWeb.AllowUnsafeUpdates = true;
                 SPDocumentLibrary spDocLib = (SPDocumentLibrary)spWeb.Lists[inDocLibURL];
 
@@ -1361,7 +1379,7 @@ namespace ALVORIA.CrmDataProvider.AccessSecurity
             {
                 DebugMsg("[Initiate] DocLib: " + inDocLibURL);
             }
-            retVal = GrantFullControl(inSPServer, inDocLibURL, inADPrincipalOrCrmGUID);
+            retVal &= GrantFullControl(inSPServer, inDocLibURL, inADPrincipalOrCrmGUID);
             if (DebugMode)
             {
                 DebugMsg("[Initiate] End");
@@ -1403,7 +1421,7 @@ namespace ALVORIA.CrmDataProvider.AccessSecurity
             {
                 DebugMsg("[InitiateDocumentLibrary] GrantFullControl");
             }
-            retVal = GrantFullControlForDocumentLibrary(inSPServer, inDocLibURL, inADPrincipalOrCrmGUID);
+            retVal &= GrantFullControlForDocumentLibrary(inSPServer, inDocLibURL, inADPrincipalOrCrmGUID);
             if (DebugMode)
             {
                 DebugMsg("[InitiateDocumentLibrary] End");
@@ -1421,13 +1439,14 @@ namespace ALVORIA.CrmDataProvider.AccessSecurity
         /// <returns>Folder or Null if folder is not found</returns>
         private static SPFolder TopLevelFolder(string inSideURL, string inDirecotryURL)
         {
+            SPSite spSite = null;
             try
             {
                 if (DebugMode)
                 {
                     DebugMsg("[TopLevelFolder] Start");
                 }
-                SPSite spSite = new SPSite(inSideURL);
+                spSite = new SPSite(inSideURL);
                 if (DebugMode)
                 {
                     DebugMsg("[TopLevelFolder] Open Web");
@@ -1476,6 +1495,8 @@ namespace ALVORIA.CrmDataProvider.AccessSecurity
             }
             catch (Exception e)
             {
+                // the caller disposes the site and web of the folder it gets; without a folder they go here (the site closes its webs)
+                spSite?.Dispose();
                 if (DebugMode)
                 {
                     DebugMsg("[TopLevelFolder] Error: " + e.Message);
@@ -1529,12 +1550,12 @@ namespace ALVORIA.CrmDataProvider.AccessSecurity
                         }
                         try
                         {
-                            var sp = new SPSite(tmpURL);
+                            using var sp = new SPSite(tmpURL);
                             if (DebugMode)
                             {
                                 DebugMsg("[SplitServerFromFolderURL] spSite");
                             }
-                            var spWeb = sp.OpenWeb();
+                            using var spWeb = sp.OpenWeb();
                             if (DebugMode)
                             {
                                 DebugMsg("[SplitServerFromFolderURL] doclib " + parts[i]);
@@ -1647,12 +1668,12 @@ namespace ALVORIA.CrmDataProvider.AccessSecurity
                 {
                     DebugMsg("[FileExists] Start");
                 }
-                SPSite spSite = new SPSite(inSPServer);
+                using SPSite spSite = new SPSite(inSPServer);
                 if (DebugMode)
                 {
                     DebugMsg("[FileExists] Open Web");
                 }
-                SPWeb spWeb = spSite.OpenWeb();
+                using SPWeb spWeb = spSite.OpenWeb();
                 if (DebugMode)
                 {
                     DebugMsg("[FileExists] Check if Exists");
@@ -1698,12 +1719,12 @@ namespace ALVORIA.CrmDataProvider.AccessSecurity
                 {
                     DebugMsg("[CreateSite] Start");
                 }
-                SPSite spSite = new SPSite(inSPServer);
+                using SPSite spSite = new SPSite(inSPServer);
                 if (DebugMode)
                 {
                     DebugMsg("[CreateSite] Open Web");
                 }
-                SPWeb spWeb = spSite.OpenWeb();
+                using SPWeb spWeb = spSite.OpenWeb();
                 if (DebugMode)
                 {
                     DebugMsg("[CreateSite] AllowUnsafeUpdates");
@@ -1723,7 +1744,7 @@ namespace ALVORIA.CrmDataProvider.AccessSecurity
                 {
                     DebugMsg("[CreateSite] Add site");
                 }
-                SPWeb newWeb = wc.Add(siteURL, siteTitle, siteDescription, (uint)lcid, spTemplate, useUniquePerm, convertIfThere);
+                using SPWeb newWeb = wc.Add(siteURL, siteTitle, siteDescription, (uint)lcid, spTemplate, useUniquePerm, convertIfThere);
 
                 try
                 {
