@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Reflection;
 using System.Xml.Serialization;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 
 namespace ALVORIA.CrmDataProvider.BrimeZa
 {
@@ -92,6 +93,10 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
         static string blankID = System.Guid.Empty.ToString();
         
         internal static Dictionary<string, UserDebug> knownDebugger = new Dictionary<string, UserDebug>();
+        /// <summary>
+        /// The debugger of each request, kept only as long as the request's extension object lives.
+        /// </summary>
+        internal static ConditionalWeakTable<IDebugDataExtensionBase, UserDebug> requestDebugger = new ConditionalWeakTable<IDebugDataExtensionBase, UserDebug>();
 
         internal static UserDebug staticUser = new UserDebug("staticlog.log");
         internal static TaggedDebugger staticDebug = null;
@@ -361,13 +366,13 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
                     {
                         staticDebug = new TaggedDebugger(staticUser,0);
                         staticDebug.MethodName = "StaticDebugging";
+                        // These four handlers forward lines and objects from the static log to the
+                        // static events declared on this class; added once, with the static log.
+                        staticDebug.OnWriteLogLine += new WriteLogLine(staticDebug_OnWriteLogLine);
+                        staticDebug.OnWriteLogLineExtension += new WriteLogLineExtension(staticDebug_OnWriteLogLineExtension);
+                        staticDebug.OnWriteLogObject += new WriteLogObject(staticDebug_OnWriteLogObject);
+                        staticDebug.OnWriteLogObjectExtension += new WriteLogObjectExtension(staticDebug_OnWriteLogObjectExtension);
                     }
-                    // These four handlers forward lines and objects from the static log to the
-                    // static events declared on this class.
-                    staticDebug.OnWriteLogLine += new WriteLogLine(staticDebug_OnWriteLogLine);
-                    staticDebug.OnWriteLogLineExtension += new WriteLogLineExtension(staticDebug_OnWriteLogLineExtension);
-                    staticDebug.OnWriteLogObject += new WriteLogObject(staticDebug_OnWriteLogObject);
-                    staticDebug.OnWriteLogObjectExtension += new WriteLogObjectExtension(staticDebug_OnWriteLogObjectExtension);
                     return staticDebug;
                 }
             }
@@ -579,15 +584,10 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
         {
             lock (threadLock)
             {
-                // The key uses the request ID from the extension object, so every request gets its
-                // own debugger. A null extension object throws here, while the lock is held.
-                string dbgKey = Identity + "_" + inDebugExtensionBase.LocalRequestID.ToString();
-                if (!knownDebugger.ContainsKey(dbgKey))
-                {
-                    UserDebug dbg = new UserDebug("", inDebugExtensionBase);
-                    knownDebugger.Add(dbgKey, dbg);
-                }
-                return knownDebugger[dbgKey];
+                // Every request, that is its extension object, gets its own debugger, the same one on
+                // each call, which goes when the request's object goes. A null extension object throws
+                // here, while the lock is held.
+                return requestDebugger.GetValue(inDebugExtensionBase, delegate(IDebugDataExtensionBase request) { return new UserDebug("", request); });
             }
         }
         public static UserDebug UserDebuggerWithSpecificLogFile(string logFileName)

@@ -646,8 +646,11 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
                                         DateTime ts = DateTime.Now;
                                         Byte[] dbgString;
                                         dbgString = (new UTF8Encoding(true)).GetBytes("\r\n   " + dmsg);
-                                        dbgFile.Write(dbgString, 0, dbgString.Length);
-                                        dbgFile.Close();
+                                        using (dbgFile)
+                                        {
+                                            dbgFile.Write(dbgString, 0, dbgString.Length);
+                                            dbgFile.Close();
+                                        }
                                         Debugger.LogFiles.Logs[threadID].LogFileSize = Debugger.LogFiles.Logs[threadID].LogFileSize + dbgString.Length;
                                     }
                                 }

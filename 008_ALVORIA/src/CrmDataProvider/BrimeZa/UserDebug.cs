@@ -14,10 +14,9 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
         #region Members
 
         /// <summary>
-        /// This is static, so the indent depth is shared by every UserDebug in the process and not
-        /// kept per user.
+        /// The indent depth of this user's scopes.
         /// </summary>
-        private static int indentLevel;
+        private int indentLevel;
 
         [NonSerialized]
         private Stack<Exception> exceptionStack;
@@ -66,6 +65,14 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
             // The identity joins the global Debugger identity with the log file name, so each file
             // gets its own identity.
             identity = Debugger.Identity + "_" + this.DebugFileName;
+        }
+        /// <summary>
+        /// The exception stack is not serialized; a deserialized UserDebug starts with an empty one.
+        /// </summary>
+        [System.Runtime.Serialization.OnDeserialized]
+        private void OnDeserialized(System.Runtime.Serialization.StreamingContext context)
+        {
+            exceptionStack = new Stack<Exception>();
         }
         #endregion
 
@@ -160,8 +167,8 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
         public TaggedDebugger StartMemberDebugging(string inMemberName, string inMessage)
         {
             TaggedDebugger td;
-            // The tracer gets the current level and the shared level goes up by one. Nothing in
-            // this class ever lowers it.
+            // The tracer gets the current level and the user's level goes up by one; the tracer's
+            // StopMemberDebugging lowers it again.
             td = new TaggedDebugger(this, this.UserIndentLevel++);
             td.OnWriteLogLine += new Debugger.WriteLogLine(td_OnWriteLogLine);
             td.OnWriteLogLineExtension += new Debugger.WriteLogLineExtension(td_OnWriteLogLineExtension);

@@ -61,13 +61,13 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
             lock (threadLock) // To stop calling multiple instances of this function on the same file
             {
                 Boolean retVal = false;
+                Stream zipStream = null;
 
                 try
                 {
-                    // This replaces every ".log" in the full path, not only the extension. A name
-                    // with no ".log" keeps its own name, so File.Create would then overwrite the
-                    // log file itself.
-                    String strZipFileName = logFileName.Replace(@".log", @".zip");
+                    // Only the extension is replaced (a name without one gets ".zip" added), so the
+                    // zip file never takes the log file's own path.
+                    String strZipFileName = Path.ChangeExtension(logFileName, @".zip");
 
                     if (addDateToZipFileName)
                     {
@@ -85,12 +85,12 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
                     // returned.
                     if (ZipOutputStreamClass != null)
                     {
-                        // The stream from File.Create is owned by the zip stream, and it is
-                        // released only by the Close call further down.
+                        // The stream from File.Create is owned by the zip stream, which closes it
+                        // further down; the finally below closes it where that is not reached.
                         Object zOus = ZipOutputStreamClass.GetConstructor(
                             new[] {typeof (Stream)}).Invoke(new Object[]
                                                                 {
-                                                                    File.Create(strZipFileName)
+                                                                    zipStream = File.Create(strZipFileName)
                                                                 });
 
                         MethodInfo miSetLevel = zOus.GetType().GetMethod("SetLevel", BindingFlags.Instance | BindingFlags.Public);
@@ -159,6 +159,13 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
                     // Any failure, including a missing library or a locked file, comes back as
                     // false and not as an exception.
                     retVal = false;
+                }
+                finally
+                {
+                    if (zipStream != null)
+                    {
+                        zipStream.Close();
+                    }
                 }
                 return retVal;
             }
