@@ -33,10 +33,10 @@ namespace Plugins.Tests
             return host.Create(plugin, account);
         }
 
-        string[] DebugMessages()
+        string[] DebugMessages(string attribute = "alvoria_message")
         {
             return app.Connection.CrmCommunicator.RetrieveMultiple(new QueryExpression("alvoria_belmetixcom_debug") { ColumnSet = new ColumnSet(true) })
-                .Entities.Select(e => (string)e["alvoria_message"]).ToArray();
+                .Entities.Select(e => (string)e[attribute]).ToArray();
         }
 
         [Fact]
@@ -64,6 +64,14 @@ namespace Plugins.Tests
                 Guid fabrikam = CreateAccount(host, plugin, "Fabrikam");
                 Assert.True(Directory.Exists(Path.Combine(share, "Fabrikam" + fabrikam.ToString("B").ToUpper(), "Orders")));
                 Assert.Single(DebugMessages());
+
+                // debugging on again: the instance's next run logs itself alone, under its own start time
+                Guid pluginSettings = app.Create("alvoria_belmetix_settings", "alvoria_name", "Plugin");
+                app.Create("alvoria_belmetix_key", "alvoria_name", "debug", "alvoria_keyvalue", "true", "alvoria_belmetix_settingsid", new EntityReference("alvoria_belmetix_settings", pluginSettings));
+                Guid tailspin = CreateAccount(host, plugin, "Tailspin");
+                Assert.Contains(DebugMessages(), m => m.Contains(tailspin.ToString()));
+                Assert.DoesNotContain(DebugMessages(), m => m.Contains(fabrikam.ToString()));
+                Assert.Equal(2, DebugMessages("alvoria_ticks").Distinct().Count());
 
                 // SharePoint storage: SharepointLink answers the plug-in with its licence text
                 app.Settings.SetValue("UseFxForDocuments", "false");

@@ -42,6 +42,10 @@ namespace ALVORIA.Plugins.NoSandbox
         public void Execute(IServiceProvider serviceProvider)
         {
             IDebugger dbg = null;
+            // CRM runs a cached instance again: each run starts its own log, not an earlier run's.
+            this.debugmessage = new StringBuilder();
+            this.logfilecounter = 0;
+            this.startingtick = DateTime.Now.Ticks.ToString().PadLeft(20).Replace(' ', '0');
 
             try
             {
