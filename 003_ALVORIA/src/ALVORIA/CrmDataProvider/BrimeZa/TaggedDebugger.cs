@@ -816,7 +816,7 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
                     FileStream stream = null;
 
                     // Create for a new file and Append for an existing one; each entry opens and
-                    // closes the file again, so there is no handle to release.
+                    // closes the file again, also where the write fails.
                     if (!File.Exists(path))
                     {
                         //neue Datei im neuen Pfad!!!
@@ -831,8 +831,11 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
                     // Every entry starts on a new line with three spaces of indent.
                     byte[] messageBuffer = new UTF8Encoding(true).GetBytes("\r\n" + "   " + msg);
 
-                    stream.Write(messageBuffer, 0, messageBuffer.Length);
-                    stream.Close();
+                    using (stream)
+                    {
+                        stream.Write(messageBuffer, 0, messageBuffer.Length);
+                        stream.Close();
+                    }
                     // Counts encoded bytes rather than characters, so the rollover check against
                     // MaxLogFileSize matches the file size.
                     Logger.dIb.dJW[callingAppDomainFriendlyName].dJp += messageBuffer.Length;

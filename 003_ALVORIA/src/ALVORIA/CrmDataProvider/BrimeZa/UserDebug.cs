@@ -6,8 +6,7 @@ using System.Collections.Generic;
 namespace ALVORIA.CrmDataProvider.BrimeZa
 {
 	/// <summary>
-	/// Only the exception stack is marked NonSerialized, so after deserialization it is null and
-	/// LastException would throw until it is reassigned.
+	/// Only the exception stack is marked NonSerialized; after deserialization it starts empty.
 	/// </summary>
 	[Serializable]
 	public class UserDebug
@@ -108,6 +107,12 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
 			// This overwrites the empty-Guid default set above, so the stored identity is always
 			// the Logger identity plus "_" plus the chosen file name.
 			_identity = Logger.Identity + "_" + DebugFileName;
+		}
+
+		[System.Runtime.Serialization.OnDeserialized]
+		private void OnDeserialized(System.Runtime.Serialization.StreamingContext context)
+		{
+			exceptionStack = new Stack<Exception>();
 		}
 
 		/// <summary>
