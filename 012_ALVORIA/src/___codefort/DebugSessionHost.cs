@@ -51,11 +51,13 @@
             {
                 get
                 {
-                    // The null check is not locked, so two threads arriving together can each
-                    // start a session; only the last assignment is kept.
-                    if ((object)defaultDebug == null)
+                    // The null check is locked, so two threads arriving together start one session.
+                    lock (this)
                     {
-                        defaultDebug = eNx.StartMemberDebugging("DefaultDebugger");
+                        if ((object)defaultDebug == null)
+                        {
+                            defaultDebug = eNx.StartMemberDebugging("DefaultDebugger");
+                        }
                     }
                     return defaultDebug;
                 }
