@@ -57,9 +57,6 @@ namespace DocumentsCorePackServerConfig.Tests
         [Fact]
         public void ImportedTemplatesAreListedWhenBrokenAndExportedUnderTheirGroup()
         {
-            // the fixture's template has no file to export
-            foreach (Entity template in ManagedConnection.Instance.CrmCommunicator.RetrieveMultiple(new Microsoft.Xrm.Sdk.Query.QueryExpression("alvoria_belmetix_dcptemplates")).Entities)
-                ManagedConnection.Instance.CrmCommunicator.Delete(template.LogicalName, template.Id);
             string good = Template(Path.Combine(folder, "Letters", "Welcome.docx"), "account");
             string broken = Path.Combine(folder, "Letters", "Broken.docx");
             File.WriteAllText(broken, "no Word document");

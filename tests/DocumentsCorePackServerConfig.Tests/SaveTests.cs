@@ -114,6 +114,28 @@ namespace DocumentsCorePackServerConfig.Tests
         }
 
         [Fact]
+        public void ASecondSaveWithoutAChangeOnlySaysSaved()
+        {
+            int saved = 0;
+            settings.SettingsSaved += delegate { saved++; };
+            Run(settings.Save);
+            Run(settings.Save);
+
+            Assert.Equal(2, saved);
+        }
+
+        [Fact]
+        public void AnXmlSettingChangedInPlaceAfterTheLoadIsSaved()
+        {
+            XmlDocument lineItemCount = settings.LineItemCountSettings;
+            lineItemCount.AppendChild(lineItemCount.CreateElement("LineItemCount"));
+            Run(settings.Save);
+
+            Assert.Equal("saved", outcome);
+            Assert.Equal("<LineItemCount />", Setting("LineItemCountXML"));
+        }
+
+        [Fact]
         public void DirectorySecurityOnTheFileShareStopsWhereTheWindowsLogonFails()
         {
             settings.UseDirectorySecurity = true;

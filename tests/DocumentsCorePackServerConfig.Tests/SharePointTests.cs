@@ -130,6 +130,27 @@ namespace DocumentsCorePackServerConfig.Tests
         }
 
         [Fact]
+        public void CrmIntegratedSharePointIsRefusedWhereNoEntityHasDocumentManagement()
+        {
+            var enabled = ___codefort.AppContext.Instance.CRMConn.CustomizeableEntities.Where(m => m.IsDocumentManagementEnabled == true).ToList();
+            enabled.ForEach(m => m.IsDocumentManagementEnabled = false);
+            try
+            {
+                RadioButton crmIntegrated = Field<RadioButton>(tool.Main, "rbDirectIntegration");
+                Assert.Equal("CRM Integrated SharePoint is not enabled", Messages(delegate
+                {
+                    crmIntegrated.Checked = true;
+                    Call(tool.Main, "UpdateSettingsControlStates", crmIntegrated, EventArgs.Empty);
+                }).Single());
+                Assert.False(crmIntegrated.Checked);
+            }
+            finally
+            {
+                enabled.ForEach(m => m.IsDocumentManagementEnabled = true);
+            }
+        }
+
+        [Fact]
         public void TheDefaultDocumentsFolderIsPickedInALibraryOfASubWeb()
         {
             DialogTests.Answer(() => Call(tool.Main, "OnSelectDefaultDocumentsFolderClick", null, EventArgs.Empty), d =>

@@ -69,6 +69,7 @@ namespace ___codefort
                             throw new Exception("Registrykey " + text1 + " could not be opened!");
                         }
 						installationDirectory = Key.GetValue("path", "").ToString();
+						Key.Close();
 						if (string.IsNullOrEmpty(installationDirectory))
 							installationDirectory = System.Reflection.Assembly.GetExecutingAssembly().Location.Replace(System.Reflection.Assembly.GetExecutingAssembly().ManifestModule.Name, "");
 					}
@@ -125,6 +126,8 @@ namespace ___codefort
 						}
 						catch (Exception ex)
 						{
+							// No instance is left without its connection; the next call tries again.
+							instance = null;
 							throw;
 						}
 

@@ -52,6 +52,7 @@ namespace DocumentsCorePackServerConfig.Controller
                             if (SettingsSaved != null) {
                                 SettingsSaved(this, new EventArgs());
                             }
+                            return;
                         }
 
                         if (DebugFlags.IsDebugMode()) { ManagedConnection.Instance.DebugMsg("SettingsController.Save check requirements"); }
@@ -1551,6 +1552,7 @@ namespace DocumentsCorePackServerConfig.Controller
                                     {
                                         SettingsNotSaved(this, new ErrorEventArgs("Was not able to apply security settings for " + FileExplorerDocumentsDefaultFolder));
                                     }
+                                    impersonationContext.Undo();
                                     return;
                                 }
                                 // Security is applied to the business unit folders or to the
@@ -1567,6 +1569,7 @@ namespace DocumentsCorePackServerConfig.Controller
                                             {
                                                 SettingsNotSaved(this, new ErrorEventArgs("Was not able to apply security settings for " + entitySetting.Value));
                                             }
+                                            impersonationContext.Undo();
                                             return;
                                         }
                                     }
@@ -1583,6 +1586,7 @@ namespace DocumentsCorePackServerConfig.Controller
                                             {
                                                 SettingsNotSaved(this, new ErrorEventArgs("Was not able to apply security settings for " + entitySetting.Value));
                                             }
+                                            impersonationContext.Undo();
                                             return;
                                         }
                                     }

@@ -156,8 +156,14 @@ namespace DocumentsCorePackServerConfig.Controller
                 // the config file is loaded.
                 xtrIn.XmlResolver = null;
                 XmlDocument xmlConfig = new XmlDocument();
-                xmlConfig.Load(xtrIn);
-                xtrIn.Close();
+                try
+                {
+                    xmlConfig.Load(xtrIn);
+                }
+                finally
+                {
+                    xtrIn.Close();
+                }
                 //Read nodes from xml document
                 XmlNode node = FindNode("appSettings", xmlConfig.ChildNodes);
                 string val = GetValueFromWebConfig("debug", node.ChildNodes);

@@ -211,7 +211,10 @@ namespace DocumentsCorePackServerConfig.Controller
                     request_attachment.Query = q_attachment;
                     var response_attachment = (RetrieveMultipleResponse)AppContext.Instance.ManagedConnection.CrmCommunicator.Execute(request_attachment);
                     // Only the first matching attachment is exported for each template; any
-                    // further document notes on the same record are ignored.
+                    // further document notes on the same record are ignored, and a template
+                    // without one is skipped.
+                    if (response_attachment.EntityCollection.Entities.Count == 0)
+                        continue;
                     var entity = response_attachment.EntityCollection.Entities[0];
                     // Templates without an entity type or without a group are skipped and logged,
                     // and the export goes on with the next one.
@@ -239,7 +242,7 @@ namespace DocumentsCorePackServerConfig.Controller
                     if (string.IsNullOrEmpty(group_name))
                         group_name = group;
                     // check for invalid characters
-                    string correctedGroupName = group;
+                    string correctedGroupName = group_name;
                     foreach (char c in Path.GetInvalidFileNameChars())
                         correctedGroupName = correctedGroupName.Replace(c, '_');
                     // The file name comes from the attachment, not from the template record. The

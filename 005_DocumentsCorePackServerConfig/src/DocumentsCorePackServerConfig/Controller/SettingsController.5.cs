@@ -69,10 +69,9 @@ namespace DocumentsCorePackServerConfig.Controller
                                          Equals(
                                          (this.InitialValue as System.Xml.XmlDocument).OuterXml.ToLower()));
                     }
-                    // Two nulls are equal. If Value is null while InitialValue is not, the Equals
-                    // call below throws.
-                    if (this.Value == null && this.InitialValue == null)
-                        return false;
+                    // Two nulls are equal. A null Value beside a set InitialValue is a change.
+                    if (this.Value == null)
+                        return this.InitialValue != null;
                     return !this.Value.Equals(this.InitialValue);
                 }
             }
@@ -128,9 +127,9 @@ namespace DocumentsCorePackServerConfig.Controller
                     if (DebugFlags.IsEnabled())
                         ManagedConnection.Instance.DebugMsg("SaveValue value changed");
 
-                    // The value is stored as its ToString() text. An unchanged setting causes no
-                    // write.
-                    AppContext.Instance.ConfigurationFileHelpers.SetValue(this.Name, this.Value.ToString());
+                    // The value is stored as its ToString() text, a null value as "". An
+                    // unchanged setting causes no write.
+                    AppContext.Instance.ConfigurationFileHelpers.SetValue(this.Name, Convert.ToString(this.Value));
                 }
             }         
             
@@ -176,7 +175,7 @@ namespace DocumentsCorePackServerConfig.Controller
                 if (DebugFlags.IsEnabled())
                     ManagedConnection.Instance.DebugMsg("SetUnchanged " + this.Name);
 
-                if (this.Value is System.Xml.XmlDocument && this.InitialValue is System.Xml.XmlDocument)
+                if (this.Value is System.Xml.XmlDocument)
                 {
 
                     // For XML a fresh document is built and filled from the text of Value, so that

@@ -106,9 +106,8 @@ namespace DocumentsCorePackServerConfig.Controller {
                     }
 
                     this.UpdateProgressMethod("Export Solution");
-					// The exported solution may be null, so trailing entities are removed only
-					// when it exists. The entity loop below reads exportedSolution.Customization
-					// without a null check, so it depends on this call returning a solution.
+					// The exported solution may be null, so trailing entities are removed, and the
+					// entity loop below reads its ribbons and navigation, only when it exists.
 					this.exportedSolution = ConfigSolution.GetConfigSolution(AppContext.Instance.ManagedConnection);
 					if (this.exportedSolution != null) {
 						this.exportedSolution.RemoveTrailingEntities(AppContext.Instance.MetadataLoaded);
@@ -318,7 +317,7 @@ namespace DocumentsCorePackServerConfig.Controller {
 
 						// Only entities contained in the exported solution have ribbon groups. For
 						// the rest, both buttons stay null and the entity is not marked.
-						if (this.exportedSolution.Customization.Entities.Contains(entity.LogicalName)) {
+						if (this.exportedSolution != null && this.exportedSolution.Customization.Entities.Contains(entity.LogicalName)) {
                             gridGroup = this.exportedSolution.Customization.Entities[entity.LogicalName].Grid.RetrieveGroup();
                             formGroup = this.exportedSolution.Customization.Entities[entity.LogicalName].Form.RetrieveGroup();
                         }
@@ -360,7 +359,7 @@ namespace DocumentsCorePackServerConfig.Controller {
                             }
                         }
 
-						if (this.exportedSolution.Customization.Entities.Contains(entity.LogicalName)) {
+						if (this.exportedSolution != null && this.exportedSolution.Customization.Entities.Contains(entity.LogicalName)) {
 							// Navigation is removed from the exported entity before the nav bar is
 							// inspected. The nav bar items checked here are the ones that mark the
 							// FileExplorer and SharePoint document entities.

@@ -319,10 +319,12 @@ namespace DocumentsCorePackServerConfig.Forms
             get
             {
                 String lpBuffer = @"C:\Windows";
-                int nSize = 0;
+                int nSize = 260;
                 try
                 {
-                    GetWindowsDirectoryA(lpBuffer, nSize);
+                    System.Text.StringBuilder buffer = new System.Text.StringBuilder(nSize);
+                    GetWindowsDirectoryA(buffer, nSize);
+                    lpBuffer = buffer.ToString();
 
                     if ((lpBuffer == null) || (lpBuffer.Trim() == String.Empty))
                     {
@@ -392,8 +394,8 @@ namespace DocumentsCorePackServerConfig.Forms
 
                 // The whole body is read before the response is closed, so the returned string is
                 // complete.
-                result = new StreamReader(wrResponse.GetResponseStream()).ReadToEnd();
-                wrResponse.Close();
+                using (wrResponse)
+                    result = new StreamReader(wrResponse.GetResponseStream()).ReadToEnd();
 
                 // A reply that contains this text is turned into an exception, so it goes through
                 // the same retry path as a network failure. The match ignores case.

@@ -217,7 +217,7 @@ namespace DocumentsCorePackServerConfig.Forms
 
                     SettingsController.Instance.SpsSaveMethod = SpsSaveMethod.CrmIntegrated;
                 }
-                else if (!rbDirectIntegration.Checked && rbDirectIntegration.Enabled)
+                else if (rbDirectIntegration.Enabled)
                 {
                     if (rbDirectIntegration.Checked)
                     {

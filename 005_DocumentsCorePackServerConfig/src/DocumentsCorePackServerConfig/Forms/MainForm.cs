@@ -81,7 +81,7 @@ namespace DocumentsCorePackServerConfig.Forms
         /// buffer size when size is too small, or 0 on failure.
         /// </summary>
         [DllImport("kernel32.dll")]
-        public static extern int GetWindowsDirectoryA(string dirName, int size);
+        public static extern int GetWindowsDirectoryA(System.Text.StringBuilder dirName, int size);
 
         #endregion DLL Import
 
