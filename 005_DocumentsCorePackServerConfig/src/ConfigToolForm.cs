@@ -462,6 +462,10 @@ public partial class ConfigToolForm : Form
     {           
         try
         {
+            // With no nav item selected there is no item to switch.
+            if (lbNaviItem.SelectedIndex < 0)
+                return;
+
             // ConfigDocument is swapped for DefaultDocument only to ask whether the default
             // configuration defines this nav item. It is restored before any return so that later
             // calls act on the working document.

@@ -492,18 +492,17 @@ public class SharePointFolderBrowser : Form
 
         this.sitedataWebs.Url = siteUrl + "/_vti_bin/SiteData.asmx";
 
-        // The proxy is built from the service URL itself and is rebuilt every time the URL
-        // changes.
+        // With proxy use on, the requests go through the system's configured proxy.
         if (ManagedConnection.Instance.InitParameters.UseWebProxy)
         {
-            this.sitedataWebs.Proxy = new WebProxy(this.sitedataWebs.Url);
+            this.sitedataWebs.Proxy = WebRequest.DefaultWebProxy;
         }
 
         this.webssrvWebs.Url = siteUrl + "/_vti_bin/Webs.asmx";
 
         if (ManagedConnection.Instance.InitParameters.UseWebProxy)
         {
-            this.webssrvWebs.Proxy = new WebProxy(this.webssrvWebs.Url);
+            this.webssrvWebs.Proxy = WebRequest.DefaultWebProxy;
         }
 
         if (this.UseHttps)
@@ -914,7 +913,7 @@ public class SharePointFolderBrowser : Form
             string foldername = tmpTag;
             // This removes the library folder name from the folder URL. Example: list name "Docs",
             // folder tag "Docs/Reports/Q1", result "Reports/Q1".
-            this.mstrSharePointListSite = foldername.Replace(this.mstrSharePointSelectedListName + "/", string.Empty);
+            this.mstrSharePointListSite = foldername.StartsWith(this.mstrSharePointSelectedListName + "/", StringComparison.Ordinal) ? foldername.Substring(this.mstrSharePointSelectedListName.Length + 1) : foldername;
 
             // list / lib
             this.mstrSharePointSiteName = this.GetListSite(treeView1.SelectedNode);
@@ -1083,24 +1082,34 @@ public class SharePointFolderBrowser : Form
     private void treeView1_BeforeExpand(object sender, TreeViewCancelEventArgs e)
     {
         // read dynamic subnodes
-        if (e.Node is SharePointTreeNode && (e.Node as SharePointTreeNode).CouldReadSubfolders && !(e.Node as SharePointTreeNode).FoldersAlreadyRead)
+        try
         {
-            if (e.Node.Tag is object[])
+            if (e.Node is SharePointTreeNode && (e.Node as SharePointTreeNode).CouldReadSubfolders && !(e.Node as SharePointTreeNode).FoldersAlreadyRead)
             {
-                // For a list node, element 1 is the library folder name, which is used as the root
-                // URL for folder enumeration.
-                if ((e.Node.Tag as object[]).Length > 1)
+                if (e.Node.Tag is object[])
                 {
-                    this.GetFolders((e.Node.Tag as object[])[1].ToString(), e.Node);
+                    // For a list node, element 1 is the library folder name, which is used as the root
+                    // URL for folder enumeration.
+                    if ((e.Node.Tag as object[]).Length > 1)
+                    {
+                        this.GetFolders((e.Node.Tag as object[])[1].ToString(), e.Node);
+                        (e.Node as SharePointTreeNode).FoldersAlreadyRead = true;
+                    }
+                }
+                else if (e.Node.Tag is string)
+                {
+                    // A folder node's Tag is its own URL, so its subfolders are enumerated from there.
+                    this.GetFolders(e.Node.Tag.ToString(), e.Node);
                     (e.Node as SharePointTreeNode).FoldersAlreadyRead = true;
                 }
             }
-            else if (e.Node.Tag is string)
-            {
-                // A folder node's Tag is its own URL, so its subfolders are enumerated from there.
-                this.GetFolders(e.Node.Tag.ToString(), e.Node);
-                (e.Node as SharePointTreeNode).FoldersAlreadyRead = true;
-            }
+        }
+        catch (Exception exc)
+        {
+            // The node stays closed with its placeholder, so expanding it again tries again.
+            MessageBox.Show(this, exc.Message, "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Stop);
+            e.Cancel = true;
+            return;
         }
 
         // remove dummy entrys

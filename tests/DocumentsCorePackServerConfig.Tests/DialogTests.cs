@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using ALVORIA.CrmDataProvider.Titan.Settings;
 using DocumentsCorePackServerConfig.Controller;
 using DocumentsCorePackServerConfig.Forms;
+using Microsoft.Xrm.Sdk.Metadata;
 using Tests;
 using Xunit;
 using AppContext = ___codefort.AppContext;
@@ -140,6 +141,27 @@ namespace DocumentsCorePackServerConfig.Tests
             SharePointTests.Call(row.DataGridView, "OnCellClick", new DataGridViewCellEventArgs(column, row.Index));
         }
 
+        /// <summary>
+        /// Runs the job with a customizable entity without attributes in the metadata, whose display name has that
+        /// label in the user's language (null: none).
+        /// </summary>
+        static void WithEntity(string label, Action job)
+        {
+            EntityMetadata entity = new EntityMetadata { LogicalName = "new_plain", DisplayName = new Microsoft.Xrm.Sdk.Label() };
+            if (label != null) entity.DisplayName.UserLocalizedLabel = new Microsoft.Xrm.Sdk.LocalizedLabel(label, 1033);
+            typeof(EntityMetadata).GetProperty("Attributes").GetSetMethod(true).Invoke(entity, new object[] { new AttributeMetadata[0] });
+            List<EntityMetadata>[] lists = { AppContext.Instance.CrmMetadata.Entities, AppContext.Instance.CrmMetadata.CustomizeableEntities };
+            foreach (List<EntityMetadata> list in lists) list.Add(entity);
+            try
+            {
+                job();
+            }
+            finally
+            {
+                foreach (List<EntityMetadata> list in lists) list.Remove(entity);
+            }
+        }
+
         static void Choose<T>(Form dialog, string text) where T : ListControl
         {
             T list = dialog.Controls.OfType<T>().Single();
@@ -215,6 +237,8 @@ namespace DocumentsCorePackServerConfig.Tests
             Answer("EditBusinessUnitFolders", d =>
             {
                 Assert.Equal(2, Grid(d).Rows.Count);
+                // a click on the header of the folder buttons
+                SharePointTests.Call(d, "DwEntityList_CellClick", Grid(d), new DataGridViewCellEventArgs(1, -1));
                 Row(d, "Headquarters").Cells["clmSelectedFolder"].Value = "/srv/head";
                 Row(d, "Sales").Cells["clmSelectedFolder"].Value = "/srv/sales";
             });
@@ -225,11 +249,12 @@ namespace DocumentsCorePackServerConfig.Tests
         public void SubfoldersAreSavedPerEntityAndCancelUndoes()
         {
             Action<Form, string> press = (d, button) => d.Controls.OfType<Button>().Single(b => b.Text == button).PerformClick();
-            Answer("EditSubFolderSettings", d =>
+            // an entity without a label in the user's language is not offered
+            WithEntity(null, () => Answer("EditSubFolderSettings", d =>
             {
                 Choose<ComboBox>(d, "Account");
                 Answer(() => press(d, "Rename"), f => Type(f, "Quotes"));
-            }, "Cancel");
+            }, "Cancel"));
             Answer("EditSubFolderSettings", d =>
             {
                 Choose<ComboBox>(d, "Account");
@@ -243,18 +268,20 @@ namespace DocumentsCorePackServerConfig.Tests
         [Fact]
         public void FolderDisplayAttributesArePickedOrSetBack()
         {
-            Answer("OnSelectDisplayAttributeClick", d =>
+            // an entity without string attributes offers none to take
+            WithEntity("Plain", () => Answer("OnSelectDisplayAttributeClick", d =>
             {
                 Answer(() => Click(Row(d, "Account"), 2), a => Choose<ComboBox>(a, "Account Number"));
+                Answer(() => Click(Row(d, "Plain"), 2), a => Assert.False(a.Controls.OfType<Button>().Single(b => b.Text == "OK").Enabled), "Cancel");
                 Click(Row(d, "Contact"), 3);
-            });
+            }));
             Assert.Equal(new[] { "accountnumber", null }, Saved("FolderDisplayAttributeaccount", "FolderDisplayAttributecontact"));
         }
 
         [Fact]
         public void AnEntitySiteIsConfigured()
         {
-            Answer("EditEntitySpecificSites", d => Answer(() => Click(Row(d, "Account"), 1), s => Type(s, "accounts", "Team Site", "STS#0", "Documents")));
+            WithEntity(null, () => Answer("EditEntitySpecificSites", d => Answer(() => Click(Row(d, "Account"), 1), s => Type(s, "accounts", "Team Site", "STS#0", "Documents"))));
             Assert.Equal(new[] { "accounts", "Team Site", "STS#0", "Documents" }, Saved("SPSSitesEntitySpecificSiteUrlaccount",
                 "SPSSitesEntitySpecificTemplateaccount", "SPSSitesEntitySpecificTemplateInternalNameaccount", "SPSSitesEntitySpecificDocLibNameaccount"));
         }
@@ -262,7 +289,11 @@ namespace DocumentsCorePackServerConfig.Tests
         [Fact]
         public void AChangedSiteRelationshipReplacesTheOld()
         {
-            Answer("EditEntityRelationships", d => Answer(() => Click(Row(d, "Contact"), 1), v => Choose<ListBox>(v, "Owner")));
+            WithEntity(null, () => Answer("EditEntityRelationships", d =>
+            {
+                SharePointTests.Call(d, "DwEntityList_CellClick", Grid(d), new DataGridViewCellEventArgs(1, -1));
+                Answer(() => Click(Row(d, "Contact"), 1), v => Choose<ListBox>(v, "Owner"));
+            }));
             Assert.Equal(new[] { "Owner" }, Saved("SPSSitesRelationcontact"));
         }
 
@@ -271,6 +302,20 @@ namespace DocumentsCorePackServerConfig.Tests
         {
             Answer("EditEntitySiteNames", d => Answer(() => Click(Row(d, "Account"), 2), a => Choose<ComboBox>(a, "Account Name")));
             Assert.Equal(new[] { "name" }, Saved("SPSSitesEntitySiteNameaccount"));
+        }
+
+        [Fact]
+        public void TheFolderChoiceEndsWithEitherButton()
+        {
+            using (___codefort.ChooseFolderForm form = new ___codefort.ChooseFolderForm())
+            {
+                form.Show();
+                Assert.Equal(new[] { DialogResult.OK, DialogResult.Cancel }, new[] { "Select", "Cancel" }.Select(text =>
+                {
+                    form.Controls.OfType<Button>().Single(b => b.Text == text).PerformClick();
+                    return form.DialogResult;
+                }).ToArray());
+            }
         }
 
         [Fact]

@@ -143,6 +143,8 @@ namespace DocumentsCorePackServerConfig.Tests
         {
             Run("<navItems><navContacts><contact><inner>F</inner></contact></navContacts></navItems>", delegate (ConfigToolForm form, IConfigStore tool, IXmlConfigSource model)
             {
+                // with no item selected the box changes nothing
+                Assert.Empty(SharePointTests.Messages(() => form.UseDefaultFetchCheckBox.Checked = true));
                 form.SelectedNavItemIndex = 0;
                 Assert.Equal("contact", form.SettingsEntityComboBox.SelectedItem);
                 Assert.Equal(CountFetch("contact", "parentcustomerid"), form.SettingsEntityFetchXmlTextBox.Text);

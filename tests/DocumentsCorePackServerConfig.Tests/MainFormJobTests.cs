@@ -150,6 +150,8 @@ namespace DocumentsCorePackServerConfig.Tests
             source.Columns.Add("clmSchemaName", "Schema name");
             EntityMetadata account = AppContext.Instance.CrmMetadata["account"];
             source.Rows[source.Rows.Add("Account", true, account.SchemaName)].Tag = account;
+            // a stored value without separators
+            AppContext.Instance.PropertyServer.SetValue("AdditionalOpenTemplateFiltercontact", "Contact");
 
             using (TemplateFilterForm form = new TemplateFilterForm(source))
             {

@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Windows.Forms;
+using ALVORIA.CrmDataProvider;
 using DocumentsCorePackServerConfig.Classes.Enums;
 using DocumentsCorePackServerConfig.Controller;
 using DocumentsCorePackServerConfig.Forms;
@@ -69,7 +71,7 @@ namespace DocumentsCorePackServerConfig.Tests
         /// <summary>
         /// The texts of the message boxes that open shows, each closed without Yes.
         /// </summary>
-        static List<string> Messages(Action open)
+        internal static List<string> Messages(Action open)
         {
             List<string> texts = new List<string>();
             List<Form> closed = new List<Form>();
@@ -137,6 +139,12 @@ namespace DocumentsCorePackServerConfig.Tests
                 TreeView tree = d.Controls.OfType<TreeView>().Single();
                 Assert.Equal(new[] { "Home", "Sales" }, tree.Nodes.Cast<TreeNode>().Select(n => n.Text));
                 TreeNode library = tree.Nodes[1].Nodes[0];
+                // a server that does not answer: expanding says so and can be tried again
+                SharePointFolderBrowser browser = (SharePointFolderBrowser)d;
+                string server = browser.Server;
+                browser.Server = "127.0.0.1:" + AspNetHost.FreePort();
+                Assert.Single(Messages(() => library.Expand()));
+                browser.Server = server;
                 library.Expand();
                 tree.SelectedNode = library.Nodes[0];
             });
@@ -145,6 +153,33 @@ namespace DocumentsCorePackServerConfig.Tests
             Assert.Equal(new[] { "Sales", "Contracts", "2024", "Contracts" }, new[] { settings.SpsDocumentsDefaultSite, settings.SpsDocumentsDefaultList,
                 settings.SpsDocumentsDefaultFolder, settings.SpsDocumentsDefaultListInternalName });
             Guid.Parse(settings.SpsDocumentsDefaultListId);
+        }
+
+        [Fact]
+        public void WithProxyUseTheServerIsReachedThroughTheSystemsProxy()
+        {
+            // a server name that only the proxy, the stand-in's host, knows
+            string server = SettingsController.Instance.SPSServerName;
+            IWebProxy proxy = WebRequest.DefaultWebProxy;
+            SettingsController.Instance.SPSServerName = "sharepoint.example:" + new Uri(tool.SharePoint.Url).Port;
+            WebRequest.DefaultWebProxy = new WebProxy(tool.SharePoint.Url);
+            ManagedConnection.Instance.InitParameters.UseWebProxy = true;
+            try
+            {
+                DialogTests.Answer(() => Call(tool.Main, "OnSelectDefaultDocumentsFolderClick", null, EventArgs.Empty), d =>
+                {
+                    TreeNode library = d.Controls.OfType<TreeView>().Single().Nodes[1].Nodes[0];
+                    library.Expand();
+                    library.TreeView.SelectedNode = library.Nodes[0];
+                });
+            }
+            finally
+            {
+                ManagedConnection.Instance.InitParameters.UseWebProxy = false;
+                WebRequest.DefaultWebProxy = proxy;
+                SettingsController.Instance.SPSServerName = server;
+            }
+            Assert.Equal("Sales/Contracts/2024", Field<TextBox>(tool.Main, "defaultDocumentsFolderTextBox").Text);
         }
 
         [Fact]

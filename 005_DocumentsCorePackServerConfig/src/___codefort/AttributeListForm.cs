@@ -139,6 +139,8 @@ namespace ___codefort
 			// The first entry is preselected so OK has a value without the user choosing one.
 			if (comboBox1.Items.Count > 0)
 				comboBox1.SelectedIndex = 0;
+			// With nothing to choose there is nothing for OK to take.
+			btOk.Enabled = comboBox1.Items.Count > 0;
 		}
 
 		private void btOk_Click(object sender, EventArgs e)

@@ -134,6 +134,9 @@ namespace ___codefort
 
         private void DwEntityList_CellClick(object sender, DataGridViewCellEventArgs e)
         {
+            // Header clicks report row -1.
+            if (e.RowIndex < 0)
+                return;
             if (e.ColumnIndex == this.SelectFolderButton.Index)
             {
                 this.browserDialog.Description = "Select folder for " + dwEntityList.Rows[e.RowIndex].Cells[this.clmBusinessUnitName.Index].Value.ToString();

@@ -49,6 +49,7 @@ namespace ___codefort
 			// 
 			// btSelect
 			// 
+			this.btSelect.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.btSelect.Location = new System.Drawing.Point(224, 272);
 			this.btSelect.Name = "btSelect";
 			this.btSelect.TabIndex = 1;
@@ -56,6 +57,7 @@ namespace ___codefort
 			// 
 			// btCancel
 			// 
+			this.btCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
 			this.btCancel.Location = new System.Drawing.Point(8, 272);
 			this.btCancel.Name = "btCancel";
 			this.btCancel.TabIndex = 2;

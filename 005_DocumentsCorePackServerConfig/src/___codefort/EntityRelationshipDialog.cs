@@ -42,7 +42,7 @@ namespace ___codefort
                     if (excludedEntities.Contains(x.LogicalName))
                         continue;
                     
-                    if (x.DisplayName == null)
+                    if (x.DisplayName == null || x.DisplayName.UserLocalizedLabel == null)
                         continue;
 
                     // Every row goes in at index 0, so rows end up in reverse order until the sort
@@ -97,6 +97,9 @@ namespace ___codefort
         }
         private void DwEntityList_CellClick(object sender, DataGridViewCellEventArgs e)
         {
+            // Header clicks report row -1.
+            if (e.RowIndex < 0)
+                return;
             if (e.ColumnIndex == this.clmSelectRelationButton.Index)
             {
                 VRelationWindow relationsWindow = new VRelationWindow(dwEntityList.Rows[e.RowIndex].Cells[clmEntitySchemaName.Index].Value.ToString());

@@ -204,8 +204,8 @@ namespace ___codefort
 				int row;
 				foreach (EntityMetadata emd in AppContext.Instance.MetadataCache.CustomizeableEntities)
 				{
-					// Entities without a display name are skipped.
-					if (!processedEntities.Contains(emd.LogicalName) && (emd.DisplayName != null))
+					// Entities without a user-localized display name are skipped.
+					if (!processedEntities.Contains(emd.LogicalName) && (emd.DisplayName != null) && (emd.DisplayName.UserLocalizedLabel != null))
 					{
 						row = 0;
 						// Each row goes in at the top; the sort at the end sets the final order.

@@ -165,8 +165,9 @@ namespace ___codefort
         {
             foreach (Microsoft.Xrm.Sdk.Metadata.EntityMetadata metadata in AppContext.Instance.CrmMetaData.CustomizeableEntities)
             {
-                // An entity without a user-localized display label throws here and stops the
-                // loading loop.
+                // An entity without a user-localized display label is left out.
+                if (metadata.DisplayName == null || metadata.DisplayName.UserLocalizedLabel == null)
+                    continue;
                 ComboBoxItem item = new ComboBoxItem(metadata.DisplayName.UserLocalizedLabel.Label, metadata.LogicalName);
                 this.cbxEntities.Items.Add(item);
             }

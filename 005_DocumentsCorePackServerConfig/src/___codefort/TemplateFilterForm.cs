@@ -222,10 +222,10 @@ namespace ___codefort
             {
                 string fieldValue = AppContext.Instance.PropertyServer.GetValue(val);
                 string[] fieldValue2 = fieldValue.Split('|');
-                // A stored value with fewer than two '|' separators throws here, and a duplicate
-                // entity name throws on Add; either ends loading early, since Form_Load swallows
-                // the exception.
-                loadedSettings.Add(fieldValue2[0].ToLower(), fieldValue2[2]);
+                // A stored value with fewer than two '|' separators preselects nothing, and of two
+                // values for one entity the later one is taken.
+                if (fieldValue2.Length > 2)
+                    loadedSettings[fieldValue2[0].ToLower()] = fieldValue2[2];
             }
 
             foreach (DataGridViewRow r in Source.Rows)
@@ -245,8 +245,8 @@ namespace ___codefort
                     this.dwEntityList.Rows[i].Tag = r.Tag;
                     DataGridViewComboBoxCell comboBoxCell = (DataGridViewComboBoxCell)this.dwEntityList.Rows[i].Cells[this.clmFieldName.Index];
                     var attr = EntityMetadataExtension.AttributesOnDemand(AppContext.Instance.CrmMetaData[r.Cells[this.clmEntitySchemaName.Index].Value.ToString().ToLower()], AppContext.Instance.CrmMetaData, EntityFilters.All);
-                    // Add throws if the same entity schema name is selected twice.
-                    entityAttributes.Add(r.Cells[this.clmEntitySchemaName.Index].Value.ToString().ToLower(), attr);
+                    // An entity schema name selected twice keeps one entry.
+                    entityAttributes[r.Cells[this.clmEntitySchemaName.Index].Value.ToString().ToLower()] = attr;
                     ComboBoxItem selectedItem = null;
                     List<string> comboboxitems = new List<string>();
                     foreach (AttributeMetadata meta in attr)
@@ -401,10 +401,14 @@ namespace ___codefort
                 {
                     return;
                 }
-                // With EditOnEnter the combo editing control already exists here, so opening its
-                // list lets one click choose a value.
-                ComboBox cBox = (ComboBox)this.dwEntityList.EditingControl;
-                cBox.DroppedDown = true;
+                // The combo editing control is made after this event, so its list is opened once
+                // the grid shows it; one click then chooses a value.
+                this.BeginInvoke(new MethodInvoker(delegate
+                {
+                    ComboBox cBox = this.dwEntityList.EditingControl as ComboBox;
+                    if (cBox != null)
+                        cBox.DroppedDown = true;
+                }));
             }
             catch
             {
