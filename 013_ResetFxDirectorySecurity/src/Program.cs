@@ -177,8 +177,8 @@ namespace ResetFxDirectorySecurity
 
                                     if (ManagedConnection.Instance.InitParameters.UseWebProxy)
                                     {
-                                        //Provide WebProxy to webservice
-                                        UploadService.Proxy = new WebProxy(UploadService.Url);
+                                        //Provide the system's configured proxy to webservice
+                                        UploadService.Proxy = WebRequest.DefaultWebProxy;
                                     }
 
                                     // This check runs after the URL is set, so a missing
@@ -198,8 +198,8 @@ namespace ResetFxDirectorySecurity
 
                                         if (ManagedConnection.Instance.InitParameters.UseWebProxy)
                                         {
-                                            //Provide WebProxy to webservice
-                                            UploadService.Proxy = new WebProxy(UploadService.Url);
+                                            //Provide the system's configured proxy to webservice
+                                            UploadService.Proxy = WebRequest.DefaultWebProxy;
                                         }
                                     }
                                     catch (Exception e)

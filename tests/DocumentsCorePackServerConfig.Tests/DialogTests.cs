@@ -145,7 +145,7 @@ namespace DocumentsCorePackServerConfig.Tests
         /// Runs the job with a customizable entity without attributes in the metadata, whose display name has that
         /// label in the user's language (null: none).
         /// </summary>
-        static void WithEntity(string label, Action job)
+        internal static void WithEntity(string label, Action job)
         {
             EntityMetadata entity = new EntityMetadata { LogicalName = "new_plain", DisplayName = new Microsoft.Xrm.Sdk.Label() };
             if (label != null) entity.DisplayName.UserLocalizedLabel = new Microsoft.Xrm.Sdk.LocalizedLabel(label, 1033);

@@ -32,7 +32,8 @@ namespace DocumentsCorePackServerConfig.Tests
             File.WriteAllText(Path.Combine(root, ".spweb"), "Title=Home\nLanguage=1031");
             Directory.CreateDirectory(Path.Combine(root, ".sptemplates", "STS#1"));
             File.WriteAllText(Path.Combine(root, ".sptemplates", "STS#1", ".spweb"), "Title=Teamwebsite\nLanguage=1031");
-            SharePointTests.Call(Main, "LoadForm");
+            // an entity without a label in the user's language gets no row or node
+            DialogTests.WithEntity(null, () => SharePointTests.Call(Main, "LoadForm"));
             TextBox server = SharePointTests.Field<TextBox>(Main, "spsServerTextBox");
             server.Text = SharePoint.Url;
             SharePointTests.Call(Main, "StripServerPrefix", server, EventArgs.Empty);

@@ -43,9 +43,9 @@ namespace DocumentsCorePackServerConfig.Forms
 
             foreach (Microsoft.Xrm.Sdk.Metadata.EntityMetadata xea in AppContext.Instance.CrmMetadata.CustomizeableEntities)
             {
-                // Entities with no display name get no row, so they cannot get a print button on
-                // this screen.
-                if (xea.DisplayName != null)
+                // Entities with no display name in the user's language get no row, so they cannot
+                // get a print button on this screen.
+                if (xea.DisplayName != null && xea.DisplayName.UserLocalizedLabel != null)
                 {
                     if (ALVORIA.CrmDataProvider.ManagedConnection.DebugMode)
                     {

@@ -270,8 +270,8 @@ namespace DocumentsCorePackServerConfig.Forms
 					this._uploadService.Url = "https://" + SettingsController.Instance.SPSServerName + "/_vti_bin/UploadFile.asmx";
 					if (ManagedConnection.Instance.InitParameters.UseWebProxy)
 					{
-						// The proxy is built from the service URL itself.
-						this._uploadService.Proxy = new WebProxy(this._uploadService.Url);
+						// The requests go through the system's configured proxy.
+						this._uploadService.Proxy = WebRequest.DefaultWebProxy;
 					}
 					// HTTPS needs the client certificate file. If it is missing, the exception
 					// lands in the catch and the service is reported as unavailable.
@@ -287,7 +287,7 @@ namespace DocumentsCorePackServerConfig.Forms
 					this._uploadService.Url = "http://" + SettingsController.Instance.SPSServerName + "/_vti_bin/UploadFile.asmx";
 					if (ManagedConnection.Instance.InitParameters.UseWebProxy)
 					{
-						this._uploadService.Proxy = new WebProxy(this._uploadService.Url);
+						this._uploadService.Proxy = WebRequest.DefaultWebProxy;
 					}
 				}
 				// This probe is a plain web request. It gets the SharePoint credentials but not
@@ -336,7 +336,7 @@ namespace DocumentsCorePackServerConfig.Forms
 					this._uploadService.Url = "https://" + SettingsController.Instance.SPSServerName + "/_vti_bin/UploadFile.asmx";
 					if (ManagedConnection.Instance.InitParameters.UseWebProxy)
 					{
-						this._uploadService.Proxy = new WebProxy(this._uploadService.Url);
+						this._uploadService.Proxy = WebRequest.DefaultWebProxy;
 					}
 					if (!File.Exists(AppContext.CertFilePath))
 					{
@@ -350,7 +350,7 @@ namespace DocumentsCorePackServerConfig.Forms
 					this._uploadService.Url = "http://" + SettingsController.Instance.SPSServerName + "/_vti_bin/UploadFile.asmx";
 					if (ManagedConnection.Instance.InitParameters.UseWebProxy)
 					{
-						this._uploadService.Proxy = new WebProxy(this._uploadService.Url);
+						this._uploadService.Proxy = WebRequest.DefaultWebProxy;
 					}
 				}
 				try
@@ -537,6 +537,9 @@ namespace DocumentsCorePackServerConfig.Forms
 			v.Nodes.Clear();
 			foreach (EntityMetadata current in AppContext.Instance.OrgMetadata.CustomizeableEntities)
 			{
+				// An entity without a display name in the user's language gets no node.
+				if (current.DisplayName == null || current.DisplayName.UserLocalizedLabel == null)
+					continue;
 				// Skip entities whose type code is 1071. An entity with no type code gets 0 from
 				// GetValueOrDefault, so it is kept.
 				if (!(current.ObjectTypeCode.GetValueOrDefault() == 1071) || current.ObjectTypeCode == null)
@@ -560,7 +563,7 @@ namespace DocumentsCorePackServerConfig.Forms
 						foreach (OneToManyRelationshipMetadata current2 in current.OneToManyRelationshipsOnDemand(AppContext.Instance.OrgMetadata))
 						{
 							EntityMetadata entityMetadata = AppContext.Instance.OrgMetadata[current2.ReferencingEntity];
-							if (entityMetadata != null && AppContext.Instance.OrgMetadata.CustomizeableEntities.Contains(entityMetadata) && !this.IsExcludedActivity(entityMetadata))
+							if (entityMetadata != null && entityMetadata.DisplayName != null && entityMetadata.DisplayName.UserLocalizedLabel != null && AppContext.Instance.OrgMetadata.CustomizeableEntities.Contains(entityMetadata) && !this.IsExcludedActivity(entityMetadata))
 							{
 								TreeNode treeNode2 = new TreeNode();
 								treeNode2.Tag = new List<OneToManyRelationshipMetadata>();
