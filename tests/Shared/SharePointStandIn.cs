@@ -22,7 +22,7 @@ namespace Tests
             dir = Path.Combine(Path.GetTempPath(), "mossupload-" + Guid.NewGuid().ToString("N"));
             Root = Path.Combine(dir, "root");
             Directory.CreateDirectory(dir);
-            AspNetHost.Run("cp", "-a \"" + repository + "/stubs/SharePoint/isapi\" \"" + repository + "/stubs/SharePoint/root\" \"" + repository + "/001_DraraRix/ressources/.\" \"" + dir + "\"", dir);
+            AspNetHost.Run("cp", "-a \"" + repository + "/stubs/SharePoint/isapi\" \"" + repository + "/stubs/SharePoint/root\" \"" + repository + "/DraraRix/ressources/.\" \"" + dir + "\"", dir);
             AspNetHost.Run("mv", "UploadFile.asmx UploadFiledisco.aspx UploadFilewsdl.aspx isapi", dir);
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MOSSUpload.dll"), Path.Combine(dir, "isapi", "bin", "MOSSUpload.dll"));
             int http = AspNetHost.FreePort(), fastcgi = AspNetHost.FreePort();
