@@ -1,4 +1,4 @@
-// Test helper: the web app (004) served from a copy of its folder by host/aspnet-host.sh on free ports, its
+// Test helper: the web app served from a copy of its folder by host/aspnet-host.sh on free ports, its
 // appSetting CrmServerUrl pointing at a CRM stand-in that holds the product's settings record (Settings); and a
 // request in a session for the web app's code called in the tests' process (InSession, CountScript). A test project links this
 // file, CrmStandIn.cs and AspNetHost.cs, and references the web app and stubs/CrmServer.
@@ -35,7 +35,7 @@ namespace Tests
             Settings = SettingsEntity.RetrieveSettingsEntity(eProduct.DocumentsCorePackServer, eProductType.Server, Connection, false, false);
 
             Directory.CreateDirectory(dir);
-            AspNetHost.Run("cp", "-a \"" + AspNetHost.Repository + "/004_DocumentsCorePackServer/src/DocumentsCorePackServer\" app", dir);
+            AspNetHost.Run("cp", "-a \"" + AspNetHost.Repository + "/DocumentsCorePackServer\" app", dir);
             string config = Path.Combine(dir, "app", "Web.config");
             File.WriteAllText(config, File.ReadAllText(config).Replace("http://127.0.0.1:5555", Crm.Url));
             int http = AspNetHost.FreePort(), fastcgi = AspNetHost.FreePort();
