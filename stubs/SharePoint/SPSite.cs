@@ -1,4 +1,4 @@
-// Stand-in for the Microsoft.SharePoint object model, which cannot be had here: only the members that 010
+// Stand-in for the Microsoft.SharePoint object model, which cannot be had here: only the members that MOSSUpload
 // (UploadFile.cs, SPSecurity.cs) calls, working on a folder tree on disk (layout in README, "SharePoint stand-in").
 // This file: the store on disk, sites, webs, the context web and SPException.
 using System;

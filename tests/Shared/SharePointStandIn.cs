@@ -1,6 +1,6 @@
 // Test helper: serves a copy of the SharePoint stand-in (stubs/SharePoint isapi and root) with host/aspnet-host.sh
 // on free ports, the UploadFile service's files laid into its ISAPI folder as DraraRix installs them, and stops it.
-// A test project links this file and ../Shared/AspNetHost.cs, and references 010_ALVORIA/MOSSUpload.csproj, which
+// A test project links this file and ../Shared/AspNetHost.cs, and references MOSSUpload/MOSSUpload.csproj, which
 // puts MOSSUpload.dll beside the tests.
 using System;
 using System.IO;
