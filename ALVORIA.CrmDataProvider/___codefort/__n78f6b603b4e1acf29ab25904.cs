@@ -9,7 +9,7 @@ namespace ___codefort {
     }
 
     /// <summary>
-    /// Hashed logging names used by 004, 007 and 014, forwarding to the BrimeZa Debugger.
+    /// Hashed logging names used by the web app, the template import manager and the launcher, forwarding to the BrimeZa Debugger.
     /// </summary>
     public static class __n78f6b603b4e1acf29ab25904 {
         /// <summary>Is debugging active.</summary>
