@@ -1,5 +1,5 @@
 // Stand-in for SharePoint's SiteData, Webs and Sites web services (_vti_bin/SiteData.asmx, Webs.asmx, Sites.asmx), which
-// cannot be had here: the members the config tool (005) calls, answered from the stand-in's tree for the web of the
+// cannot be had here: the members the config tool calls, answered from the stand-in's tree for the web of the
 // request's URL.
 using System.Collections.Generic;
 using System.IO;
