@@ -150,8 +150,8 @@ namespace DCPTemplateViewer
                         // Names are lower-cased on load and GetLabel lower-cases its lookup, so
                         // label lookup ignores case. A LabelValues entry with no name or value
                         // child throws here and stops the rest of the file from loading.
-                        name = ((XContainer)element).Element(XName.Get("name", "http://tempuri.org/DSLanguage.xsd")).Value.ToString().ToLower();
-                        translation = ((XContainer)element).Element(XName.Get("value", "http://tempuri.org/DSLanguage.xsd")).Value.ToString();
+                        name = element.Element(XName.Get("name", "http://tempuri.org/DSLanguage.xsd")).Value.ToString().ToLower();
+                        translation = element.Element(XName.Get("value", "http://tempuri.org/DSLanguage.xsd")).Value.ToString();
 
                         // A name seen twice keeps the last translation for this language.
                         if (labelLocalization.ContainsKey(name))
