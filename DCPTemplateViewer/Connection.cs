@@ -189,8 +189,6 @@ namespace DCPTemplateViewer
                     if (Application.Current.Host.Source.AbsoluteUri.ToString().IndexOf("/" + OrgName + "/") >= 0)
                         ServerUrl += ("/" + OrgName);
 
-                    string s = HtmlPage.Document.DocumentUri.ToString();
-
                     errorString += "ServerUrl: " + ServerUrl;
                     errorString += System.Environment.NewLine;
 
