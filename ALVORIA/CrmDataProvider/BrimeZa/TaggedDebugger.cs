@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using ___codefort;
 using System.Reflection;
 using System.Diagnostics;
 using System.IO;

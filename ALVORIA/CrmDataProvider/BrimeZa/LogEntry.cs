@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace ___codefort
+namespace ALVORIA.CrmDataProvider.BrimeZa
 {
     /// <summary>
     /// A single log entry with its columns.

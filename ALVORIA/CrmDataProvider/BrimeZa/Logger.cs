@@ -4,7 +4,7 @@ using System.Reflection;
 using System.IO;
 using System.Security.Principal;
 
-namespace ___codefort
+namespace ALVORIA.CrmDataProvider.BrimeZa
 {
     public static partial class Logger
     {

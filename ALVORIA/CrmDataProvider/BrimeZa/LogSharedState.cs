@@ -1,6 +1,6 @@
 using System.Reflection;
 
-namespace ___codefort
+namespace ALVORIA.CrmDataProvider.BrimeZa
 {
     /// <summary>
     /// Holds a process-wide lock object and an assembly slot.
