@@ -61,25 +61,25 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
             // other three events follow the same pattern.
             add
             {
-                Logger.WriteLogLine writeLogLine = this.bq;
+                Logger.WriteLogLine writeLogLine = this.OnWriteLogLineEvent;
                 Logger.WriteLogLine writeLogLine2;
                 do
                 {
                     writeLogLine2 = writeLogLine;
                     Logger.WriteLogLine value2 = (Logger.WriteLogLine)System.Delegate.Combine(writeLogLine2, value);
-                    writeLogLine = System.Threading.Interlocked.CompareExchange<Logger.WriteLogLine>(ref this.bq, value2, writeLogLine2);
+                    writeLogLine = System.Threading.Interlocked.CompareExchange<Logger.WriteLogLine>(ref this.OnWriteLogLineEvent, value2, writeLogLine2);
                 }
                 while (writeLogLine != writeLogLine2);
             }
             remove
             {
-                Logger.WriteLogLine writeLogLine = this.bq;
+                Logger.WriteLogLine writeLogLine = this.OnWriteLogLineEvent;
                 Logger.WriteLogLine writeLogLine2;
                 do
                 {
                     writeLogLine2 = writeLogLine;
                     Logger.WriteLogLine value2 = (Logger.WriteLogLine)System.Delegate.Remove(writeLogLine2, value);
-                    writeLogLine = System.Threading.Interlocked.CompareExchange<Logger.WriteLogLine>(ref this.bq, value2, writeLogLine2);
+                    writeLogLine = System.Threading.Interlocked.CompareExchange<Logger.WriteLogLine>(ref this.OnWriteLogLineEvent, value2, writeLogLine2);
                 }
                 while (writeLogLine != writeLogLine2);
             }
@@ -99,25 +99,25 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
         {
             add
             {
-                Logger.WriteLogLineExtension writeLogLineExtension = this.br;
+                Logger.WriteLogLineExtension writeLogLineExtension = this.OnWriteLogLineExtensionEvent;
                 Logger.WriteLogLineExtension writeLogLineExtension2;
                 do
                 {
                     writeLogLineExtension2 = writeLogLineExtension;
                     Logger.WriteLogLineExtension value2 = (Logger.WriteLogLineExtension)System.Delegate.Combine(writeLogLineExtension2, value);
-                    writeLogLineExtension = System.Threading.Interlocked.CompareExchange<Logger.WriteLogLineExtension>(ref this.br, value2, writeLogLineExtension2);
+                    writeLogLineExtension = System.Threading.Interlocked.CompareExchange<Logger.WriteLogLineExtension>(ref this.OnWriteLogLineExtensionEvent, value2, writeLogLineExtension2);
                 }
                 while (writeLogLineExtension != writeLogLineExtension2);
             }
             remove
             {
-                Logger.WriteLogLineExtension writeLogLineExtension = this.br;
+                Logger.WriteLogLineExtension writeLogLineExtension = this.OnWriteLogLineExtensionEvent;
                 Logger.WriteLogLineExtension writeLogLineExtension2;
                 do
                 {
                     writeLogLineExtension2 = writeLogLineExtension;
                     Logger.WriteLogLineExtension value2 = (Logger.WriteLogLineExtension)System.Delegate.Remove(writeLogLineExtension2, value);
-                    writeLogLineExtension = System.Threading.Interlocked.CompareExchange<Logger.WriteLogLineExtension>(ref this.br, value2, writeLogLineExtension2);
+                    writeLogLineExtension = System.Threading.Interlocked.CompareExchange<Logger.WriteLogLineExtension>(ref this.OnWriteLogLineExtensionEvent, value2, writeLogLineExtension2);
                 }
                 while (writeLogLineExtension != writeLogLineExtension2);
             }
@@ -137,25 +137,25 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
         {
             add
             {
-                Logger.WriteLogObject writeLogObject = this.bs;
+                Logger.WriteLogObject writeLogObject = this.OnWriteLogObjectEvent;
                 Logger.WriteLogObject writeLogObject2;
                 do
                 {
                     writeLogObject2 = writeLogObject;
                     Logger.WriteLogObject value2 = (Logger.WriteLogObject)System.Delegate.Combine(writeLogObject2, value);
-                    writeLogObject = System.Threading.Interlocked.CompareExchange<Logger.WriteLogObject>(ref this.bs, value2, writeLogObject2);
+                    writeLogObject = System.Threading.Interlocked.CompareExchange<Logger.WriteLogObject>(ref this.OnWriteLogObjectEvent, value2, writeLogObject2);
                 }
                 while (writeLogObject != writeLogObject2);
             }
             remove
             {
-                Logger.WriteLogObject writeLogObject = this.bs;
+                Logger.WriteLogObject writeLogObject = this.OnWriteLogObjectEvent;
                 Logger.WriteLogObject writeLogObject2;
                 do
                 {
                     writeLogObject2 = writeLogObject;
                     Logger.WriteLogObject value2 = (Logger.WriteLogObject)System.Delegate.Remove(writeLogObject2, value);
-                    writeLogObject = System.Threading.Interlocked.CompareExchange<Logger.WriteLogObject>(ref this.bs, value2, writeLogObject2);
+                    writeLogObject = System.Threading.Interlocked.CompareExchange<Logger.WriteLogObject>(ref this.OnWriteLogObjectEvent, value2, writeLogObject2);
                 }
                 while (writeLogObject != writeLogObject2);
             }
@@ -175,25 +175,25 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
         {
             add
             {
-                Logger.WriteLogObjectExtension writeLogObjectExtension = this.bt;
+                Logger.WriteLogObjectExtension writeLogObjectExtension = this.OnWriteLogObjectExtensionEvent;
                 Logger.WriteLogObjectExtension writeLogObjectExtension2;
                 do
                 {
                     writeLogObjectExtension2 = writeLogObjectExtension;
                     Logger.WriteLogObjectExtension value2 = (Logger.WriteLogObjectExtension)System.Delegate.Combine(writeLogObjectExtension2, value);
-                    writeLogObjectExtension = System.Threading.Interlocked.CompareExchange<Logger.WriteLogObjectExtension>(ref this.bt, value2, writeLogObjectExtension2);
+                    writeLogObjectExtension = System.Threading.Interlocked.CompareExchange<Logger.WriteLogObjectExtension>(ref this.OnWriteLogObjectExtensionEvent, value2, writeLogObjectExtension2);
                 }
                 while (writeLogObjectExtension != writeLogObjectExtension2);
             }
             remove
             {
-                Logger.WriteLogObjectExtension writeLogObjectExtension = this.bt;
+                Logger.WriteLogObjectExtension writeLogObjectExtension = this.OnWriteLogObjectExtensionEvent;
                 Logger.WriteLogObjectExtension writeLogObjectExtension2;
                 do
                 {
                     writeLogObjectExtension2 = writeLogObjectExtension;
                     Logger.WriteLogObjectExtension value2 = (Logger.WriteLogObjectExtension)System.Delegate.Remove(writeLogObjectExtension2, value);
-                    writeLogObjectExtension = System.Threading.Interlocked.CompareExchange<Logger.WriteLogObjectExtension>(ref this.bt, value2, writeLogObjectExtension2);
+                    writeLogObjectExtension = System.Threading.Interlocked.CompareExchange<Logger.WriteLogObjectExtension>(ref this.OnWriteLogObjectExtensionEvent, value2, writeLogObjectExtension2);
                 }
                 while (writeLogObjectExtension != writeLogObjectExtension2);
             }
@@ -201,39 +201,39 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
 
         #endregion
 
-        #region private delegate WriteLogLine bq
+        #region private delegate WriteLogLine OnWriteLogLineEvent
 
         /// <summary>
         /// The line event handlers
         /// </summary>
-        private Logger.WriteLogLine bq;
+        private Logger.WriteLogLine OnWriteLogLineEvent;
 
         #endregion
 
-        #region private delegate WriteLogLineExtension br
+        #region private delegate WriteLogLineExtension OnWriteLogLineExtensionEvent
 
         /// <summary>
         /// The line extension event handlers
         /// </summary>
-        private Logger.WriteLogLineExtension br;
+        private Logger.WriteLogLineExtension OnWriteLogLineExtensionEvent;
 
         #endregion
 
-        #region private delegate WriteLogObject bs
+        #region private delegate WriteLogObject OnWriteLogObjectEvent
 
         /// <summary>
         /// The object event handlers
         /// </summary>
-        private Logger.WriteLogObject bs;
+        private Logger.WriteLogObject OnWriteLogObjectEvent;
 
         #endregion
 
-        #region private delegate WriteLogObjectExtension bt
+        #region private delegate WriteLogObjectExtension OnWriteLogObjectExtensionEvent
 
         /// <summary>
         /// The object extension event handlers
         /// </summary>
-        private Logger.WriteLogObjectExtension bt;
+        private Logger.WriteLogObjectExtension OnWriteLogObjectExtensionEvent;
 
         #endregion
 
@@ -661,25 +661,25 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
 
                 if ((Logger.eDebugTarget.eEvent & Logger.dIp) == Logger.eDebugTarget.eEvent)
                 {
-                    if (bq != null)
+                    if (OnWriteLogLineEvent != null)
                     {
-                        bq.Invoke(ref msg);
+                        OnWriteLogLineEvent.Invoke(ref msg);
                     }
-                    if (br != null && parent != null)
+                    if (OnWriteLogLineExtensionEvent != null && parent != null)
                     {
-                        br.Invoke(ref msg, parent.DebugExtensionData);
+                        OnWriteLogLineExtensionEvent.Invoke(ref msg, parent.DebugExtensionData);
                     }
                 }
 
                 if ((Logger.eDebugTarget.eObjectEvent & Logger.dIp) == Logger.eDebugTarget.eObjectEvent)
                 {
-                    if (bs != null)
+                    if (OnWriteLogObjectEvent != null)
                     {
-                        bs.Invoke(inDebugLine);
+                        OnWriteLogObjectEvent.Invoke(inDebugLine);
                     }
-                    if (bt != null && parent != null)
+                    if (OnWriteLogObjectExtensionEvent != null && parent != null)
                     {
-                        bt.Invoke(inDebugLine, parent.DebugExtensionData);
+                        OnWriteLogObjectExtensionEvent.Invoke(inDebugLine, parent.DebugExtensionData);
                     }
                 }
 
