@@ -233,9 +233,9 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
             dIp = eDebugTarget.eEvent | eDebugTarget.eFile;
             try
             {
-                if (dIc == null)
+                if (DebugFolderLocation == null)
                 {
-                    // Only used when no log folder has been configured yet (dIc is null).
+                    // Only used when no log folder has been configured yet (DebugFolderLocation is null).
                     dGD = Path.Combine(Path.GetTempPath(), "vendor-logs.example");
                     if (!Directory.Exists(dGD))
                     {

@@ -697,25 +697,25 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
 
                 // An empty folder setting disables file output unless falling back to the temp
                 // folder is allowed, in which case that fallback is stored for later calls.
-                if (Logger.dIc == string.Empty)
+                if (Logger.DebugFolderLocation == string.Empty)
                 {
                     if (Logger.useTempDirectory == false)
                     {
                         return;
                     }
-                    Logger.dIc = System.IO.Path.GetTempPath();
+                    Logger.DebugFolderLocation = System.IO.Path.GetTempPath();
                 }
 
                 try
                 {
-                    string path = System.IO.Path.Combine(Logger.dIc, this.parent.DebugFileName);
-                    string callingAppDomainFriendlyName = parent.Identity;
+                    string path = System.IO.Path.Combine(Logger.DebugFolderLocation, this.parent.DebugFileName);
+                    string identity = parent.Identity;
 
                     // Only runs while no writer is registered, normally the first write in the
                     // process. It deletes older *.log files with this prefix, except files whose
-                    // name contains "WebConnectionControllerInstance", and only those that bp
+                    // name contains "WebConnectionControllerInstance", and only those that ZipLogFile
                     // accepts.
-                    if (Logger.dIb.dJW.Count == 0)
+                    if (Logger.LogFiles.Logs.Count == 0)
                     {
                         string filePrefix = new FileInfo(path).Name.Replace(".log", "_");
                         DirectoryInfo logDirectory = new FileInfo(path).Directory;
@@ -735,7 +735,7 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
                         {
                             foreach (FileInfo oldFile in (FileInfo[])getFiles.Invoke(logDirectory, new object[] { "*.log", SearchOption.TopDirectoryOnly }))
                             {
-                                if (!oldFile.Name.ToLower().Contains("WebConnectionControllerInstance".ToLower()) && oldFile.Name.StartsWith(filePrefix) && Logger.bp(oldFile.FullName))
+                                if (!oldFile.Name.ToLower().Contains("WebConnectionControllerInstance".ToLower()) && oldFile.Name.StartsWith(filePrefix) && Logger.ZipLogFile(oldFile.FullName))
                                 {
                                     File.Delete(oldFile.FullName);
                                 }
@@ -746,7 +746,7 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
                     // The first write for an identity starts a new file stamped with the user and
                     // the time down to milliseconds, for example
                     // name_user_20240101_12-00-00-000.log.
-                    if (!Logger.dIb.dJW.ContainsKey(callingAppDomainFriendlyName))
+                    if (!Logger.LogFiles.Logs.ContainsKey(identity))
                     {
                         // NEW: Enforce New File for each new session when the entry in the dict is created!
 
@@ -778,12 +778,12 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
                                 + ".log");
                         }
 
-                        Logger.dIb.dJW.Add(callingAppDomainFriendlyName, new LogFileInfo(newfile, 0));
+                        Logger.LogFiles.Logs.Add(identity, new LogFileInfo(newfile, 0));
                         path = newfile;
                     }
-                    else if (Logger.dIb.dJW[callingAppDomainFriendlyName].dJp > Logger.MaxLogFileSize)
+                    else if (Logger.LogFiles.Logs[identity].LogFileSize > Logger.MaxLogFileSize)
                     {
-                        FileInfo fileold = new FileInfo(Logger.dIb.dJW[callingAppDomainFriendlyName].dJm);
+                        FileInfo fileold = new FileInfo(Logger.LogFiles.Logs[identity].LogFileName);
                         FileInfo filenew = new FileInfo(path);
 
                         string newFileName = "";
@@ -794,22 +794,22 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
                             parent.UserIdentity + "_" +
                             DateTime.Now.ToString("yyyyMMdd_HH-mm-ss-fff")
                             + ".log")));
-                        Logger.dIb.dJW[callingAppDomainFriendlyName].dJm = newFileName;
-                        Logger.dIb.dJW[callingAppDomainFriendlyName].dJp = 0;
+                        Logger.LogFiles.Logs[identity].LogFileName = newFileName;
+                        Logger.LogFiles.Logs[identity].LogFileSize = 0;
 
-                        // The name passed to bp is the old path with a timestamp added, not the
+                        // The name passed to ZipLogFile is the old path with a timestamp added, not the
                         // old file itself.
-                        if (Logger.bp(fileold.FullName.Replace(".log", DateTime.Now.ToString("yyyyMMdd_HH-mm-ss-fff") + ".log")))
+                        if (Logger.ZipLogFile(fileold.FullName.Replace(".log", DateTime.Now.ToString("yyyyMMdd_HH-mm-ss-fff") + ".log")))
                         {
                             File.Delete(fileold.FullName);
                         }
 
                         //New Log File
-                        path = Logger.dIb.dJW[callingAppDomainFriendlyName].dJm;
+                        path = Logger.LogFiles.Logs[identity].LogFileName;
                     }
                     else
                     {
-                        path = Logger.dIb.dJW[callingAppDomainFriendlyName].dJm;
+                        path = Logger.LogFiles.Logs[identity].LogFileName;
                     }
 
                     FileStream stream = null;
@@ -837,7 +837,7 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
                     }
                     // Counts encoded bytes rather than characters, so the rollover check against
                     // MaxLogFileSize matches the file size.
-                    Logger.dIb.dJW[callingAppDomainFriendlyName].dJp += messageBuffer.Length;
+                    Logger.LogFiles.Logs[identity].LogFileSize += messageBuffer.Length;
                 }
                 catch (System.Exception)
                 {

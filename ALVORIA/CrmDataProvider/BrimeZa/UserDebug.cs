@@ -90,7 +90,7 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
 		internal UserDebug(string inLogFileName, IDebugContext inDbgExtData)
 		{
 			exceptionStack = new Stack<Exception>();
-			debugFileLocation = Logger.dIc;
+			debugFileLocation = Logger.DebugFolderLocation;
 			_identity = System.Guid.Empty.ToString();
 			identityPrefix = "";
 			debugFileName = "debug.log";
