@@ -229,8 +229,8 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
         /// </summary>
         static Logger()
         {
-            dIo = 2;
-            dIp = eDebugTarget.eEvent | eDebugTarget.eFile;
+            StackTraceLogDepth = 2;
+            Debugtarget = eDebugTarget.eEvent | eDebugTarget.eFile;
             try
             {
                 if (DebugFolderLocation == null)

@@ -246,7 +246,7 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
             // Reads the static switch in Logger, so all instances share it.
             get
             {
-                return Logger.dHV;
+                return Logger.DebuggingIsActive;
             }
         }
 
@@ -372,9 +372,9 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
 
 
             string msg = "";
-            // With the stack option on (dId), the stack is walked even when a method name is
+            // With the stack option on (FullStackTrace), the stack is walked even when a method name is
             // given, because the caller chain below needs stackTrace.
-            if (string.IsNullOrEmpty(inOptionalMethodName) || Logger.dId)
+            if (string.IsNullOrEmpty(inOptionalMethodName) || Logger.FullStackTrace)
             {
                 stackTrace = new System.Diagnostics.StackTrace();
 
@@ -412,12 +412,12 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
                 this.MethodHeader = inOptionalMethodName;
             }
 
-            if (Logger.dId)
+            if (Logger.FullStackTrace)
             {
                 i++;
-                // Logs up to dIo frames above the logged method, clipped to the frames that exist.
-                // For example, i = 4 and dIo = 2 give frames 4 and 5.
-                int stacksToLog = i + Logger.dIo > stackTrace.FrameCount ? stackTrace.FrameCount : i + Logger.dIo;
+                // Logs up to StackTraceLogDepth frames above the logged method, clipped to the frames that exist.
+                // For example, i = 4 and StackTraceLogDepth = 2 give frames 4 and 5.
+                int stacksToLog = i + Logger.StackTraceLogDepth > stackTrace.FrameCount ? stackTrace.FrameCount : i + Logger.StackTraceLogDepth;
                 string stackinfo = "";
                 System.Reflection.ParameterInfo[] parameterInfo = null;
                 for (int pos = i; pos < stacksToLog; pos++)
@@ -640,7 +640,7 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
         /// <param name="inDebugLine">The debug line.</param>
         private void DebugMsg(LogEntry inDebugLine)
         {
-            // Dispatches to events and then to the file, according to the targets set in dIp.
+            // Dispatches to events and then to the file, according to the targets set in Debugtarget.
             // Every exception is swallowed, including failures from subscribed handlers, so
             // logging never breaks the caller.
             try
@@ -659,7 +659,7 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
                     inDebugLine.LegacyColumnInvokes = this.ParentTag.ToString();
                 }
 
-                if ((Logger.eDebugTarget.eEvent & Logger.dIp) == Logger.eDebugTarget.eEvent)
+                if ((Logger.eDebugTarget.eEvent & Logger.Debugtarget) == Logger.eDebugTarget.eEvent)
                 {
                     if (OnWriteLogLineEvent != null)
                     {
@@ -671,7 +671,7 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
                     }
                 }
 
-                if ((Logger.eDebugTarget.eObjectEvent & Logger.dIp) == Logger.eDebugTarget.eObjectEvent)
+                if ((Logger.eDebugTarget.eObjectEvent & Logger.Debugtarget) == Logger.eDebugTarget.eObjectEvent)
                 {
                     if (OnWriteLogObjectEvent != null)
                     {
@@ -683,14 +683,14 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
                     }
                 }
 
-                if ((Logger.eDebugTarget.eFile & Logger.dIp) != Logger.eDebugTarget.eFile)
+                if ((Logger.eDebugTarget.eFile & Logger.Debugtarget) != Logger.eDebugTarget.eFile)
                 {
                     return;
                 }
 
-                // The file is only written when debugging is active or the pyS override is set;
+                // The file is only written when debugging is active or the FetchDebuggingIsActive override is set;
                 // events above are raised regardless.
-                if (!this.Active && Logger.pyS == false)
+                if (!this.Active && Logger.FetchDebuggingIsActive == false)
                 {
                     return;
                 }
