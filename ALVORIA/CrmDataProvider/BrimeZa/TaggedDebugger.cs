@@ -332,13 +332,13 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
         /// <param name="hookDefaultEvents">if set to <c>true</c> establish native event listeners to local DebugLine and LocalDebugLine methods</param>
         internal TaggedDebugger(UserDebug inParent, int inLevel, bool hookDefaultEvents = true)
         {
-            // Each instance subscribes to Logger.aq and Logger.ar by default. Pass false to get a
+            // Each instance subscribes to Logger's two collector handlers by default. Pass false to get a
             // debugger that only raises events to handlers added explicitly.
             this.parent = inParent;
             if (hookDefaultEvents)
             {
-                OnWriteLogObject += Logger.aq;
-                OnWriteLogObjectExtension += Logger.ar;
+                OnWriteLogObject += Logger.Logger_OnLogObjectCollectorEvent;
+                OnWriteLogObjectExtension += Logger.Logger_OnLogObjectExtensionCollectorEvent;
             }
         }
 
