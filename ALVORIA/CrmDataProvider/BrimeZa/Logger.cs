@@ -261,20 +261,20 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
         /// </summary>
         public static string Identity
         {
-            // Resolution order: the web user from HttpContext.Current.User, then "dIh_dIg", then
-            // dIg alone, then "SilverLight" or "Plugin". The whole lookup is guarded, so any
+            // Resolution order: the web user from HttpContext.Current.User, then "<domain>_<user>", then
+            // the user name alone, then "SilverLight" or "Plugin". The whole lookup is guarded, so any
             // unexpected failure gives "IdentityUnknown" rather than an exception.
             get
             {
                 // when running under SilverLight, NO external assemblies are allowed to be referenced (hence no using System.Web or similar)
-                IPrincipal htu = null;
+                IPrincipal user = null;
                 string identity = string.Empty;
 
                 lock (Logger.threadLock)
                 {
                     try
                     {
-                        htu = null;
+                        user = null;
                         identity = string.Empty;
                         try
                         {
@@ -297,14 +297,14 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
                                 Type type = systemWebAssembly.GetType("System.Web.HttpContext", false);
                                 if (type != null)
                                 {
-                                    PropertyInfo extension = type.GetProperty("Current", BindingFlags.Static | BindingFlags.Public);
+                                    PropertyInfo property = type.GetProperty("Current", BindingFlags.Static | BindingFlags.Public);
                                     // Current is null outside a request, so User is only read when
                                     // a context exists.
-                                    object dG = extension.GetValue(null, null);
-                                    if (dG != null)
+                                    object context = property.GetValue(null, null);
+                                    if (context != null)
                                     {
-                                        extension = type.GetProperty("User", BindingFlags.Instance | BindingFlags.Public);
-                                        htu = (IPrincipal)extension.GetValue(dG, null);
+                                        property = type.GetProperty("User", BindingFlags.Instance | BindingFlags.Public);
+                                        user = (IPrincipal)property.GetValue(context, null);
                                     }
                                 }
                             }
@@ -315,9 +315,9 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
                         }
 
 
-                        if (htu != null)
+                        if (user != null)
                         {
-                            identity = htu.Identity.Name.Replace(@"\", "_");
+                            identity = user.Identity.Name.Replace(@"\", "_");
                         }
                         else
                         {
@@ -326,14 +326,14 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
                                 // The concatenation throws when either property is missing or
                                 // returns null, which falls through to the single-value fallback
                                 // below.
-                                identity = dIh.GetValue(null, null).ToString() + "_" + dIg.GetValue(null, null);
+                                identity = UserDomainProperty.GetValue(null, null).ToString() + "_" + UserNameProperty.GetValue(null, null);
                             }
                             catch
                             {
                                 try
                                 {
                                     //fallback
-                                    identity = dIg.GetValue(null, null).ToString();
+                                    identity = UserNameProperty.GetValue(null, null).ToString();
                                 }
                                 catch
                                 {
