@@ -119,66 +119,66 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
         /// </summary>
         private static object threadLock = new object();
 
-        private static bool dGI = false;
-        #region private delegate WriteLogLineExtension bg
+        private static bool debugMode = false;
+        #region private delegate WriteLogLineExtension OnStaticWriteLogLineExtensionEvent
 
         /// <summary>
-        /// The bg
+        /// The static line extension event handlers
         /// </summary>
-        private static WriteLogLineExtension bg;
+        private static WriteLogLineExtension OnStaticWriteLogLineExtensionEvent;
 
         #endregion
 
-        #region private delegate WriteLogLine bf
+        #region private delegate WriteLogLine OnStaticWriteLogLineEvent
 
         /// <summary>
-        /// The bf
+        /// The static line event handlers
         /// </summary>
-        private static WriteLogLine bf;
+        private static WriteLogLine OnStaticWriteLogLineEvent;
 
         #endregion
 
-        #region private delegate WriteLogObjectExtension bj
+        #region private delegate WriteLogObjectExtension OnStaticWriteLogObjectExtensionEvent
 
         /// <summary>
-        /// The bj
+        /// The static object extension event handlers
         /// </summary>
-        private static WriteLogObjectExtension bj;
+        private static WriteLogObjectExtension OnStaticWriteLogObjectExtensionEvent;
 
         #endregion
 
-        #region private delegate WriteLogObject be
+        #region private delegate WriteLogObject OnStaticWriteLogObjectEvent
 
         /// <summary>
-        /// The be
+        /// The static object event handlers
         /// </summary>
-        private static WriteLogObject be;
+        private static WriteLogObject OnStaticWriteLogObjectEvent;
 
         #endregion
 
-        #region private delegate WriteLogObject bh
+        #region private delegate WriteLogObject OnLogObjectCollectorEventEvent
 
         /// <summary>
-        /// The bh
+        /// The object collector event handlers
         /// </summary>
-        private static WriteLogObject bh;
+        private static WriteLogObject OnLogObjectCollectorEventEvent;
 
         #endregion
 
-        #region private delegate WriteLogObjectExtension bi
+        #region private delegate WriteLogObjectExtension OnLogObjectExtensionCollectorEventEvent
 
         /// <summary>
-        /// The bi
+        /// The object extension collector event handlers
         /// </summary>
-        private static WriteLogObjectExtension bi;
+        private static WriteLogObjectExtension OnLogObjectExtensionCollectorEventEvent;
 
         #endregion
 
-        private static bool dGL = true;
+        private static bool throwOnException = true;
 
-        private static bool dGK = false;
+        private static bool fullStackTrace = false;
 
-        private static string dGN = Guid.Empty.ToString();
+        private static string blankID = Guid.Empty.ToString();
 
         /// <summary>
         /// List with user specific debug engines
@@ -197,24 +197,24 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
         internal static System.Reflection.Assembly systemWebAssembly = null;
         # region Fields
 
-        private static readonly LogFileRegistry dGA = new LogFileRegistry();
+        private static readonly LogFileRegistry logFiles = new LogFileRegistry();
 
         /// <summary>
         /// Der aktuelle Arbeitspfad, in dem das Log abgelegt wird.
         /// </summary>
-        private static string dGD = null;
+        private static string debugFolderLocation = null;
 
         #endregion
 
         public static bool useTempDirectory = false; //wenn das Log-Verzeichnis nicht gefunden wird dnn wird %temp% aufgerufen
 
-        private static System.Reflection.PropertyInfo dGC = null;
+        private static System.Reflection.PropertyInfo userDomainProperty = null;
 
-        private static System.Reflection.PropertyInfo dGF = null;
+        private static System.Reflection.PropertyInfo userNameProperty = null;
 
-        private static eDebugTarget dGE;
+        private static eDebugTarget debugTarget;
 
-        private static int dGr;
+        private static int stackTraceLogDepth;
 
         private static bool qIV;
 
@@ -236,10 +236,10 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
                 if (DebugFolderLocation == null)
                 {
                     // Only used when no log folder has been configured yet (DebugFolderLocation is null).
-                    dGD = Path.Combine(Path.GetTempPath(), "vendor-logs.example");
-                    if (!Directory.Exists(dGD))
+                    debugFolderLocation = Path.Combine(Path.GetTempPath(), "vendor-logs.example");
+                    if (!Directory.Exists(debugFolderLocation))
                     {
-                        Directory.CreateDirectory(dGD);
+                        Directory.CreateDirectory(debugFolderLocation);
                     }
                 }
             }
@@ -247,7 +247,7 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
             {
                 try
                 {
-                    dGD = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+                    debugFolderLocation = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                 }
                 catch
                 {
