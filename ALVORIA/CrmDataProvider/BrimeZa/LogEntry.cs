@@ -61,19 +61,19 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
             EOLIdentifier = 99
         }
 
-        private string dHX;
+        private string indent;
         /// <summary>
         /// Gets or sets the tag.
         /// </summary>
         /// <value>The tag.</value>
         public Object Tag { get; set; }
 
-        #region private System.Collections.Generic.Dictionary<eColumn, Object> dHU = new System.Collections.Generic.Dictionary<eColumn, Object>();
+        #region private System.Collections.Generic.Dictionary<eColumn, Object> lineData = new System.Collections.Generic.Dictionary<eColumn, Object>();
 
         /// <summary>
         /// The column values
         /// </summary>
-        private System.Collections.Generic.Dictionary<eColumn, Object> dHU = new System.Collections.Generic.Dictionary<eColumn, Object>();
+        private System.Collections.Generic.Dictionary<eColumn, Object> lineData = new System.Collections.Generic.Dictionary<eColumn, Object>();
 
         #endregion
 
@@ -84,15 +84,15 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
         {
             // Every column is added up front, so the indexer in New only replaces values and never
             // throws for a missing key.
-            dHU.Add(eColumn.TimeStamp, null);
-            dHU.Add(eColumn.MessageType, null);
-            dHU.Add(eColumn.MethodName, null);
-            dHU.Add(eColumn.Message, null);
-            dHU.Add(eColumn.ThreadNameAndID, null);
-            dHU.Add(eColumn.LegacyColumnInvokes, null);
-            dHU.Add(eColumn.MethodInstanceID, null);
-            dHU.Add(eColumn.CallingAssembly, null);
-            dHU.Add(eColumn.EOLIdentifier, null);
+            lineData.Add(eColumn.TimeStamp, null);
+            lineData.Add(eColumn.MessageType, null);
+            lineData.Add(eColumn.MethodName, null);
+            lineData.Add(eColumn.Message, null);
+            lineData.Add(eColumn.ThreadNameAndID, null);
+            lineData.Add(eColumn.LegacyColumnInvokes, null);
+            lineData.Add(eColumn.MethodInstanceID, null);
+            lineData.Add(eColumn.CallingAssembly, null);
+            lineData.Add(eColumn.EOLIdentifier, null);
         }
 
         /// <summary>
@@ -122,7 +122,7 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
             newObject.Attribute[eColumn.MethodInstanceID] = instanceID + "_" + methodName;
             newObject.Attribute[eColumn.CallingAssembly] = callingAssembly;
             newObject.Attribute[eColumn.EOLIdentifier] = "~EOL~";
-            newObject.dHX = "";
+            newObject.indent = "";
             newObject.Tag = inTag;
 
             return newObject;
