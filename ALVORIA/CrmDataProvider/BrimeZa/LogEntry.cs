@@ -112,7 +112,7 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
             // Padding to 12 characters keeps the type column aligned, for example "Information_"
             // and "Error_______".
             newObject.Attribute[eColumn.MessageType] = inType.ToString().PadRight(12, '_');
-            newObject.Attribute[eColumn.MethodName] = (object)methodName;
+            newObject.Attribute[eColumn.MethodName] = methodName;
             newObject.Attribute[eColumn.Message] = "";
             // Name is null on unnamed threads, which gives ";<id>".
             newObject.Attribute[eColumn.ThreadNameAndID] = System.Threading.Thread.CurrentThread.Name + ";" + System.Threading.Thread.CurrentThread.ManagedThreadId.ToString();
