@@ -21,9 +21,9 @@ internal sealed class LogFileRegistry
 	/// <summary>
 	/// Keyed by string, so each key can hold at most one LogFileInfo.
 	/// </summary>
-	private Dictionary<string, LogFileInfo> logFileDemarcats;
+	private Dictionary<string, LogFileInfo> logs;
 	public LogFileRegistry()
 	{
-		logFileDemarcats = new Dictionary<string, LogFileInfo>();
+		logs = new Dictionary<string, LogFileInfo>();
 	}
 }
