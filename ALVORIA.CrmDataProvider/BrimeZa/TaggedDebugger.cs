@@ -310,7 +310,7 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
 
                 for (int i = stackIndex; i < evalLimit; i = i + 1)
                 {
-                    m = (MethodBase)st.GetFrame(i).GetMethod();
+                    m = st.GetFrame(i).GetMethod();
                     logString = logString + "<=" + m.Name;
                     pInfo = m.GetParameters();
                     logString = logString + " (";
@@ -604,7 +604,7 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
                                 else
                                 {
                                     //Version 1.0.0.5: old log zipping
-                                    if (Debugger.LogFiles.Logs[threadID].LogFileSize > 10 * 1024 * 1024) /*max. Filesize 10Mb*/
+                                    if (Debugger.LogFiles.Logs[threadID].LogFileSize > Debugger.MAX_LOGFILE_SIZE) /*max. Filesize 10Mb*/
                                     {
                                         FileInfo oldName = new FileInfo(Debugger.LogFiles.Logs[threadID].LogFileName);
                                         FileInfo newName = new FileInfo(dbgFilename);
@@ -643,7 +643,6 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
                                             dbgFile = new FileStream(dbgFilename, FileMode.Append);
                                         }
 
-                                        DateTime ts = DateTime.Now;
                                         Byte[] dbgString;
                                         dbgString = (new UTF8Encoding(true)).GetBytes("\r\n   " + dmsg);
                                         using (dbgFile)
