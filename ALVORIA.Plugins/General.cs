@@ -204,7 +204,6 @@ namespace ALVORIA.Plugins
                 }
 
                 ms.Position = 0;
-                MemoryStream outStream = new MemoryStream();
 
                 byte[] compressed = new byte[ms.Length];
                 ms.Read(compressed, 0, compressed.Length);
