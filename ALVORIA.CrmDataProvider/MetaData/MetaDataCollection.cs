@@ -84,10 +84,7 @@ namespace ALVORIA.CrmDataProvider.MetaData
             get { return entities.FirstOrDefault(e => string.Equals(e.LogicalName, inLogicalName, StringComparison.OrdinalIgnoreCase)); }
         }
     }
-}
 
-namespace ALVORIA.CrmDataProvider.MetaData
-{
     /// <summary>
     /// What a metadata cache knows of the server it was read from.
     /// </summary>
