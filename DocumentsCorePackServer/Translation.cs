@@ -40,7 +40,7 @@ namespace DocumentsCorePackServer
 		/// </summary>
 		public string f_translateString(string astrName, string astrDefault)
 		{
-			return ManagedConnection.Instance.DefaultTranslator.___get_string_(astrName, astrDefault);
+			return ManagedConnection.Instance.DefaultTranslator.GetString(astrName, astrDefault);
 		}
 
 	}

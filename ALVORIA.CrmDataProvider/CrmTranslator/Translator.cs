@@ -33,7 +33,7 @@ namespace CrmTranslator
         /// <summary>
         /// The label of the name (names compare without case), else the default.
         /// </summary>
-        public string ___get_string_(string inName, string inDefault)
+        public string GetString(string inName, string inDefault)
         {
             foreach (DataRow label in Language.Tables["LabelValues"].Rows)
             {
@@ -55,7 +55,7 @@ namespace CrmTranslator
                 ITextControl textControl = control as ITextControl;
                 if (textControl != null && control.ID != null)
                 {
-                    textControl.Text = ___get_string_(control.ID, textControl.Text);
+                    textControl.Text = GetString(control.ID, textControl.Text);
                 }
                 TranslateControls(control.Controls);
             }

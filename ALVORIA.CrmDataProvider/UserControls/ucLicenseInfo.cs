@@ -46,7 +46,7 @@ namespace ALVORIA.CrmDataProvider.UserControls
 
         private string Line(string inName, string inCaption, object inValue)
         {
-            string caption = LocalTranslator == null ? inCaption : LocalTranslator.___get_string_(inName, inCaption);
+            string caption = LocalTranslator == null ? inCaption : LocalTranslator.GetString(inName, inCaption);
             return caption + ": " + inValue + Environment.NewLine;
         }
     }
