@@ -7,7 +7,6 @@ using System.Reflection;
 using ALVORIA.CrmDataProvider;
 using ALVORIA.CrmDataProvider.Titan.Settings;
 using ALVORIA.CrmDataProvider.UserControls;
-using ___codefort;
 
 namespace ALVORIA.LicenseManager.Forms
 {

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using ALVORIA.CrmDataProvider.Titan.Settings;
 using Telerik.WinControls.Layouts;
 using Telerik.WinControls.UI;
-using ___codefort;
 
 namespace ALVORIA.LicenseManager.Forms
 {

@@ -14,7 +14,6 @@ using Telerik.WinControls.Layouts;
 using ALVORIA.CrmDataProvider.Licensing;
 using ALVORIA.CrmDataProvider.Helper;
 using ALVORIA.CrmDataProvider.BrimeZa;
-using ___codefort;
 
 namespace ALVORIA.LicenseManager.Forms
 {

@@ -153,7 +153,7 @@ namespace LicenseManager.Tests
         [Fact]
         public void ALicenceFileInEitherFormatIsPreviewedWithTheRefusedCheckOfItsKey()
         {
-            ___codefort.DebugSessionHost.Instance.DefaultManagedConnection = ManagedConnection.Instance;
+            ALVORIA.LicenseManager.DebugSessionHost.Instance.DefaultManagedConnection = ManagedConnection.Instance;
             string file = Path.GetTempFileName();
             Timer timer = AnswerDialogs(eProduct.Undefined);
             foreach (string content in new[] { "<add key=\"License\" value=\"AB12-CD34\" />", "[HKEY_LOCAL_MACHINE\\SOFTWARE\\License]\r\n\"key\"=\"AB12-CD34\"" })
@@ -174,7 +174,7 @@ namespace LicenseManager.Tests
         [Fact]
         public void AFileWithoutAKeyEndsThePreviewOnItsError()
         {
-            ___codefort.DebugSessionHost.Instance.DefaultManagedConnection = ManagedConnection.Instance;
+            ALVORIA.LicenseManager.DebugSessionHost.Instance.DefaultManagedConnection = ManagedConnection.Instance;
             string file = Path.GetTempFileName();
             File.WriteAllText(file, "no licence in here");
             Assert.Throws<ArgumentOutOfRangeException>(() => new FrmLicenseFilePreview(file, organization.Settings));

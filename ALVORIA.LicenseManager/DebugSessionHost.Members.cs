@@ -1,7 +1,7 @@
 using ALVORIA.CrmDataProvider;
 using ALVORIA.CrmDataProvider.BrimeZa;
 
-namespace ___codefort
+namespace ALVORIA.LicenseManager
 {
     /// <summary>
     /// The rest of the licence manager's host: its connection, whose licence check is the licence

@@ -1,7 +1,7 @@
     using ALVORIA.CrmDataProvider;
     using ALVORIA.CrmDataProvider.BrimeZa;
     
-    namespace ___codefort
+    namespace ALVORIA.LicenseManager
     {
         /// <summary>
         /// Singleton để sử dụng cho ALVORIA: Instance, ManagedConnection
