@@ -12,7 +12,7 @@ namespace ALVORIA.LicenseManager
         /// <summary>
         /// The root logger: the debug context of the user.
         /// </summary>
-        private readonly UserDebug eNx = Debugger.UserDebugger;
+        private readonly UserDebug mainDebugger = Debugger.UserDebugger;
 
         private MemberDebugger defaultDebug;
 
@@ -21,7 +21,7 @@ namespace ALVORIA.LicenseManager
         /// </summary>
         public UserDebug MainDebugger
         {
-            get { return eNx; }
+            get { return mainDebugger; }
         }
 
         public ManagedConnection DefaultManagedConnection

@@ -56,7 +56,7 @@
                     {
                         if ((object)defaultDebug == null)
                         {
-                            defaultDebug = eNx.StartMemberDebugging("DefaultDebugger");
+                            defaultDebug = mainDebugger.StartMemberDebugging("DefaultDebugger");
                         }
                     }
                     return defaultDebug;
