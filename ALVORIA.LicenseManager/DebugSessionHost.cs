@@ -54,7 +54,7 @@
                     // The null check is locked, so two threads arriving together start one session.
                     lock (this)
                     {
-                        if ((object)defaultDebug == null)
+                        if (defaultDebug == null)
                         {
                             defaultDebug = mainDebugger.StartMemberDebugging("DefaultDebugger");
                         }

@@ -663,7 +663,7 @@ namespace ALVORIA.LicenseManager.Forms
             #region method debug
 
             MemberDebugger MethodScope = null;
-            if (DebugFlags.GetTraceMethods()) { MethodScope = DebugFlags.GetMainDebugger().StartMemberDebugging("ButtonSelectProduct_Click", (string)null); }
+            if (DebugFlags.GetTraceMethods()) { MethodScope = DebugFlags.GetMainDebugger().StartMemberDebugging("ButtonSelectProduct_Click", null); }
 
             #endregion
             try
