@@ -703,15 +703,15 @@ namespace ALVORIA.LicenseManager.Forms
 
                         #endregion
 
-                        var lsningsEntity = ((ProductTag)((RadButtonElement)sender).Tag).SettingsEntity;
+                        var settingsEntity = ((ProductTag)((RadButtonElement)sender).Tag).SettingsEntity;
 
                         #region method debug
 
-                        if (DebugFlags.GetTraceMethods() && MethodScope != null) { MethodScope.Information("Settings for " + lsningsEntity.Product.ToString()); }
+                        if (DebugFlags.GetTraceMethods() && MethodScope != null) { MethodScope.Information("Settings for " + settingsEntity.Product.ToString()); }
 
                         #endregion
 
-                        this.selectedProduct = lsningsEntity;
+                        this.selectedProduct = settingsEntity;
 
                         #region method debug
 
@@ -721,7 +721,7 @@ namespace ALVORIA.LicenseManager.Forms
 
                         // The connection's product is switched before ResetLicense and the
                         // refresh, so the license check runs for the newly clicked product.
-                        ManagedConnection.Instance.Product = lsningsEntity.Product;
+                        ManagedConnection.Instance.Product = settingsEntity.Product;
 
                         DebugSessionHost.Instance.DefaultManagedConnection.ResetLicense();
 
