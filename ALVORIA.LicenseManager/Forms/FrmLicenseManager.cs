@@ -258,9 +258,6 @@ namespace ALVORIA.LicenseManager.Forms
             // MethodScope is null.
             try
             {
-                string fileloc2 = System.Reflection.Assembly.GetExecutingAssembly().Location.Replace(System.Reflection.Assembly.GetExecutingAssembly().ManifestModule.Name, "");
-                string logFile = fileloc2.TrimEnd('\\') + "\\debug_lm.log";
-                
                 DebugFlags.SetTraceMethods(true);
             }
             catch 
@@ -676,8 +673,6 @@ namespace ALVORIA.LicenseManager.Forms
                 if (DebugFlags.GetTraceMethods() && MethodScope != null) { MethodScope.Information("Grabbing button info"); }
 
                 #endregion
-
-                RadButtonElement radButton = (RadButtonElement)sender;
 
                 // A button whose Text is null is ignored: nothing is selected and no license is
                 // loaded.
