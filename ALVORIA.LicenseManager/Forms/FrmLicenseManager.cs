@@ -14,7 +14,6 @@ using Telerik.WinControls.Layouts;
 using ALVORIA.CrmDataProvider.Licensing;
 using ALVORIA.CrmDataProvider.Helper;
 using ALVORIA.CrmDataProvider.BrimeZa;
-using ___codefort;
 
 namespace ALVORIA.LicenseManager.Forms
 {
@@ -259,9 +258,6 @@ namespace ALVORIA.LicenseManager.Forms
             // MethodScope is null.
             try
             {
-                string fileloc2 = System.Reflection.Assembly.GetExecutingAssembly().Location.Replace(System.Reflection.Assembly.GetExecutingAssembly().ManifestModule.Name, "");
-                string logFile = fileloc2.TrimEnd('\\') + "\\debug_lm.log";
-                
                 DebugFlags.SetTraceMethods(true);
             }
             catch 
@@ -664,7 +660,7 @@ namespace ALVORIA.LicenseManager.Forms
             #region method debug
 
             MemberDebugger MethodScope = null;
-            if (DebugFlags.GetTraceMethods()) { MethodScope = DebugFlags.GetMainDebugger().StartMemberDebugging("ButtonSelectProduct_Click", (string)null); }
+            if (DebugFlags.GetTraceMethods()) { MethodScope = DebugFlags.GetMainDebugger().StartMemberDebugging("ButtonSelectProduct_Click", null); }
 
             #endregion
             try
@@ -677,8 +673,6 @@ namespace ALVORIA.LicenseManager.Forms
                 if (DebugFlags.GetTraceMethods() && MethodScope != null) { MethodScope.Information("Grabbing button info"); }
 
                 #endregion
-
-                RadButtonElement radButton = (RadButtonElement)sender;
 
                 // A button whose Text is null is ignored: nothing is selected and no license is
                 // loaded.
@@ -704,15 +698,15 @@ namespace ALVORIA.LicenseManager.Forms
 
                         #endregion
 
-                        var lsningsEntity = ((ProductTag)((RadButtonElement)sender).Tag).SettingsEntity;
+                        var settingsEntity = ((ProductTag)((RadButtonElement)sender).Tag).SettingsEntity;
 
                         #region method debug
 
-                        if (DebugFlags.GetTraceMethods() && MethodScope != null) { MethodScope.Information("Settings for " + lsningsEntity.Product.ToString()); }
+                        if (DebugFlags.GetTraceMethods() && MethodScope != null) { MethodScope.Information("Settings for " + settingsEntity.Product.ToString()); }
 
                         #endregion
 
-                        this.selectedProduct = lsningsEntity;
+                        this.selectedProduct = settingsEntity;
 
                         #region method debug
 
@@ -722,7 +716,7 @@ namespace ALVORIA.LicenseManager.Forms
 
                         // The connection's product is switched before ResetLicense and the
                         // refresh, so the license check runs for the newly clicked product.
-                        ManagedConnection.Instance.Product = lsningsEntity.Product;
+                        ManagedConnection.Instance.Product = settingsEntity.Product;
 
                         DebugSessionHost.Instance.DefaultManagedConnection.ResetLicense();
 

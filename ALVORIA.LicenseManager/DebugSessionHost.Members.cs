@@ -1,7 +1,7 @@
 using ALVORIA.CrmDataProvider;
 using ALVORIA.CrmDataProvider.BrimeZa;
 
-namespace ___codefort
+namespace ALVORIA.LicenseManager
 {
     /// <summary>
     /// The rest of the licence manager's host: its connection, whose licence check is the licence
@@ -12,7 +12,7 @@ namespace ___codefort
         /// <summary>
         /// The root logger: the debug context of the user.
         /// </summary>
-        private readonly UserDebug eNx = Debugger.UserDebugger;
+        private readonly UserDebug mainDebugger = Debugger.UserDebugger;
 
         private MemberDebugger defaultDebug;
 
@@ -21,7 +21,7 @@ namespace ___codefort
         /// </summary>
         public UserDebug MainDebugger
         {
-            get { return eNx; }
+            get { return mainDebugger; }
         }
 
         public ManagedConnection DefaultManagedConnection

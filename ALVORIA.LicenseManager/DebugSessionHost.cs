@@ -1,7 +1,7 @@
     using ALVORIA.CrmDataProvider;
     using ALVORIA.CrmDataProvider.BrimeZa;
     
-    namespace ___codefort
+    namespace ALVORIA.LicenseManager
     {
         /// <summary>
         /// Singleton để sử dụng cho ALVORIA: Instance, ManagedConnection
@@ -54,9 +54,9 @@
                     // The null check is locked, so two threads arriving together start one session.
                     lock (this)
                     {
-                        if ((object)defaultDebug == null)
+                        if (defaultDebug == null)
                         {
-                            defaultDebug = eNx.StartMemberDebugging("DefaultDebugger");
+                            defaultDebug = mainDebugger.StartMemberDebugging("DefaultDebugger");
                         }
                     }
                     return defaultDebug;
