@@ -226,11 +226,11 @@ namespace ResetFxDirectorySecurity
                                 continue;
                             }
 
-                            string usefxfordocs = ent.GetValue("UseSPSforDocuments", "false");
+                            string usespsfordocs = ent.GetValue("UseSPSforDocuments", "false");
 
                             // Only the text "false" in any letter case skips here. An empty or any
                             // other value lets the organization through.
-                            if (usefxfordocs.ToLower() == false.ToString().ToLower())
+                            if (usespsfordocs.ToLower() == false.ToString().ToLower())
                             {
                                 if (TitanSettings.Debug)
                                 {
