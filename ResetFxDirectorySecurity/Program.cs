@@ -556,11 +556,11 @@ namespace ResetFxDirectorySecurity
 
                         // An empty or missing FxSeparateByBu means false. Any text other than
                         // "true" or "false" makes Convert.ToBoolean throw and ends the whole run.
-                        string tmptmpar = ent.GetValue("FxSeparateByBu", "");
+                        string fxSeparateByBuValue = ent.GetValue("FxSeparateByBu", "");
 
-                        if (tmptmpar != string.Empty)
+                        if (fxSeparateByBuValue != string.Empty)
                         {
-                            FxSeparateByBu = Convert.ToBoolean(tmptmpar);
+                            FxSeparateByBu = Convert.ToBoolean(fxSeparateByBuValue);
                         }
                         else
                         {
