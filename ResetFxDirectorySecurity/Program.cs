@@ -25,8 +25,6 @@ namespace ResetFxDirectorySecurity
         {
             try
             {
-                System.Text.UTF8Encoding encoder = new System.Text.UTF8Encoding();
-                System.Text.Decoder utf8Decode = encoder.GetDecoder();
                 return Convert.FromBase64String(str);
             }
             catch (Exception ex)
@@ -140,9 +138,6 @@ namespace ResetFxDirectorySecurity
                                             try
                                             {
                                                 //Convert and Decode
-                                                System.Text.UTF8Encoding encoder = new System.Text.UTF8Encoding();
-                                                System.Text.Decoder utf8Decode = encoder.GetDecoder();
-
                                                 ServerCert_byte = Convert.FromBase64String(ServerCert);
                                             }
                                             catch (Exception ex)
