@@ -25,8 +25,6 @@ namespace ResetFxDirectorySecurity
         {
             try
             {
-                System.Text.UTF8Encoding encoder = new System.Text.UTF8Encoding();
-                System.Text.Decoder utf8Decode = encoder.GetDecoder();
                 return Convert.FromBase64String(str);
             }
             catch (Exception ex)
@@ -140,9 +138,6 @@ namespace ResetFxDirectorySecurity
                                             try
                                             {
                                                 //Convert and Decode
-                                                System.Text.UTF8Encoding encoder = new System.Text.UTF8Encoding();
-                                                System.Text.Decoder utf8Decode = encoder.GetDecoder();
-
                                                 ServerCert_byte = Convert.FromBase64String(ServerCert);
                                             }
                                             catch (Exception ex)
@@ -226,11 +221,11 @@ namespace ResetFxDirectorySecurity
                                 continue;
                             }
 
-                            string usefxfordocs = ent.GetValue("UseSPSforDocuments", "false");
+                            string usespsfordocs = ent.GetValue("UseSPSforDocuments", "false");
 
                             // Only the text "false" in any letter case skips here. An empty or any
                             // other value lets the organization through.
-                            if (usefxfordocs.ToLower() == false.ToString().ToLower())
+                            if (usespsfordocs.ToLower() == false.ToString().ToLower())
                             {
                                 if (TitanSettings.Debug)
                                 {
@@ -556,11 +551,11 @@ namespace ResetFxDirectorySecurity
 
                         // An empty or missing FxSeparateByBu means false. Any text other than
                         // "true" or "false" makes Convert.ToBoolean throw and ends the whole run.
-                        string tmptmpar = ent.GetValue("FxSeparateByBu", "");
+                        string fxSeparateByBuValue = ent.GetValue("FxSeparateByBu", "");
 
-                        if (tmptmpar != string.Empty)
+                        if (fxSeparateByBuValue != string.Empty)
                         {
-                            FxSeparateByBu = Convert.ToBoolean(tmptmpar);
+                            FxSeparateByBu = Convert.ToBoolean(fxSeparateByBuValue);
                         }
                         else
                         {
