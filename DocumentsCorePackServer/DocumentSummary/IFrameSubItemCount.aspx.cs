@@ -20,7 +20,7 @@ namespace DocumentsCorePackServer.DocumentSummary
         protected global::System.Web.UI.HtmlControls.HtmlForm form1;
         #region Fields
 
-        private string pgB;
+        private string serverUrl;
         #endregion
 
         #region Methods
@@ -63,7 +63,7 @@ namespace DocumentsCorePackServer.DocumentSummary
                 }
 
                 if (ALVORIA.CrmDataProvider.BrimeZa.Debugger.ShouldBreakInThisProject() && pcDebug != null) pcDebug.Information("crmservername: " + s_CRMServerUrl);
-                pgB = s_CRMServerUrl;
+                serverUrl = s_CRMServerUrl;
                 string s_TypeName = Request.QueryString["typename"];
                 string s_TypeCode = Request.QueryString["type"];
                 string s_ObjId = Request.QueryString["id"];
@@ -180,7 +180,7 @@ namespace DocumentsCorePackServer.DocumentSummary
 
                     if (ALVORIA.CrmDataProvider.BrimeZa.Debugger.ShouldBreakInThisProject() && pcDebug != null) pcDebug.Error("Could not connect to CRM");
                     Response.Redirect("./../error.aspx?errnum=0&desc=" + "Could not connect to MS CRM Server! " + strMsg
-                            + "&crmServerUrl=" + pgB, false);
+                            + "&crmServerUrl=" + serverUrl, false);
                     return;
                 }
 
