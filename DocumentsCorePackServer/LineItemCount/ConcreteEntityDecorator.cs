@@ -39,8 +39,8 @@ namespace DocumentsCorePackServer.LineItemCount
                 // for generating and numbering the output-GUID
                 // THIS IS ALSO WHY THEY ARE RETRIEVED FIRST!
                 // there can be several inner nodes 
-                XmlNode xmlNodeParent2 = AbstractEntityAssociater.NavigationItemsXml.SelectSingleNode("//" + name);
-                if (xmlNodeParent2 == null)
+                XmlNode xmlNodeParentInner = AbstractEntityAssociater.NavigationItemsXml.SelectSingleNode("//" + name);
+                if (xmlNodeParentInner == null)
                 {
                     return;
                 }
@@ -56,20 +56,20 @@ namespace DocumentsCorePackServer.LineItemCount
 
                 string[] arrTypes = new string[] { };
                 // for each inner child fetch xml will be asked against crm
-                foreach (XmlNode xmlNodeInner2 in xmlNodeParent2)
+                foreach (XmlNode xmlNodeInner in xmlNodeParentInner)
                 {
                     // GUID lists analysis
                     // in here the types from the xml will be checkt!
                     // so there can exist configuration where specific element will only
                     // be taken in charge for specific CRM types for fetching...
-                    if (xmlNodeInner2.Name == "inner" && xmlNodeInner2.Attributes["type"] != null)
+                    if (xmlNodeInner.Name == "inner" && xmlNodeInner.Attributes["type"] != null)
                     {
-                        arrTypes = xmlNodeInner2.Attributes["type"].Value.Split(';');
+                        arrTypes = xmlNodeInner.Attributes["type"].Value.Split(';');
                     }
                     if (System.Array.IndexOf(arrTypes, type) > -1 || arrTypes.Length < 1)
                     {
                         // load from config
-                        string strXmlNodeInner = xmlNodeInner2.FirstChild.InnerText;
+                        string strXmlNodeInner = xmlNodeInner.FirstChild.InnerText;
                         xmlFetch.LoadXml(strXmlNodeInner);
                         // Reset per query so a failed or empty fetch stores 0 instead of the
                         // previous count.
