@@ -293,7 +293,7 @@ namespace DocumentsCorePackServer.DocumentSummary
                             try
                             {
                                 if (df != null) df.Information("return " + ds.Tables["result"].Rows.Count.ToString());
-                                return Convert.ToInt32(ds.Tables["result"].Rows.Count.ToString());
+                                return ds.Tables["result"].Rows.Count;
                             }
                             catch
                             { }

@@ -103,7 +103,7 @@ namespace DocumentsCorePackServer.LineItemCount
                                 {
                                     // Only rows of the table named "result" count; a missing table
                                     // throws, is swallowed, and counter stays 0.
-                                    counter = System.Convert.ToInt32(dsResult.Tables["result"].Rows.Count.ToString());
+                                    counter = dsResult.Tables["result"].Rows.Count;
                                 }
                                 catch { }
                             }
