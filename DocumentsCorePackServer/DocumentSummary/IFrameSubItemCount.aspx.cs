@@ -245,7 +245,7 @@ namespace DocumentsCorePackServer.DocumentSummary
                     sNodeName = pNavItem.FirstChild.Name;
 
                     // check for relation
-                    XmlNode pRelation = DSA.Core.Utilities.BinarySearchEntityInXMLByAttributeForUniqueCode(
+                    XmlNode pRelation = DSA.Core.Utilities.FindEntityInXMLByAttributeForUniqueCode(
                         "Name",
                         pNavItem.FirstChild.Name,
                         "Entity",

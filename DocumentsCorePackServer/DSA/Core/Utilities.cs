@@ -9,7 +9,7 @@ namespace DSA.Core
         /// holds inAttributeValue, a code unique among them (e.g. the Entity Name="contact" of a
         /// DocumentSummary), or null. Its one caller passes true, and asks for nothing more.
         /// </summary>
-        public static XmlNode BinarySearchEntityInXMLByAttributeForUniqueCode(string inAttributeName, string inAttributeValue, string inElementName, XmlNodeList inParents, bool inFlag)
+        public static XmlNode FindEntityInXMLByAttributeForUniqueCode(string inAttributeName, string inAttributeValue, string inElementName, XmlNodeList inParents, bool inFlag)
         {
             foreach (XmlNode parent in inParents)
             {
