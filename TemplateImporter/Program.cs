@@ -51,18 +51,18 @@ namespace TemplateImporter
             {
                 try
                 {
-                    string fileName = string.Empty;
+                    string debugPath = string.Empty;
                     try
                     {
-                        fileName = new DirectoryInfo(System.Reflection.Assembly.GetExecutingAssembly().Location.Replace(System.Reflection.Assembly.GetExecutingAssembly().ManifestModule.Name, "")).Parent.FullName;
-                        Console.WriteLine("Log location: " + fileName);
+                        debugPath = new DirectoryInfo(System.Reflection.Assembly.GetExecutingAssembly().Location.Replace(System.Reflection.Assembly.GetExecutingAssembly().ManifestModule.Name, "")).Parent.FullName;
+                        Console.WriteLine("Log location: " + debugPath);
                     }
                     catch
                     {
                     }
-                    if (!string.IsNullOrEmpty(fileName))
+                    if (!string.IsNullOrEmpty(debugPath))
                     {
-                        DebugManager.SetDebugPath(fileName);
+                        DebugManager.SetDebugPath(debugPath);
                     }
                     DebugManager.DebugEnabled = true;
                     DebugManager.InitStaticDebugFile("TemplateImporter_static.log");
