@@ -361,8 +361,8 @@ namespace DocumentsCorePackServerConfig.Controller
             InsertDefaultValueStatic(se, "FxActivityFieldCrm4", "alvoria_fileexplorerdoclink");
 
             #region DOCX_1_Ref
-            XmlDocument xmldoc_1_defaultRefertnx_defaultwkr = new XmlDocument();
-            xmldoc_1_defaultRefertnx_defaultwkr.LoadXml("<relationships>" +
+            XmlDocument xmlDoc_1_OldDefault = new XmlDocument();
+            xmlDoc_1_OldDefault.LoadXml("<relationships>" +
                             "  <relationship>" +
                             "  <mainentityno>2</mainentityno>" +
                             "  <localization>" +
@@ -487,22 +487,22 @@ namespace DocumentsCorePackServerConfig.Controller
                 xmlDoc_1_Curr.LoadXml(se.GetValue("DOCX_1_Relationships", ""));
             }
 
-            XmlDocument xmldoc_1_newRefertnx_wkr = new XmlDocument();
-            xmldoc_1_newRefertnx_wkr.LoadXml("<relationships>  <relationship>    <mainentityno>2</mainentityno>    <localization>        <de>            <headertext>Alle Kontakte</headertext>            <detailedtext>Fügen Sie eine Tabelle mit allen&lt;br/&gt;zugehörigen Kontakten ein.</detailedtext>        </de>    </localization>    <headertext>All Contacts</headertext>    <detailedtext>Insert a table of contacts associated with this account</detailedtext>    <fetchxml>&lt;fetch relationshipname='contact_customer_accounts' mapping='logical'&gt;     &lt;entity name='contact'&gt;\t\t  &lt;all-attributes /&gt;          &lt;filter type='and'&gt;               &lt;condition attribute='parentcustomerid' operator='in'&gt;                    &lt;value&gt;qid&lt;/value&gt;               &lt;/condition&gt;          &lt;/filter&gt;     &lt;/entity&gt;&lt;/fetch&gt;\t</fetchxml>  </relationship> <relationship>    <mainentityno>112</mainentityno>    <localization>        <de>            <headertext>Alle Anfragen</headertext>            <detailedtext>Fügen Sie eine Tabelle mit allen&lt;br/&gt;zugehörigen Anfragen ein.</detailedtext>        </de>    </localization>    <headertext>All Cases</headertext>    <detailedtext>Insert a table of cases associated with this account</detailedtext>    <fetchxml>&lt;fetch relationshipname='incident_customer_accounts'  mapping='logical'&gt;     &lt;entity name='incident'&gt;\t\t  &lt;all-attributes /&gt;          &lt;filter type='and'&gt;               &lt;condition attribute='customerid' operator='in'&gt;                    &lt;value&gt;qid&lt;/value&gt;               &lt;/condition&gt;          &lt;/filter&gt;     &lt;/entity&gt;&lt;/fetch&gt;\t</fetchxml>  </relationship>  <relationship>    <mainentityno>3</mainentityno>    <localization>        <de>            <headertext>Alle Verkaufschancen</headertext>            <detailedtext>Fügen Sie eine Tabelle mit allen&lt;br/&gt;zugehörigen Verkaufschancen ein.</detailedtext>        </de>    </localization>    <headertext>All Opportunities</headertext>    <detailedtext>Insert a table of opportunities associated with this account</detailedtext>    <fetchxml>&lt;fetch relationshipname='opportunity_customer_accounts' mapping='logical'&gt;     &lt;entity name='opportunity'&gt;\t\t  &lt;all-attributes /&gt;          &lt;filter type='and'&gt;               &lt;condition attribute='customerid' operator='in'&gt;                    &lt;value&gt;qid&lt;/value&gt;               &lt;/condition&gt;          &lt;/filter&gt;     &lt;/entity&gt;&lt;/fetch&gt;\t</fetchxml>  </relationship> <relationship>    <mainentityno>1084</mainentityno>    <localization>        <de>            <headertext>Alle Angebote</headertext>            <detailedtext>Fügen Sie eine Tabelle mit allen&lt;br/&gt;zugehörigen Angeboten ein.</detailedtext>        </de>    </localization>    <headertext>All Quotes</headertext>    <detailedtext>Insert a table of quotes associated with this account</detailedtext>    <fetchxml>&lt;fetch relationshipname='quote_customer_accounts' mapping='logical'&gt;     &lt;entity name='quote'&gt;\t\t  &lt;all-attributes /&gt;          &lt;filter type='and'&gt;               &lt;condition attribute='customerid' operator='in'&gt;                    &lt;value&gt;qid&lt;/value&gt;               &lt;/condition&gt;          &lt;/filter&gt;     &lt;/entity&gt;&lt;/fetch&gt;\t</fetchxml>  </relationship> <relationship>    <mainentityno>1090</mainentityno>    <localization>        <de>            <headertext>Alle Rechnungen</headertext>            <detailedtext>Fügen Sie eine Tabelle mit allen&lt;br/&gt;zugehörigen Rechnungen ein.</detailedtext>        </de>    </localization>    <headertext>All Invoices</headertext>    <detailedtext>Insert a table of invoices associated with this account</detailedtext>    <fetchxml>&lt;fetch relationshipname='invoice_customer_accounts' mapping='logical'&gt;     &lt;entity name='invoice'&gt;\t\t  &lt;all-attributes /&gt;          &lt;filter type='and'&gt;               &lt;condition attribute='customerid' operator='in'&gt;                    &lt;value&gt;qid&lt;/value&gt;               &lt;/condition&gt;          &lt;/filter&gt;     &lt;/entity&gt;&lt;/fetch&gt;\t</fetchxml>  </relationship></relationships>");
+            XmlDocument xmlDoc_1_NewDefault = new XmlDocument();
+            xmlDoc_1_NewDefault.LoadXml("<relationships>  <relationship>    <mainentityno>2</mainentityno>    <localization>        <de>            <headertext>Alle Kontakte</headertext>            <detailedtext>Fügen Sie eine Tabelle mit allen&lt;br/&gt;zugehörigen Kontakten ein.</detailedtext>        </de>    </localization>    <headertext>All Contacts</headertext>    <detailedtext>Insert a table of contacts associated with this account</detailedtext>    <fetchxml>&lt;fetch relationshipname='contact_customer_accounts' mapping='logical'&gt;     &lt;entity name='contact'&gt;\t\t  &lt;all-attributes /&gt;          &lt;filter type='and'&gt;               &lt;condition attribute='parentcustomerid' operator='in'&gt;                    &lt;value&gt;qid&lt;/value&gt;               &lt;/condition&gt;          &lt;/filter&gt;     &lt;/entity&gt;&lt;/fetch&gt;\t</fetchxml>  </relationship> <relationship>    <mainentityno>112</mainentityno>    <localization>        <de>            <headertext>Alle Anfragen</headertext>            <detailedtext>Fügen Sie eine Tabelle mit allen&lt;br/&gt;zugehörigen Anfragen ein.</detailedtext>        </de>    </localization>    <headertext>All Cases</headertext>    <detailedtext>Insert a table of cases associated with this account</detailedtext>    <fetchxml>&lt;fetch relationshipname='incident_customer_accounts'  mapping='logical'&gt;     &lt;entity name='incident'&gt;\t\t  &lt;all-attributes /&gt;          &lt;filter type='and'&gt;               &lt;condition attribute='customerid' operator='in'&gt;                    &lt;value&gt;qid&lt;/value&gt;               &lt;/condition&gt;          &lt;/filter&gt;     &lt;/entity&gt;&lt;/fetch&gt;\t</fetchxml>  </relationship>  <relationship>    <mainentityno>3</mainentityno>    <localization>        <de>            <headertext>Alle Verkaufschancen</headertext>            <detailedtext>Fügen Sie eine Tabelle mit allen&lt;br/&gt;zugehörigen Verkaufschancen ein.</detailedtext>        </de>    </localization>    <headertext>All Opportunities</headertext>    <detailedtext>Insert a table of opportunities associated with this account</detailedtext>    <fetchxml>&lt;fetch relationshipname='opportunity_customer_accounts' mapping='logical'&gt;     &lt;entity name='opportunity'&gt;\t\t  &lt;all-attributes /&gt;          &lt;filter type='and'&gt;               &lt;condition attribute='customerid' operator='in'&gt;                    &lt;value&gt;qid&lt;/value&gt;               &lt;/condition&gt;          &lt;/filter&gt;     &lt;/entity&gt;&lt;/fetch&gt;\t</fetchxml>  </relationship> <relationship>    <mainentityno>1084</mainentityno>    <localization>        <de>            <headertext>Alle Angebote</headertext>            <detailedtext>Fügen Sie eine Tabelle mit allen&lt;br/&gt;zugehörigen Angeboten ein.</detailedtext>        </de>    </localization>    <headertext>All Quotes</headertext>    <detailedtext>Insert a table of quotes associated with this account</detailedtext>    <fetchxml>&lt;fetch relationshipname='quote_customer_accounts' mapping='logical'&gt;     &lt;entity name='quote'&gt;\t\t  &lt;all-attributes /&gt;          &lt;filter type='and'&gt;               &lt;condition attribute='customerid' operator='in'&gt;                    &lt;value&gt;qid&lt;/value&gt;               &lt;/condition&gt;          &lt;/filter&gt;     &lt;/entity&gt;&lt;/fetch&gt;\t</fetchxml>  </relationship> <relationship>    <mainentityno>1090</mainentityno>    <localization>        <de>            <headertext>Alle Rechnungen</headertext>            <detailedtext>Fügen Sie eine Tabelle mit allen&lt;br/&gt;zugehörigen Rechnungen ein.</detailedtext>        </de>    </localization>    <headertext>All Invoices</headertext>    <detailedtext>Insert a table of invoices associated with this account</detailedtext>    <fetchxml>&lt;fetch relationshipname='invoice_customer_accounts' mapping='logical'&gt;     &lt;entity name='invoice'&gt;\t\t  &lt;all-attributes /&gt;          &lt;filter type='and'&gt;               &lt;condition attribute='customerid' operator='in'&gt;                    &lt;value&gt;qid&lt;/value&gt;               &lt;/condition&gt;          &lt;/filter&gt;     &lt;/entity&gt;&lt;/fetch&gt;\t</fetchxml>  </relationship></relationships>");
 
             // A stored DOCX_1_Relationships value is replaced only when its serialized XML equals
             // the old default exactly; any user edit, even whitespace inside an element, makes the
             // strings differ and the stored value is kept. The comparison is between two OuterXml
             // strings, so both documents go through the same parsing and serialization first.
-            if (xmlDoc_1_Curr != null && xmlDoc_1_Curr.OuterXml == xmldoc_1_defaultRefertnx_defaultwkr.OuterXml)
+            if (xmlDoc_1_Curr != null && xmlDoc_1_Curr.OuterXml == xmlDoc_1_OldDefault.OuterXml)
             {
-                se.SetValue("DOCX_1_Relationships", xmldoc_1_newRefertnx_wkr.OuterXml);
+                se.SetValue("DOCX_1_Relationships", xmlDoc_1_NewDefault.OuterXml);
             }
             #endregion
 
             #region DOCX_1084_Ref
-            XmlDocument xmldoc_1084_defaultRefertnx_defaultwkr = new XmlDocument();
-            xmldoc_1084_defaultRefertnx_defaultwkr.LoadXml("<relationships>" +
+            XmlDocument xmlDoc_1084_OldDefault = new XmlDocument();
+            xmlDoc_1084_OldDefault.LoadXml("<relationships>" +
                             "  <relationship>" +
                             "  <mainentityno>1089</mainentityno>" +
                             "  <localization>" +
@@ -537,18 +537,18 @@ namespace DocumentsCorePackServerConfig.Controller
                 xmlDoc_1084_Curr.LoadXml(se.GetValue("DOCX_1084_Relationships", ""));
             }
 
-            XmlDocument xmldoc_1084_newRefertnx_wkr = new XmlDocument();
-            xmldoc_1084_newRefertnx_wkr.LoadXml("<relationships>  <relationship>    <mainentityno>1089</mainentityno>    <localization>        <de>            <headertext>Angebots-Produkte</headertext>            <detailedtext>Fügen Sie eine Tabelle ein mit allen&lt;br/&gt;zugehörigen Produkten.</detailedtext>        </de>    </localization>    <headertext>Quote Products</headertext>    <detailedtext>Insert a table of products associated to this quote</detailedtext>    <fetchxml>&lt;fetch relationshipname='quote_details'  mapping='logical' version='1.0'&gt;     &lt;entity name='quotedetail'&gt;           &lt;all-attributes /&gt;                      &lt;link-entity relationshipname='product_quote_details' name='product' to='productid' from='productid' link-type='outer' alias='quoteid_productid'&gt;          &lt;all-attributes /&gt;          &lt;/link-entity&gt;          &lt;filter type='and'&gt;               &lt;condition attribute='quoteid' operator='in'&gt;                    &lt;value&gt;qid&lt;/value&gt;               &lt;/condition&gt;          &lt;/filter&gt;     &lt;/entity&gt;&lt;/fetch&gt;</fetchxml>  </relationship></relationships>");
+            XmlDocument xmlDoc_1084_NewDefault = new XmlDocument();
+            xmlDoc_1084_NewDefault.LoadXml("<relationships>  <relationship>    <mainentityno>1089</mainentityno>    <localization>        <de>            <headertext>Angebots-Produkte</headertext>            <detailedtext>Fügen Sie eine Tabelle ein mit allen&lt;br/&gt;zugehörigen Produkten.</detailedtext>        </de>    </localization>    <headertext>Quote Products</headertext>    <detailedtext>Insert a table of products associated to this quote</detailedtext>    <fetchxml>&lt;fetch relationshipname='quote_details'  mapping='logical' version='1.0'&gt;     &lt;entity name='quotedetail'&gt;           &lt;all-attributes /&gt;                      &lt;link-entity relationshipname='product_quote_details' name='product' to='productid' from='productid' link-type='outer' alias='quoteid_productid'&gt;          &lt;all-attributes /&gt;          &lt;/link-entity&gt;          &lt;filter type='and'&gt;               &lt;condition attribute='quoteid' operator='in'&gt;                    &lt;value&gt;qid&lt;/value&gt;               &lt;/condition&gt;          &lt;/filter&gt;     &lt;/entity&gt;&lt;/fetch&gt;</fetchxml>  </relationship></relationships>");
 
-            if (xmlDoc_1084_Curr != null && xmlDoc_1084_Curr.OuterXml == xmldoc_1084_defaultRefertnx_defaultwkr.OuterXml)
+            if (xmlDoc_1084_Curr != null && xmlDoc_1084_Curr.OuterXml == xmlDoc_1084_OldDefault.OuterXml)
             {
-                se.SetValue("DOCX_1084_Relationships", xmldoc_1084_newRefertnx_wkr.OuterXml);
+                se.SetValue("DOCX_1084_Relationships", xmlDoc_1084_NewDefault.OuterXml);
             }
             #endregion
 
             #region DOCX_1090_Ref
-            XmlDocument xmldoc_1090_defaultRefertnx_defaultwkr = new XmlDocument();
-            xmldoc_1090_defaultRefertnx_defaultwkr.LoadXml("<relationships>" +
+            XmlDocument xmlDoc_1090_OldDefault = new XmlDocument();
+            xmlDoc_1090_OldDefault.LoadXml("<relationships>" +
                             "  <relationship>" +
                             "  <mainentityno>1091</mainentityno>" +
                             "  <localization>" +
@@ -583,19 +583,19 @@ namespace DocumentsCorePackServerConfig.Controller
                 xmlDoc_1090_Curr.LoadXml(se.GetValue("DOCX_1090_Relationships", ""));
             }
 
-            XmlDocument xmldoc_1090_newRefertnx_wkr = new XmlDocument();
-            xmldoc_1090_newRefertnx_wkr.LoadXml("<relationships>  <relationship>    <mainentityno>1091</mainentityno>    <localization>        <de>            <headertext>Rechnungs-Produkte</headertext>            <detailedtext>Fügen Sie eine Tabelle ein mit allen&lt;br/&gt;zugehörigen Produkten.</detailedtext>        </de>    </localization>    <headertext>Invoice Products</headertext>    <detailedtext>Insert a table of products associated to this invoice</detailedtext>    <fetchxml>&lt;fetch relationshipname='invoice_details' mapping='logical' version='1.0'&gt;     &lt;entity name='invoicedetail'&gt;           &lt;all-attributes /&gt;                      &lt;link-entity name='product' to='productid' from='productid' alias='invoiceid_productid'&gt;          &lt;all-attributes /&gt;          &lt;/link-entity&gt;          &lt;filter type='and'&gt;               &lt;condition attribute='invoiceid' operator='in'&gt;                    &lt;value&gt;qid&lt;/value&gt;               &lt;/condition&gt;          &lt;/filter&gt;     &lt;/entity&gt;&lt;/fetch&gt;</fetchxml>  </relationship></relationships>");
+            XmlDocument xmlDoc_1090_NewDefault = new XmlDocument();
+            xmlDoc_1090_NewDefault.LoadXml("<relationships>  <relationship>    <mainentityno>1091</mainentityno>    <localization>        <de>            <headertext>Rechnungs-Produkte</headertext>            <detailedtext>Fügen Sie eine Tabelle ein mit allen&lt;br/&gt;zugehörigen Produkten.</detailedtext>        </de>    </localization>    <headertext>Invoice Products</headertext>    <detailedtext>Insert a table of products associated to this invoice</detailedtext>    <fetchxml>&lt;fetch relationshipname='invoice_details' mapping='logical' version='1.0'&gt;     &lt;entity name='invoicedetail'&gt;           &lt;all-attributes /&gt;                      &lt;link-entity name='product' to='productid' from='productid' alias='invoiceid_productid'&gt;          &lt;all-attributes /&gt;          &lt;/link-entity&gt;          &lt;filter type='and'&gt;               &lt;condition attribute='invoiceid' operator='in'&gt;                    &lt;value&gt;qid&lt;/value&gt;               &lt;/condition&gt;          &lt;/filter&gt;     &lt;/entity&gt;&lt;/fetch&gt;</fetchxml>  </relationship></relationships>");
 
-            if (xmlDoc_1090_Curr != null && xmlDoc_1090_Curr.OuterXml == xmldoc_1090_defaultRefertnx_defaultwkr.OuterXml)
+            if (xmlDoc_1090_Curr != null && xmlDoc_1090_Curr.OuterXml == xmlDoc_1090_OldDefault.OuterXml)
             {
-                se.SetValue("DOCX_1090_Relationships", xmldoc_1090_newRefertnx_wkr.OuterXml);
+                se.SetValue("DOCX_1090_Relationships", xmlDoc_1090_NewDefault.OuterXml);
             }
             #endregion
 
             #region DOCX_Global_Ref
 
-            XmlDocument xmldoc_GLOBAL_defaultRefertnx_defaultwkr = new XmlDocument();
-            xmldoc_GLOBAL_defaultRefertnx_defaultwkr.LoadXml("<relationships>" +
+            XmlDocument xmlDoc_GLOBAL_OldDefault = new XmlDocument();
+            xmlDoc_GLOBAL_OldDefault.LoadXml("<relationships>" +
                             "  <relationship>" +
                             "  <mainentityno>8</mainentityno>" +
                             "  <localization>" +
@@ -646,12 +646,12 @@ namespace DocumentsCorePackServerConfig.Controller
                 xmlDoc_GLOBAL_Curr.LoadXml(se.GetValue("DOCX_Global_Relationships", ""));
             }
 
-            XmlDocument xmldoc_GLOBAL_newRefertnx_wkr = new XmlDocument();
-            xmldoc_GLOBAL_newRefertnx_wkr.LoadXml("<relationships>  <relationship>    <mainentityno>8</mainentityno>    <localization>        <de>            <headertext>Benutzer Info</headertext>            <detailedtext>Verwenden Sie all Felder des angemeldeten&lt;br/&gt;Benutzers in Ihrem Dokument.</detailedtext>        </de>    </localization>    <headertext>User Info</headertext>    <detailedtext>Use all the fields from the logged&lt;br/&gt;on user in your document.</detailedtext>    <fetchxml>&lt;fetch mapping='logical' version='1.0'&gt;     &lt;entity name='systemuser'&gt;          &lt;all-attributes /&gt;          &lt;filter&gt;               &lt;condition attribute='systemuserid' operator='eq-userid' /&gt;          &lt;/filter&gt;     &lt;/entity&gt;&lt;/fetch&gt;</fetchxml>  </relationship><relationship>    <mainentityno>4207</mainentityno>  <localization>        <de>            <headertext>Alle Aktivitäten</headertext>            <detailedtext>Fügen Sie eine Tabelle ein mit allen&lt;br/&gt;zugehörigen Aktivitäten ein.</detailedtext>        </de>    </localization>    <headertext>All Activities</headertext>    <detailedtext>Insert table of activities attached to this account</detailedtext>    <fetchxml>&lt;fetch mapping='logical'&gt;     &lt;entity name='activitypointer'&gt;                     &lt;all-attributes /&gt;             &lt;filter type='and'&gt;               &lt;condition attribute='regardingobjectid' operator='in'&gt;                    &lt;value&gt;qid&lt;/value&gt;               &lt;/condition&gt;          &lt;/filter&gt;     &lt;/entity&gt;&lt;/fetch&gt;</fetchxml>  </relationship></relationships>");
+            XmlDocument xmlDoc_GLOBAL_NewDefault = new XmlDocument();
+            xmlDoc_GLOBAL_NewDefault.LoadXml("<relationships>  <relationship>    <mainentityno>8</mainentityno>    <localization>        <de>            <headertext>Benutzer Info</headertext>            <detailedtext>Verwenden Sie all Felder des angemeldeten&lt;br/&gt;Benutzers in Ihrem Dokument.</detailedtext>        </de>    </localization>    <headertext>User Info</headertext>    <detailedtext>Use all the fields from the logged&lt;br/&gt;on user in your document.</detailedtext>    <fetchxml>&lt;fetch mapping='logical' version='1.0'&gt;     &lt;entity name='systemuser'&gt;          &lt;all-attributes /&gt;          &lt;filter&gt;               &lt;condition attribute='systemuserid' operator='eq-userid' /&gt;          &lt;/filter&gt;     &lt;/entity&gt;&lt;/fetch&gt;</fetchxml>  </relationship><relationship>    <mainentityno>4207</mainentityno>  <localization>        <de>            <headertext>Alle Aktivitäten</headertext>            <detailedtext>Fügen Sie eine Tabelle ein mit allen&lt;br/&gt;zugehörigen Aktivitäten ein.</detailedtext>        </de>    </localization>    <headertext>All Activities</headertext>    <detailedtext>Insert table of activities attached to this account</detailedtext>    <fetchxml>&lt;fetch mapping='logical'&gt;     &lt;entity name='activitypointer'&gt;                     &lt;all-attributes /&gt;             &lt;filter type='and'&gt;               &lt;condition attribute='regardingobjectid' operator='in'&gt;                    &lt;value&gt;qid&lt;/value&gt;               &lt;/condition&gt;          &lt;/filter&gt;     &lt;/entity&gt;&lt;/fetch&gt;</fetchxml>  </relationship></relationships>");
 
-            if (xmlDoc_GLOBAL_Curr != null && xmlDoc_GLOBAL_Curr.OuterXml == xmldoc_GLOBAL_defaultRefertnx_defaultwkr.OuterXml)
+            if (xmlDoc_GLOBAL_Curr != null && xmlDoc_GLOBAL_Curr.OuterXml == xmlDoc_GLOBAL_OldDefault.OuterXml)
             {
-                se.SetValue("DOCX_Global_Relationships", xmldoc_GLOBAL_newRefertnx_wkr.OuterXml);
+                se.SetValue("DOCX_Global_Relationships", xmlDoc_GLOBAL_NewDefault.OuterXml);
             }
             #endregion
 
@@ -659,10 +659,10 @@ namespace DocumentsCorePackServerConfig.Controller
             // template and an upgraded key already holds it, which the insert then leaves alone.
             // Running them before the upgrade checks would make every fresh value look non-empty,
             // and the old-default comparison would be checked against the new template instead.
-            InsertDefaultValueStatic(se, "DOCX_1_Relationships", xmldoc_1_newRefertnx_wkr.OuterXml, true);
-            InsertDefaultValueStatic(se, "DOCX_1084_Relationships", xmldoc_1084_newRefertnx_wkr.OuterXml, true);
-            InsertDefaultValueStatic(se, "DOCX_1090_Relationships", xmldoc_1090_newRefertnx_wkr.OuterXml, true);
-            InsertDefaultValueStatic(se, "DOCX_Global_Relationships", xmldoc_GLOBAL_newRefertnx_wkr.OuterXml, true);
+            InsertDefaultValueStatic(se, "DOCX_1_Relationships", xmlDoc_1_NewDefault.OuterXml, true);
+            InsertDefaultValueStatic(se, "DOCX_1084_Relationships", xmlDoc_1084_NewDefault.OuterXml, true);
+            InsertDefaultValueStatic(se, "DOCX_1090_Relationships", xmlDoc_1090_NewDefault.OuterXml, true);
+            InsertDefaultValueStatic(se, "DOCX_Global_Relationships", xmlDoc_GLOBAL_NewDefault.OuterXml, true);
 
             // This default is filled in only when no server URL is stored yet.
             InsertDefaultValueStatic(se, "DCPServerUrl", "http://localhost");
