@@ -19,19 +19,19 @@ using ALVORIA.CrmDataProvider;
 public class SharePointFolderBrowser : Form
 {
     /// <summary>
+    /// List Site
+    /// </summary>
+    private string mstrSharePointListSite = string.Empty;
+
+    /// <summary>
+    /// SharePoint List ID
+    /// </summary>
+    private string mstrSharePointListId = string.Empty;
+
+    /// <summary>
     /// SharePoint Site Name
     /// </summary>
     private string mstrSharePointSiteName = string.Empty;
-
-    /// <summary>
-    /// SharePoint Folder Name
-    /// </summary>
-    private string mstrSharePointFolderName = string.Empty;
-
-    /// <summary>
-    /// SharePoint Folder Site
-    /// </summary>
-    private string mstrSharePointFolderSite = string.Empty;
 
     /// <summary>
     /// SharePoint Selected List Name
@@ -39,9 +39,9 @@ public class SharePointFolderBrowser : Form
     private string mstrSharePointSelectedListName = string.Empty;
 
     /// <summary>
-    /// List Site
+    /// SharePoint Folder Name
     /// </summary>
-    private string mstrSharePointListSite = string.Empty;
+    private string mstrSharePointFolderName = string.Empty;
 
     /// <summary>
     /// Install path
@@ -111,7 +111,7 @@ public class SharePointFolderBrowser : Form
     {
         get
         {
-            return mstrSharePointListSite;
+            return mstrSharePointFolderName;
         }
     }
 
@@ -135,7 +135,7 @@ public class SharePointFolderBrowser : Form
     {
         get
         {
-            return mstrSharePointFolderName;
+            return mstrSharePointListId;
         }
     }
 
@@ -147,7 +147,7 @@ public class SharePointFolderBrowser : Form
     {
         get
         {
-            return mstrSharePointFolderSite;
+            return mstrSharePointSiteName;
         }
     }
 
@@ -159,7 +159,7 @@ public class SharePointFolderBrowser : Form
     {
         get
         {
-            return mstrSharePointSiteName;
+            return mstrSharePointListSite;
         }
     }
 
@@ -866,21 +866,21 @@ public class SharePointFolderBrowser : Form
             validatedguid = new Guid(selectedNodeValue);
 
             // SelectedNode.Tag is a list
-            this.mstrSharePointFolderName = validatedguid.ToString();
+            this.mstrSharePointListId = validatedguid.ToString();
             // A library's parent is always a site node, whose Tag holds the site URL.
-            this.mstrSharePointFolderSite = this.GetSiteNameFromUrl(treeView1.SelectedNode.Parent.Tag.ToString());
+            this.mstrSharePointSiteName = this.GetSiteNameFromUrl(treeView1.SelectedNode.Parent.Tag.ToString());
             this.mstrSharePointSelectedListName = selectedNodeValue2;
             // An empty folder path means the library root itself is the target.
-            this.mstrSharePointListSite = string.Empty;
-            this.mstrSharePointSiteName = treeView1.SelectedNode.Text;
+            this.mstrSharePointFolderName = string.Empty;
+            this.mstrSharePointListSite = treeView1.SelectedNode.Text;
 
             if (DebugFlags.IsSharePointDebugModeOn())
             {
-                ManagedConnection.Instance.DebugMsg("selectedlistid: " + this.mstrSharePointFolderName);
-                ManagedConnection.Instance.DebugMsg("selectedsite: " + this.mstrSharePointFolderSite);
+                ManagedConnection.Instance.DebugMsg("selectedlistid: " + this.mstrSharePointListId);
+                ManagedConnection.Instance.DebugMsg("selectedsite: " + this.mstrSharePointSiteName);
                 ManagedConnection.Instance.DebugMsg("selectedlistname: " + this.mstrSharePointSelectedListName);
-                ManagedConnection.Instance.DebugMsg("selectedfoldername: " + this.mstrSharePointListSite);
-                ManagedConnection.Instance.DebugMsg("selectedlistsite: " + this.mstrSharePointSiteName);
+                ManagedConnection.Instance.DebugMsg("selectedfoldername: " + this.mstrSharePointFolderName);
+                ManagedConnection.Instance.DebugMsg("selectedlistsite: " + this.mstrSharePointListSite);
             }
 
             // The button's DialogResult is OK, so closing here returns OK to the caller.
@@ -901,10 +901,10 @@ public class SharePointFolderBrowser : Form
             }
 
             // List Guid
-            this.mstrSharePointFolderName = this.GetListGuid(this.treeView1.SelectedNode);
+            this.mstrSharePointListId = this.GetListGuid(this.treeView1.SelectedNode);
 
             // site (url)
-            this.mstrSharePointFolderSite = this.GetSiteNameFromUrl(this.GetSiteUrl(treeView1.SelectedNode));
+            this.mstrSharePointSiteName = this.GetSiteNameFromUrl(this.GetSiteUrl(treeView1.SelectedNode));
 
             // selected foldername - list
             this.mstrSharePointSelectedListName = this.GetListName(treeView1.SelectedNode);
@@ -913,17 +913,17 @@ public class SharePointFolderBrowser : Form
             string foldername = tmpTag;
             // This removes the library folder name from the folder URL. Example: list name "Docs",
             // folder tag "Docs/Reports/Q1", result "Reports/Q1".
-            this.mstrSharePointListSite = foldername.StartsWith(this.mstrSharePointSelectedListName + "/", StringComparison.Ordinal) ? foldername.Substring(this.mstrSharePointSelectedListName.Length + 1) : foldername;
+            this.mstrSharePointFolderName = foldername.StartsWith(this.mstrSharePointSelectedListName + "/", StringComparison.Ordinal) ? foldername.Substring(this.mstrSharePointSelectedListName.Length + 1) : foldername;
 
             // list / lib
-            this.mstrSharePointSiteName = this.GetListSite(treeView1.SelectedNode);
+            this.mstrSharePointListSite = this.GetListSite(treeView1.SelectedNode);
 
             if (DebugFlags.IsSharePointDebugModeOn())
             {
-                ManagedConnection.Instance.DebugMsg("selectedlistid: " + this.mstrSharePointFolderName);
-                ManagedConnection.Instance.DebugMsg("selectedsite: " + this.mstrSharePointFolderSite);
+                ManagedConnection.Instance.DebugMsg("selectedlistid: " + this.mstrSharePointListId);
+                ManagedConnection.Instance.DebugMsg("selectedsite: " + this.mstrSharePointSiteName);
                 ManagedConnection.Instance.DebugMsg("selectedlistname: " + this.mstrSharePointSelectedListName);
-                ManagedConnection.Instance.DebugMsg("selectedfoldername: " + this.mstrSharePointListSite);
+                ManagedConnection.Instance.DebugMsg("selectedfoldername: " + this.mstrSharePointFolderName);
             }
 
             this.Close();
