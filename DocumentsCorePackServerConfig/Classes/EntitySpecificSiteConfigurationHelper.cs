@@ -15,11 +15,11 @@ namespace DocumentsCorePackServerConfig.Classes
             set { siteUrl = value; }
         }
 
-        private string spTemplate;
+        private string spTemplateInternalName;
         public string SpTemplateInternalName
         {
-            get { return spTemplate; }
-            set { spTemplate = value; }
+            get { return spTemplateInternalName; }
+            set { spTemplateInternalName = value; }
         }
 
         private string docLibName;
@@ -39,13 +39,13 @@ namespace DocumentsCorePackServerConfig.Classes
 
         /// <summary>
         /// The spTemplate argument goes to SpTemplate and spTemplateInternalName goes to
-        /// SpTemplateInternalName, despite the field names.
+        /// SpTemplateInternalName.
         /// </summary>
         public EntitySpecificSiteConfigurationHelper(string siteUrl, string spTemplateInternalName, string spTemplate, string docLibName)
         {
             this.siteUrl = siteUrl;
             this.spTemplateDefaultName = spTemplate;
-            this.spTemplate = spTemplateInternalName;
+            this.spTemplateInternalName = spTemplateInternalName;
 
             this.docLibName = docLibName;
         }
