@@ -123,7 +123,7 @@ public partial class ConfigToolForm : Form
             naviItemForm.ShowDialog();
             if (naviItemForm.DialogResult == DialogResult.OK)
             {
-                m_Controller.DeleteConfigNode(naviItemForm.NaviItem);
+                m_Controller.AddNaviItem(naviItemForm.NaviItem);
             }
         }
         catch (Exception ex)

@@ -46,7 +46,7 @@ namespace DocumentsCorePackServerConfig
         /// <summary>
         /// Adds a navigation item; a name XPath cannot take throws an XPathException.
         /// </summary>
-        public void DeleteConfigNode(string navItem)
+        public void AddNaviItem(string navItem)
         {
             if (model.ConfigDocument.DocumentElement.SelectSingleNode(navItem) == null)
             {

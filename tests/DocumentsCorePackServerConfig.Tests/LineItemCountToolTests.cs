@@ -112,10 +112,10 @@ namespace DocumentsCorePackServerConfig.Tests
         {
             Assert.Equal("<navItems><navOpenTasks /></navItems>", Run("<navItems />", delegate (ConfigToolForm form, IConfigStore tool, IXmlConfigSource model)
             {
-                // the Add button calls DeleteConfigNode; its XPathException gives the naming rule's message
-                tool.DeleteConfigNode("navTasks");
-                Assert.Throws<XPathException>(() => tool.DeleteConfigNode("my tasks"));
-                tool.DeleteConfigNode("navCalls");
+                // the Add button calls AddNaviItem; its XPathException gives the naming rule's message
+                tool.AddNaviItem("navTasks");
+                Assert.Throws<XPathException>(() => tool.AddNaviItem("my tasks"));
+                tool.AddNaviItem("navCalls");
                 tool.RenameNaviItem("navTasks", "navOpenTasks");
                 tool.DeleteNaviItem("navCalls");
                 Assert.Equal(new[] { "navOpenTasks" }, form.NavItemListBox.Items.Cast<string>());
@@ -161,9 +161,9 @@ namespace DocumentsCorePackServerConfig.Tests
         {
             Run("<navItems />", delegate (ConfigToolForm form, IConfigStore tool, IXmlConfigSource model)
             {
-                tool.DeleteConfigNode("navTasks");
+                tool.AddNaviItem("navTasks");
                 tool.Save();
-                tool.DeleteConfigNode("navUnsaved");
+                tool.AddNaviItem("navUnsaved");
             });
             Assert.Equal("<navItems><navTasks /></navItems>", Stored("NavigationItems"));
             Run(null, (form, tool, model) => Assert.Equal(new[] { "navTasks" }, form.NavItemListBox.Items.Cast<string>()));

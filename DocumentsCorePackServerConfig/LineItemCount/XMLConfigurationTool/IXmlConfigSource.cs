@@ -30,7 +30,7 @@ namespace DocumentsCorePackServerConfig.LineItemCount.XMLConfigurationTool
     /// </summary>
     public interface IConfigStore
     {
-        void DeleteConfigNode(string navItem);
+        void AddNaviItem(string navItem);
         void DeleteNaviItem(string navItem);
         void RenameNaviItem(string oldNavItem, string newNavItem);
         string SelectSettingsEntity(string settingsEntity);
