@@ -369,7 +369,7 @@ public partial class ConfigToolForm : Form
                 throw new Exception("No fetch-xml item selected. Deletion failed.");
             }
 
-            m_Controller.SetItemOrder(lbNaviItem.SelectedItem.ToString(), lbFetchXML.SelectedIndex);                
+            m_Controller.DeleteFetchXml(lbNaviItem.SelectedItem.ToString(), lbFetchXML.SelectedIndex);                
         }
         catch (Exception ex)
         {

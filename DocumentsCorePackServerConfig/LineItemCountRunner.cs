@@ -141,7 +141,7 @@ namespace DocumentsCorePackServerConfig
         /// <summary>
         /// Deletes the fetch XML at the index.
         /// </summary>
-        public void SetItemOrder(string navItem, int index)
+        public void DeleteFetchXml(string navItem, int index)
         {
             model.Fetches(navItem).RemoveChild(Fetch(navItem, index));
             ShowItems(navItem);

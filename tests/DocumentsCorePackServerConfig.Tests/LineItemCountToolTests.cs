@@ -131,8 +131,8 @@ namespace DocumentsCorePackServerConfig.Tests
                 tool.SetItemValue("<fetch c='1' />", "navContacts", "1");
                 tool.SetItemValue("<fetch c='2' />", "navContacts", "");
                 tool.SetItemDetails("navContacts", "<fetch c='3' />", "1;2", 0);
-                // the Delete button calls SetItemOrder
-                tool.SetItemOrder("navContacts", 1);
+                // the Delete button calls DeleteFetchXml
+                tool.DeleteFetchXml("navContacts", 1);
                 Assert.Equal(new[] { "fetch1" }, form.FetchXmlListBox.Items.Cast<string>());
                 Assert.Equal("1;2", tool.GetSettingsEntityName("navContacts", 0));
             }));

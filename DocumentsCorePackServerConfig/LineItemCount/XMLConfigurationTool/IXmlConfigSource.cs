@@ -40,7 +40,7 @@ namespace DocumentsCorePackServerConfig.LineItemCount.XMLConfigurationTool
         string GetValueAt(string navItem, int index);
         string GetSettingsEntityName(string navItem, int index);
         void SetItemDetails(string navItem, string fetchXml, string settingsEntity, int index);
-        void SetItemOrder(string navItem, int index);
+        void DeleteFetchXml(string navItem, int index);
         void SetItemValue(string fetchXml, string navItem, string settingsEntity);
         void Save();
         void Validate();
