@@ -392,7 +392,7 @@ public partial class ConfigToolForm : Form
 
             if (fetchXMLForm.DialogResult == DialogResult.OK)
             {
-                m_Controller.SetItemValue(fetchXMLForm.FetchXML, lbNaviItem.SelectedItem.ToString(), fetchXMLForm.FetchType);
+                m_Controller.AddFetchXml(fetchXMLForm.FetchXML, lbNaviItem.SelectedItem.ToString(), fetchXMLForm.FetchType);
             }
         }
         catch (Exception ex)

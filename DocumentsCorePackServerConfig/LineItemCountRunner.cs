@@ -150,7 +150,7 @@ namespace DocumentsCorePackServerConfig
         /// <summary>
         /// Adds a fetch XML to the item; its type is the record type codes it is for ("1;2").
         /// </summary>
-        public void SetItemValue(string fetchXml, string navItem, string settingsEntity)
+        public void AddFetchXml(string fetchXml, string navItem, string settingsEntity)
         {
             XmlElement fetch = model.ConfigDocument.CreateElement("inner");
             fetch.AppendChild(model.ConfigDocument.CreateCDataSection(fetchXml));

@@ -128,8 +128,8 @@ namespace DocumentsCorePackServerConfig.Tests
             Assert.Equal("<navItems><navContacts><contact><inner type=\"1;2\"><![CDATA[<fetch c='3' />]]></inner></contact></navContacts></navItems>",
                 Run("<navItems><navContacts><contact /></navContacts></navItems>", delegate (ConfigToolForm form, IConfigStore tool, IXmlConfigSource model)
             {
-                tool.SetItemValue("<fetch c='1' />", "navContacts", "1");
-                tool.SetItemValue("<fetch c='2' />", "navContacts", "");
+                tool.AddFetchXml("<fetch c='1' />", "navContacts", "1");
+                tool.AddFetchXml("<fetch c='2' />", "navContacts", "");
                 tool.SetItemDetails("navContacts", "<fetch c='3' />", "1;2", 0);
                 // the Delete button calls DeleteFetchXml
                 tool.DeleteFetchXml("navContacts", 1);
@@ -197,7 +197,7 @@ namespace DocumentsCorePackServerConfig.Tests
             Run("<navItems />", delegate (ConfigToolForm form, IConfigStore tool, IXmlConfigSource model)
             {
                 tool.Validate();
-                tool.SetItemValue("<fetch><entity name='contact'><attribute name='contactid' /><filter><condition attribute='parentcustomerid' operator='eq' value='[GUID]' /></filter></entity></fetch>", "navContacts", "1");
+                tool.AddFetchXml("<fetch><entity name='contact'><attribute name='contactid' /><filter><condition attribute='parentcustomerid' operator='eq' value='[GUID]' /></filter></entity></fetch>", "navContacts", "1");
                 tool.Save();
             });
 

@@ -41,7 +41,7 @@ namespace DocumentsCorePackServerConfig.LineItemCount.XMLConfigurationTool
         string GetSettingsEntityName(string navItem, int index);
         void SetItemDetails(string navItem, string fetchXml, string settingsEntity, int index);
         void DeleteFetchXml(string navItem, int index);
-        void SetItemValue(string fetchXml, string navItem, string settingsEntity);
+        void AddFetchXml(string fetchXml, string navItem, string settingsEntity);
         void Save();
         void Validate();
         void Load();
