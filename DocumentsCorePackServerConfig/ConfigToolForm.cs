@@ -341,7 +341,7 @@ public partial class ConfigToolForm : Form
             // The selected fetch index is passed through as-is, so list order must match the order
             // of the model's fields.
             fetchXMLForm.FetchXML = m_Controller.GetValueAt(lbNaviItem.SelectedItem.ToString(), lbFetchXML.SelectedIndex);
-            fetchXMLForm.FetchType = m_Controller.GetSettingsEntityName(lbNaviItem.SelectedItem.ToString(), lbFetchXML.SelectedIndex);
+            fetchXMLForm.FetchType = m_Controller.GetFetchType(lbNaviItem.SelectedItem.ToString(), lbFetchXML.SelectedIndex);
             fetchXMLForm.ShowDialog();
 
             if (fetchXMLForm.DialogResult == DialogResult.OK)

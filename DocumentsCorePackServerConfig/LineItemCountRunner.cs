@@ -125,7 +125,7 @@ namespace DocumentsCorePackServerConfig
             return Fetch(navItem, index).InnerText;
         }
 
-        public string GetSettingsEntityName(string navItem, int index)
+        public string GetFetchType(string navItem, int index)
         {
             return Fetch(navItem, index).GetAttribute("type");
         }

@@ -134,7 +134,7 @@ namespace DocumentsCorePackServerConfig.Tests
                 // the Delete button calls DeleteFetchXml
                 tool.DeleteFetchXml("navContacts", 1);
                 Assert.Equal(new[] { "fetch1" }, form.FetchXmlListBox.Items.Cast<string>());
-                Assert.Equal("1;2", tool.GetSettingsEntityName("navContacts", 0));
+                Assert.Equal("1;2", tool.GetFetchType("navContacts", 0));
             }));
         }
 

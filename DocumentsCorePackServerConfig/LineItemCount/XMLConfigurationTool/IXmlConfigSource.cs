@@ -38,7 +38,7 @@ namespace DocumentsCorePackServerConfig.LineItemCount.XMLConfigurationTool
         void AddToSettingsEntity(string navItem, string settingsEntity);
         void RenameItem(string navItem, string settingsEntity);
         string GetValueAt(string navItem, int index);
-        string GetSettingsEntityName(string navItem, int index);
+        string GetFetchType(string navItem, int index);
         void SetItemDetails(string navItem, string fetchXml, string settingsEntity, int index);
         void DeleteFetchXml(string navItem, int index);
         void AddFetchXml(string fetchXml, string navItem, string settingsEntity);
