@@ -237,7 +237,7 @@ public partial class ConfigToolForm : Form
 
                 try
                 {
-                    tbSettingsEntityFetchXML.Text = m_Controller.SelectSettingsEntity(cbSettingsEntities.SelectedItem.ToString());
+                    tbSettingsEntityFetchXML.Text = m_Controller.GetDefaultFetch(cbSettingsEntities.SelectedItem.ToString());
                 }
                 catch
                 {
@@ -298,7 +298,7 @@ public partial class ConfigToolForm : Form
 
             // The fetch text is loaded before the blank-entry check, so it is shown even when the
             // item is about to be cleared.
-            tbSettingsEntityFetchXML.Text = m_Controller.SelectSettingsEntity(cbSettingsEntities.SelectedItem.ToString());
+            tbSettingsEntityFetchXML.Text = m_Controller.GetDefaultFetch(cbSettingsEntities.SelectedItem.ToString());
 
             if (cbSettingsEntities.SelectedIndex == 0)
             {

@@ -77,7 +77,7 @@ namespace DocumentsCorePackServerConfig
         /// <summary>
         /// The settings entity's default fetch: its CountFetch in LineItemCountXML.
         /// </summary>
-        public string SelectSettingsEntity(string settingsEntity)
+        public string GetDefaultFetch(string settingsEntity)
         {
             return model.GetCountFetch(settingsEntity);
         }

@@ -33,7 +33,7 @@ namespace DocumentsCorePackServerConfig.LineItemCount.XMLConfigurationTool
         void AddNaviItem(string navItem);
         void DeleteNaviItem(string navItem);
         void RenameNaviItem(string oldNavItem, string newNavItem);
-        string SelectSettingsEntity(string settingsEntity);
+        string GetDefaultFetch(string settingsEntity);
         void ClearItem(string navItem);
         void AddToSettingsEntity(string navItem, string settingsEntity);
         void RenameItem(string navItem, string settingsEntity);
