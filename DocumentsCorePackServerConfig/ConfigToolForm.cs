@@ -302,7 +302,7 @@ public partial class ConfigToolForm : Form
 
             if (cbSettingsEntities.SelectedIndex == 0)
             {
-                m_Controller.ClearItem(lbNaviItem.SelectedItem.ToString());
+                m_Controller.RemoveSettingsEntity(lbNaviItem.SelectedItem.ToString());
                 return;
             }
 

@@ -85,7 +85,7 @@ namespace DocumentsCorePackServerConfig
         /// <summary>
         /// Takes the settings entity from the item; its fetches stay with the item.
         /// </summary>
-        public void ClearItem(string navItem)
+        public void RemoveSettingsEntity(string navItem)
         {
             if (model.HasItem(navItem))
             {
@@ -116,7 +116,7 @@ namespace DocumentsCorePackServerConfig
         /// </summary>
         public void RenameItem(string navItem, string settingsEntity)
         {
-            ClearItem(navItem);
+            RemoveSettingsEntity(navItem);
             AddToSettingsEntity(navItem, settingsEntity);
         }
 

@@ -34,7 +34,7 @@ namespace DocumentsCorePackServerConfig.LineItemCount.XMLConfigurationTool
         void DeleteNaviItem(string navItem);
         void RenameNaviItem(string oldNavItem, string newNavItem);
         string GetDefaultFetch(string settingsEntity);
-        void ClearItem(string navItem);
+        void RemoveSettingsEntity(string navItem);
         void AddToSettingsEntity(string navItem, string settingsEntity);
         void RenameItem(string navItem, string settingsEntity);
         string GetValueAt(string navItem, int index);
