@@ -314,7 +314,7 @@ public partial class ConfigToolForm : Form
             }
             else
             {
-                m_Controller.RenameItem(lbNaviItem.SelectedItem.ToString(), cbSettingsEntities.SelectedItem.ToString());
+                m_Controller.ReplaceSettingsEntity(lbNaviItem.SelectedItem.ToString(), cbSettingsEntities.SelectedItem.ToString());
             }
         }
         catch (Exception ex)

@@ -114,7 +114,7 @@ namespace DocumentsCorePackServerConfig
         /// <summary>
         /// Replaces the item's settings entity by another, which keeps the fetches.
         /// </summary>
-        public void RenameItem(string navItem, string settingsEntity)
+        public void ReplaceSettingsEntity(string navItem, string settingsEntity)
         {
             RemoveSettingsEntity(navItem);
             AddToSettingsEntity(navItem, settingsEntity);

@@ -36,7 +36,7 @@ namespace DocumentsCorePackServerConfig.LineItemCount.XMLConfigurationTool
         string GetDefaultFetch(string settingsEntity);
         void RemoveSettingsEntity(string navItem);
         void AddToSettingsEntity(string navItem, string settingsEntity);
-        void RenameItem(string navItem, string settingsEntity);
+        void ReplaceSettingsEntity(string navItem, string settingsEntity);
         string GetValueAt(string navItem, int index);
         string GetFetchType(string navItem, int index);
         void SetItemDetails(string navItem, string fetchXml, string settingsEntity, int index);
