@@ -517,7 +517,7 @@ public partial class ConfigToolForm : Form
     {
         try
         {
-            m_Controller.Validate();
+            m_Controller.ImportDefaultItems();
         }
         catch (Exception ex)
         {

@@ -178,7 +178,7 @@ namespace DocumentsCorePackServerConfig
         /// <summary>
         /// Imports the default items (the fetches of LineItemCountXML) that the items lack.
         /// </summary>
-        public void Validate()
+        public void ImportDefaultItems()
         {
             foreach (XmlNode item in model.DefaultDocument.DocumentElement.ChildNodes)
             {

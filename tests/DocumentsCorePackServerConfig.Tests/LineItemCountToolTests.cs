@@ -176,7 +176,7 @@ namespace DocumentsCorePackServerConfig.Tests
             Assert.Equal("<navItems>" + defaults + "</navItems>", Run("<navItems><navTasks /></navItems>", (form, tool, model) => { tool.Load(); tool.Reset(); }));
             Assert.Equal("<navItems><navTasks /></navItems>", Stored("NavigationItems"));
             Assert.Equal("<navItems><navContacts><inner>F</inner></navContacts><navOpportunities><opportunity /></navOpportunities></navItems>",
-                Run("<navItems><navContacts><inner>F</inner></navContacts></navItems>", (form, tool, model) => tool.Validate()));
+                Run("<navItems><navContacts><inner>F</inner></navContacts></navItems>", (form, tool, model) => tool.ImportDefaultItems()));
         }
 
         [Fact]
@@ -196,7 +196,7 @@ namespace DocumentsCorePackServerConfig.Tests
             AppContext.Instance.Dalc.SetValue("LineItemCountXML", LineItemCountXml);
             Run("<navItems />", delegate (ConfigToolForm form, IConfigStore tool, IXmlConfigSource model)
             {
-                tool.Validate();
+                tool.ImportDefaultItems();
                 tool.AddFetchXml("<fetch><entity name='contact'><attribute name='contactid' /><filter><condition attribute='parentcustomerid' operator='eq' value='[GUID]' /></filter></entity></fetch>", "navContacts", "1");
                 tool.Save();
             });

@@ -43,7 +43,7 @@ namespace DocumentsCorePackServerConfig.LineItemCount.XMLConfigurationTool
         void DeleteFetchXml(string navItem, int index);
         void AddFetchXml(string fetchXml, string navItem, string settingsEntity);
         void Save();
-        void Validate();
+        void ImportDefaultItems();
         void Load();
         void Reset();
     }
