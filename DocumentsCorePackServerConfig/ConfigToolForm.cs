@@ -537,7 +537,7 @@ public partial class ConfigToolForm : Form
             var result = MessageBox.Show("Do you wish to save your current settings?", "Save settings?", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);
             if (result == DialogResult.Yes)
             {
-                m_Controller.Load();
+                m_Controller.SaveBeforeReset();
                 MessageBox.Show("LineItemCount data saving was successful!", "Success", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
             }
             m_Controller.Reset();

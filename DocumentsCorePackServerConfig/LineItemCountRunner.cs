@@ -193,7 +193,7 @@ namespace DocumentsCorePackServerConfig
         /// <summary>
         /// Saves the current items (the form asks before overwriting them with the defaults).
         /// </summary>
-        public void Load()
+        public void SaveBeforeReset()
         {
             Save();
         }

@@ -173,7 +173,7 @@ namespace DocumentsCorePackServerConfig.Tests
         public void OverwriteWithDefaultsSavesTheItemsFirstAndImportKeepsThem()
         {
             const string defaults = "<navContacts><contact /></navContacts><navOpportunities><opportunity /></navOpportunities>";
-            Assert.Equal("<navItems>" + defaults + "</navItems>", Run("<navItems><navTasks /></navItems>", (form, tool, model) => { tool.Load(); tool.Reset(); }));
+            Assert.Equal("<navItems>" + defaults + "</navItems>", Run("<navItems><navTasks /></navItems>", (form, tool, model) => { tool.SaveBeforeReset(); tool.Reset(); }));
             Assert.Equal("<navItems><navTasks /></navItems>", Stored("NavigationItems"));
             Assert.Equal("<navItems><navContacts><inner>F</inner></navContacts><navOpportunities><opportunity /></navOpportunities></navItems>",
                 Run("<navItems><navContacts><inner>F</inner></navContacts></navItems>", (form, tool, model) => tool.ImportDefaultItems()));

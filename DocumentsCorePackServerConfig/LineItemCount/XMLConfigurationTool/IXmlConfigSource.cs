@@ -44,7 +44,7 @@ namespace DocumentsCorePackServerConfig.LineItemCount.XMLConfigurationTool
         void AddFetchXml(string fetchXml, string navItem, string settingsEntity);
         void Save();
         void ImportDefaultItems();
-        void Load();
+        void SaveBeforeReset();
         void Reset();
     }
 }
