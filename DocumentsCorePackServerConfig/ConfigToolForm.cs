@@ -123,7 +123,7 @@ public partial class ConfigToolForm : Form
             naviItemForm.ShowDialog();
             if (naviItemForm.DialogResult == DialogResult.OK)
             {
-                m_Controller.DeleteConfigNode(naviItemForm.NaviItem);
+                m_Controller.AddNaviItem(naviItemForm.NaviItem);
             }
         }
         catch (Exception ex)
@@ -237,7 +237,7 @@ public partial class ConfigToolForm : Form
 
                 try
                 {
-                    tbSettingsEntityFetchXML.Text = m_Controller.SelectSettingsEntity(cbSettingsEntities.SelectedItem.ToString());
+                    tbSettingsEntityFetchXML.Text = m_Controller.GetDefaultFetch(cbSettingsEntities.SelectedItem.ToString());
                 }
                 catch
                 {
@@ -298,11 +298,11 @@ public partial class ConfigToolForm : Form
 
             // The fetch text is loaded before the blank-entry check, so it is shown even when the
             // item is about to be cleared.
-            tbSettingsEntityFetchXML.Text = m_Controller.SelectSettingsEntity(cbSettingsEntities.SelectedItem.ToString());
+            tbSettingsEntityFetchXML.Text = m_Controller.GetDefaultFetch(cbSettingsEntities.SelectedItem.ToString());
 
             if (cbSettingsEntities.SelectedIndex == 0)
             {
-                m_Controller.ClearItem(lbNaviItem.SelectedItem.ToString());
+                m_Controller.RemoveSettingsEntity(lbNaviItem.SelectedItem.ToString());
                 return;
             }
 
@@ -314,7 +314,7 @@ public partial class ConfigToolForm : Form
             }
             else
             {
-                m_Controller.RenameItem(lbNaviItem.SelectedItem.ToString(), cbSettingsEntities.SelectedItem.ToString());
+                m_Controller.ReplaceSettingsEntity(lbNaviItem.SelectedItem.ToString(), cbSettingsEntities.SelectedItem.ToString());
             }
         }
         catch (Exception ex)
@@ -341,7 +341,7 @@ public partial class ConfigToolForm : Form
             // The selected fetch index is passed through as-is, so list order must match the order
             // of the model's fields.
             fetchXMLForm.FetchXML = m_Controller.GetValueAt(lbNaviItem.SelectedItem.ToString(), lbFetchXML.SelectedIndex);
-            fetchXMLForm.FetchType = m_Controller.GetSettingsEntityName(lbNaviItem.SelectedItem.ToString(), lbFetchXML.SelectedIndex);
+            fetchXMLForm.FetchType = m_Controller.GetFetchType(lbNaviItem.SelectedItem.ToString(), lbFetchXML.SelectedIndex);
             fetchXMLForm.ShowDialog();
 
             if (fetchXMLForm.DialogResult == DialogResult.OK)
@@ -369,7 +369,7 @@ public partial class ConfigToolForm : Form
                 throw new Exception("No fetch-xml item selected. Deletion failed.");
             }
 
-            m_Controller.SetItemOrder(lbNaviItem.SelectedItem.ToString(), lbFetchXML.SelectedIndex);                
+            m_Controller.DeleteFetchXml(lbNaviItem.SelectedItem.ToString(), lbFetchXML.SelectedIndex);                
         }
         catch (Exception ex)
         {
@@ -392,7 +392,7 @@ public partial class ConfigToolForm : Form
 
             if (fetchXMLForm.DialogResult == DialogResult.OK)
             {
-                m_Controller.SetItemValue(fetchXMLForm.FetchXML, lbNaviItem.SelectedItem.ToString(), fetchXMLForm.FetchType);
+                m_Controller.AddFetchXml(fetchXMLForm.FetchXML, lbNaviItem.SelectedItem.ToString(), fetchXMLForm.FetchType);
             }
         }
         catch (Exception ex)
@@ -517,7 +517,7 @@ public partial class ConfigToolForm : Form
     {
         try
         {
-            m_Controller.Validate();
+            m_Controller.ImportDefaultItems();
         }
         catch (Exception ex)
         {
@@ -537,7 +537,7 @@ public partial class ConfigToolForm : Form
             var result = MessageBox.Show("Do you wish to save your current settings?", "Save settings?", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);
             if (result == DialogResult.Yes)
             {
-                m_Controller.Load();
+                m_Controller.SaveBeforeReset();
                 MessageBox.Show("LineItemCount data saving was successful!", "Success", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
             }
             m_Controller.Reset();

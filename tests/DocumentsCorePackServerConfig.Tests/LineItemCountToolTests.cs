@@ -112,10 +112,10 @@ namespace DocumentsCorePackServerConfig.Tests
         {
             Assert.Equal("<navItems><navOpenTasks /></navItems>", Run("<navItems />", delegate (ConfigToolForm form, IConfigStore tool, IXmlConfigSource model)
             {
-                // the Add button calls DeleteConfigNode; its XPathException gives the naming rule's message
-                tool.DeleteConfigNode("navTasks");
-                Assert.Throws<XPathException>(() => tool.DeleteConfigNode("my tasks"));
-                tool.DeleteConfigNode("navCalls");
+                // the Add button calls AddNaviItem; its XPathException gives the naming rule's message
+                tool.AddNaviItem("navTasks");
+                Assert.Throws<XPathException>(() => tool.AddNaviItem("my tasks"));
+                tool.AddNaviItem("navCalls");
                 tool.RenameNaviItem("navTasks", "navOpenTasks");
                 tool.DeleteNaviItem("navCalls");
                 Assert.Equal(new[] { "navOpenTasks" }, form.NavItemListBox.Items.Cast<string>());
@@ -128,13 +128,13 @@ namespace DocumentsCorePackServerConfig.Tests
             Assert.Equal("<navItems><navContacts><contact><inner type=\"1;2\"><![CDATA[<fetch c='3' />]]></inner></contact></navContacts></navItems>",
                 Run("<navItems><navContacts><contact /></navContacts></navItems>", delegate (ConfigToolForm form, IConfigStore tool, IXmlConfigSource model)
             {
-                tool.SetItemValue("<fetch c='1' />", "navContacts", "1");
-                tool.SetItemValue("<fetch c='2' />", "navContacts", "");
+                tool.AddFetchXml("<fetch c='1' />", "navContacts", "1");
+                tool.AddFetchXml("<fetch c='2' />", "navContacts", "");
                 tool.SetItemDetails("navContacts", "<fetch c='3' />", "1;2", 0);
-                // the Delete button calls SetItemOrder
-                tool.SetItemOrder("navContacts", 1);
+                // the Delete button calls DeleteFetchXml
+                tool.DeleteFetchXml("navContacts", 1);
                 Assert.Equal(new[] { "fetch1" }, form.FetchXmlListBox.Items.Cast<string>());
-                Assert.Equal("1;2", tool.GetSettingsEntityName("navContacts", 0));
+                Assert.Equal("1;2", tool.GetFetchType("navContacts", 0));
             }));
         }
 
@@ -161,9 +161,9 @@ namespace DocumentsCorePackServerConfig.Tests
         {
             Run("<navItems />", delegate (ConfigToolForm form, IConfigStore tool, IXmlConfigSource model)
             {
-                tool.DeleteConfigNode("navTasks");
+                tool.AddNaviItem("navTasks");
                 tool.Save();
-                tool.DeleteConfigNode("navUnsaved");
+                tool.AddNaviItem("navUnsaved");
             });
             Assert.Equal("<navItems><navTasks /></navItems>", Stored("NavigationItems"));
             Run(null, (form, tool, model) => Assert.Equal(new[] { "navTasks" }, form.NavItemListBox.Items.Cast<string>()));
@@ -173,10 +173,10 @@ namespace DocumentsCorePackServerConfig.Tests
         public void OverwriteWithDefaultsSavesTheItemsFirstAndImportKeepsThem()
         {
             const string defaults = "<navContacts><contact /></navContacts><navOpportunities><opportunity /></navOpportunities>";
-            Assert.Equal("<navItems>" + defaults + "</navItems>", Run("<navItems><navTasks /></navItems>", (form, tool, model) => { tool.Load(); tool.Reset(); }));
+            Assert.Equal("<navItems>" + defaults + "</navItems>", Run("<navItems><navTasks /></navItems>", (form, tool, model) => { tool.SaveBeforeReset(); tool.Reset(); }));
             Assert.Equal("<navItems><navTasks /></navItems>", Stored("NavigationItems"));
             Assert.Equal("<navItems><navContacts><inner>F</inner></navContacts><navOpportunities><opportunity /></navOpportunities></navItems>",
-                Run("<navItems><navContacts><inner>F</inner></navContacts></navItems>", (form, tool, model) => tool.Validate()));
+                Run("<navItems><navContacts><inner>F</inner></navContacts></navItems>", (form, tool, model) => tool.ImportDefaultItems()));
         }
 
         [Fact]
@@ -196,8 +196,8 @@ namespace DocumentsCorePackServerConfig.Tests
             AppContext.Instance.Dalc.SetValue("LineItemCountXML", LineItemCountXml);
             Run("<navItems />", delegate (ConfigToolForm form, IConfigStore tool, IXmlConfigSource model)
             {
-                tool.Validate();
-                tool.SetItemValue("<fetch><entity name='contact'><attribute name='contactid' /><filter><condition attribute='parentcustomerid' operator='eq' value='[GUID]' /></filter></entity></fetch>", "navContacts", "1");
+                tool.ImportDefaultItems();
+                tool.AddFetchXml("<fetch><entity name='contact'><attribute name='contactid' /><filter><condition attribute='parentcustomerid' operator='eq' value='[GUID]' /></filter></entity></fetch>", "navContacts", "1");
                 tool.Save();
             });
 

@@ -30,21 +30,21 @@ namespace DocumentsCorePackServerConfig.LineItemCount.XMLConfigurationTool
     /// </summary>
     public interface IConfigStore
     {
-        void DeleteConfigNode(string navItem);
+        void AddNaviItem(string navItem);
         void DeleteNaviItem(string navItem);
         void RenameNaviItem(string oldNavItem, string newNavItem);
-        string SelectSettingsEntity(string settingsEntity);
-        void ClearItem(string navItem);
+        string GetDefaultFetch(string settingsEntity);
+        void RemoveSettingsEntity(string navItem);
         void AddToSettingsEntity(string navItem, string settingsEntity);
-        void RenameItem(string navItem, string settingsEntity);
+        void ReplaceSettingsEntity(string navItem, string settingsEntity);
         string GetValueAt(string navItem, int index);
-        string GetSettingsEntityName(string navItem, int index);
+        string GetFetchType(string navItem, int index);
         void SetItemDetails(string navItem, string fetchXml, string settingsEntity, int index);
-        void SetItemOrder(string navItem, int index);
-        void SetItemValue(string fetchXml, string navItem, string settingsEntity);
+        void DeleteFetchXml(string navItem, int index);
+        void AddFetchXml(string fetchXml, string navItem, string settingsEntity);
         void Save();
-        void Validate();
-        void Load();
+        void ImportDefaultItems();
+        void SaveBeforeReset();
         void Reset();
     }
 }

@@ -46,7 +46,7 @@ namespace DocumentsCorePackServerConfig
         /// <summary>
         /// Adds a navigation item; a name XPath cannot take throws an XPathException.
         /// </summary>
-        public void DeleteConfigNode(string navItem)
+        public void AddNaviItem(string navItem)
         {
             if (model.ConfigDocument.DocumentElement.SelectSingleNode(navItem) == null)
             {
@@ -77,7 +77,7 @@ namespace DocumentsCorePackServerConfig
         /// <summary>
         /// The settings entity's default fetch: its CountFetch in LineItemCountXML.
         /// </summary>
-        public string SelectSettingsEntity(string settingsEntity)
+        public string GetDefaultFetch(string settingsEntity)
         {
             return model.GetCountFetch(settingsEntity);
         }
@@ -85,7 +85,7 @@ namespace DocumentsCorePackServerConfig
         /// <summary>
         /// Takes the settings entity from the item; its fetches stay with the item.
         /// </summary>
-        public void ClearItem(string navItem)
+        public void RemoveSettingsEntity(string navItem)
         {
             if (model.HasItem(navItem))
             {
@@ -114,9 +114,9 @@ namespace DocumentsCorePackServerConfig
         /// <summary>
         /// Replaces the item's settings entity by another, which keeps the fetches.
         /// </summary>
-        public void RenameItem(string navItem, string settingsEntity)
+        public void ReplaceSettingsEntity(string navItem, string settingsEntity)
         {
-            ClearItem(navItem);
+            RemoveSettingsEntity(navItem);
             AddToSettingsEntity(navItem, settingsEntity);
         }
 
@@ -125,7 +125,7 @@ namespace DocumentsCorePackServerConfig
             return Fetch(navItem, index).InnerText;
         }
 
-        public string GetSettingsEntityName(string navItem, int index)
+        public string GetFetchType(string navItem, int index)
         {
             return Fetch(navItem, index).GetAttribute("type");
         }
@@ -141,7 +141,7 @@ namespace DocumentsCorePackServerConfig
         /// <summary>
         /// Deletes the fetch XML at the index.
         /// </summary>
-        public void SetItemOrder(string navItem, int index)
+        public void DeleteFetchXml(string navItem, int index)
         {
             model.Fetches(navItem).RemoveChild(Fetch(navItem, index));
             ShowItems(navItem);
@@ -150,7 +150,7 @@ namespace DocumentsCorePackServerConfig
         /// <summary>
         /// Adds a fetch XML to the item; its type is the record type codes it is for ("1;2").
         /// </summary>
-        public void SetItemValue(string fetchXml, string navItem, string settingsEntity)
+        public void AddFetchXml(string fetchXml, string navItem, string settingsEntity)
         {
             XmlElement fetch = model.ConfigDocument.CreateElement("inner");
             fetch.AppendChild(model.ConfigDocument.CreateCDataSection(fetchXml));
@@ -178,7 +178,7 @@ namespace DocumentsCorePackServerConfig
         /// <summary>
         /// Imports the default items (the fetches of LineItemCountXML) that the items lack.
         /// </summary>
-        public void Validate()
+        public void ImportDefaultItems()
         {
             foreach (XmlNode item in model.DefaultDocument.DocumentElement.ChildNodes)
             {
@@ -193,7 +193,7 @@ namespace DocumentsCorePackServerConfig
         /// <summary>
         /// Saves the current items (the form asks before overwriting them with the defaults).
         /// </summary>
-        public void Load()
+        public void SaveBeforeReset()
         {
             Save();
         }
