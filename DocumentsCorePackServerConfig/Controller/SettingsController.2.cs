@@ -9,6 +9,8 @@ using System.Security.Principal;
 using Microsoft.Xrm.Sdk.Metadata;
 using ALVORIA.CrmDataProvider;
 using ALVORIA.CrmDataProvider.Forms;
+using DocumentsCorePackServerConfig.Classes;
+using DocumentsCorePackServerConfig.Forms;
 using ___codefort;
 using AppContext = ___codefort.AppContext;
 using ErrorEventArgs = ___codefort.ErrorEventArgs;
