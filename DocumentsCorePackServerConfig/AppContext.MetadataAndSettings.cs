@@ -2,9 +2,10 @@ using System;
 using System.IO;
 using ALVORIA.CrmDataProvider.MetaData;
 using ALVORIA.CrmDataProvider.Titan.Settings;
+using DocumentsCorePackServerConfig.Classes;
 using Microsoft.Xrm.Sdk;
 
-namespace ___codefort
+namespace DocumentsCorePackServerConfig
 {
 	/// <summary>
 	/// The rest of AppContext: the switches Program.Main sets, and the organization's metadata and

@@ -8,11 +8,12 @@ using Microsoft.Xrm.Sdk.Query;
 using Microsoft.Xrm.Sdk.Metadata;
 using Microsoft.Xrm.Sdk.Discovery;
 using System.ServiceModel;
+using DocumentsCorePackServerConfig.Classes;
 using DocumentsCorePackServerConfig.Controller;
 using System.Windows.Forms;
 using MemberDebugLogger = ALVORIA.CrmDataProvider.BrimeZa.MemberDebugger;
 
-namespace ___codefort
+namespace DocumentsCorePackServerConfig
 {
 	internal partial class AppContext : Object
 	{
@@ -58,7 +59,7 @@ namespace ___codefort
 				{
 					ALVORIA.CrmDataProvider.ManagedConnection.GetManagedConnection(ALVORIA.CrmDataProvider.Titan.Settings.eProduct.DocumentsCorePackServer, ALVORIA.CrmDataProvider.Titan.Settings.eProductType.Professional);
 					string text1 = null;
-					text1= ___codefort.ServiceProviderFactory.GetRegistryKeyPath();
+					text1= ServiceProviderFactory.GetRegistryKeyPath();
 					try
 					{
 						Microsoft.Win32.RegistryKey Key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(text1);

@@ -3,8 +3,8 @@ using System.Windows.Forms;
 using System.Xml;
 using DocumentsCorePackServerConfig.LineItemCount.XMLConfigurationTool;
 using ALVORIA.CrmDataProvider;
-using ___codefort;
-using AppContext = ___codefort.AppContext;
+using DocumentsCorePackServerConfig.Forms;
+using AppContext = DocumentsCorePackServerConfig.AppContext;
 
 public partial class ConfigToolForm : Form
 {

@@ -1,4 +1,4 @@
-namespace ___codefort
+namespace DocumentsCorePackServerConfig.Classes
 {
     public partial class AdvancedButtonSettings2
     {

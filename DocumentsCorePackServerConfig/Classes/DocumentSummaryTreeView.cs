@@ -1,6 +1,6 @@
 using System.Windows.Forms;
 
-namespace ___codefort
+namespace DocumentsCorePackServerConfig.Classes
 {
     public class DocumentSummaryTreeView : TreeView
     {

@@ -6,7 +6,7 @@ using Microsoft.Xrm.Sdk.Metadata;
 using ALVORIA.CrmDataProvider;
 using DocumentsCorePackServerConfig.SitesSvc;
 
-namespace ___codefort
+namespace DocumentsCorePackServerConfig.Classes
 {
     /// <summary>
     /// Holds an entity's metadata with its data and count fetch XML; the default constructor leaves

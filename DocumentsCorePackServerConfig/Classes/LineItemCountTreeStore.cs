@@ -1,4 +1,4 @@
-namespace ___codefort
+namespace DocumentsCorePackServerConfig.Classes
 {
     using System.Collections.Generic;
     using DocumentsCorePackServerConfig.Classes;

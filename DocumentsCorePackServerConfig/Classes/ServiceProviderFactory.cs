@@ -1,6 +1,7 @@
-namespace ___codefort
+namespace DocumentsCorePackServerConfig.Classes
 {
     using System;
+    using AppContext = DocumentsCorePackServerConfig.AppContext;
 
     /// <summary>
     /// Where the installation keeps its data in the registry, and the services the tool hands to

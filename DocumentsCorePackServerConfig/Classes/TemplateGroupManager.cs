@@ -1,4 +1,4 @@
-namespace ___codefort
+namespace DocumentsCorePackServerConfig.Classes
 {
     /// <summary>
     /// The names of the template groups. The importer keeps each template's group by its name (the

@@ -1,4 +1,4 @@
-namespace ___codefort
+namespace DocumentsCorePackServerConfig.Controller
 {
     using System;
 

@@ -1,4 +1,4 @@
-namespace ___codefort
+namespace DocumentsCorePackServerConfig.Forms
 {
     using System;
     using System.Collections.Generic;
@@ -6,6 +6,7 @@ namespace ___codefort
     using System.Windows.Forms;
     using DocumentsCorePackServerConfig.Classes;
     using Microsoft.Xrm.Sdk.Metadata;
+    using AppContext = DocumentsCorePackServerConfig.AppContext;
 
     /// <summary>
     /// The additional ribbon buttons: per entity a label and the JavaScript library and function

@@ -5,7 +5,7 @@ using ALVORIA.CrmDataProvider.Helper;
 using System.ComponentModel;
 using DocumentsCorePackServerConfig.Controller;
 
-namespace ___codefort
+namespace DocumentsCorePackServerConfig.Forms
 {
 	/// <summary>
 	/// Offers the string attributes of one entity. After OK, SelectedValue holds the logical name

@@ -6,7 +6,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using DocumentsCorePackServerConfig.Classes;
 
-namespace ___codefort
+namespace DocumentsCorePackServerConfig.Forms
 {
     public class BusinessUnitFolderDialog : Form
     {

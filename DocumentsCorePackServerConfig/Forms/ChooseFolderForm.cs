@@ -1,6 +1,6 @@
 using System.Windows.Forms;
 
-namespace ___codefort
+namespace DocumentsCorePackServerConfig.Forms
 {
 	/// <summary>
 	/// Fixed dialog with no control box, so it cannot be closed from the title bar. Shown centered

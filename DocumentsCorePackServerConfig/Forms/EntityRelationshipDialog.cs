@@ -6,7 +6,7 @@ using ALVORIA.CrmDataProvider;
 using Microsoft.Xrm.Sdk.Metadata;
 using DocumentsCorePackServerConfig.Classes;
 
-namespace ___codefort
+namespace DocumentsCorePackServerConfig.Forms
 {
     public partial class EntityRelationshipDialog : Form
     {

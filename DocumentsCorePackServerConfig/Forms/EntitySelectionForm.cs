@@ -1,4 +1,4 @@
-namespace ___codefort
+namespace DocumentsCorePackServerConfig.Forms
 {
     using DocumentsCorePackServerConfig.Classes;
     using Microsoft.Xrm.Sdk.Metadata;
@@ -8,6 +8,7 @@ namespace ___codefort
     using System.Diagnostics;
     using System.Drawing;
     using System.Windows.Forms;
+    using AppContext = DocumentsCorePackServerConfig.AppContext;
 
     /// <summary>
     /// Dialog for marking CRM entities. Choices come back as logical names in three lists. The

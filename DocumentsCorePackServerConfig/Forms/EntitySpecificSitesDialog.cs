@@ -8,7 +8,7 @@ using DocumentsCorePackServerConfig.Classes;
 using ALVORIA.CrmDataProvider;
 using ALVORIA.CrmDataProvider.Helper;
 
-namespace ___codefort
+namespace DocumentsCorePackServerConfig.Forms
 {
 	/// <summary>
 	/// Lists customizable entities with a per-entity SharePoint site setup. Site URL, template

@@ -1,10 +1,11 @@
-namespace ___codefort
+namespace DocumentsCorePackServerConfig.Forms
 {
     using System;
     using System.Drawing;
     using System.Windows.Forms;
     using DocumentsCorePackServerConfig.Classes;
     using Microsoft.Xrm.Sdk.Metadata;
+    using AppContext = DocumentsCorePackServerConfig.AppContext;
 
     /// <summary>
     /// A grid of the CRM entities with one value each: "..." picks the value, "X" sets the entity
@@ -179,7 +180,7 @@ namespace ___codefort
     }
 }
 
-namespace ___codefort
+namespace DocumentsCorePackServerConfig.Forms
 {
     using System.Windows.Forms;
     using DocumentsCorePackServerConfig;

@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using ALVORIA.CrmDataProvider;
 
-namespace ___codefort
+namespace DocumentsCorePackServerConfig.Forms
 {
     public class FetchXmlDialog : Form
     {

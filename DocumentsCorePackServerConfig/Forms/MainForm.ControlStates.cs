@@ -14,8 +14,6 @@ using ALVORIA.CrmDataProvider.MetaData;
 using Telerik.WinControls;
 using Telerik.WinControls.UI;
 using SpsSaveMethod = DocumentsCorePackServerConfig.Classes.Enums.SpsSaveMethod;
-using ___codefort;
-using AppContext = ___codefort.AppContext;
 using ALVORIA.CrmDataProvider;
 using ImpersonationHelper = ALVORIA.CrmDataProvider.Config.ImpersonateUser;
 using Impersonation = ALVORIA.CrmDataProvider.Config.ImpersonateUser;

@@ -2,7 +2,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using DocumentsCorePackServerConfig.Classes;
 using Telerik.WinControls.UI;
-using ___codefort;
 
 namespace DocumentsCorePackServerConfig.Forms
 {

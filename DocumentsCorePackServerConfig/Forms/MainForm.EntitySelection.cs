@@ -13,8 +13,6 @@ using DocumentsCorePackServerConfig.Controller;
 using Microsoft.Xrm.Sdk.Metadata;
 using ALVORIA.CrmDataProvider;
 using ALVORIA.CrmDataProvider.Helper;
-using ___codefort;
-using AppContext = ___codefort.AppContext;
 
 namespace DocumentsCorePackServerConfig.Forms
 {

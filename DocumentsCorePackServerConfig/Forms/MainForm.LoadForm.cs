@@ -7,8 +7,7 @@ using System.IO;
 using System.Windows.Forms;
 using System.Net;
 using Microsoft.Xrm.Sdk.Metadata;
-using ___codefort;
-using AppContext = ___codefort.AppContext;
+using DocumentsCorePackServerConfig.Classes;
 
 namespace DocumentsCorePackServerConfig.Forms
 {

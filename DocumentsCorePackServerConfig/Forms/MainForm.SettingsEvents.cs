@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using DocumentsCorePackServerConfig.Classes;
 using DocumentsCorePackServerConfig.Controller;
 using DocumentsCorePackServerConfig.UploadFileSvc;
-using ___codefort;
 
 namespace DocumentsCorePackServerConfig.Forms
 {

@@ -18,8 +18,6 @@ using System.Xml.Serialization;
 using System.Security.Cryptography.X509Certificates;
 using DocumentsCorePackServerConfig.SiteDataSvc;
 using DocumentsCorePackServerConfig.LineItemCount.XMLConfigurationTool;
-using ___codefort;
-using AppContext = ___codefort.AppContext;
 using MemberDebugLogger = ALVORIA.CrmDataProvider.BrimeZa.MemberDebugger;
 
 #endregion

@@ -14,8 +14,6 @@ using Telerik.WinControls.UI;
 using DocumentsCorePackServerConfig.Classes;
 using DocumentsCorePackServerConfig.UploadFileSvc;
 
-using ___codefort;
-
 namespace DocumentsCorePackServerConfig.Forms
 {
     public partial class MainForm : Form

@@ -1,4 +1,4 @@
-namespace ___codefort
+namespace DocumentsCorePackServerConfig.Forms
 {
     using System;
     using System.Collections.Generic;
@@ -8,6 +8,7 @@ namespace ___codefort
     using DocumentsCorePackServerConfig.Classes;
     using ALVORIA.ConfigurationManagement;
     using ALVORIA.CrmDataProvider.Helper;
+    using AppContext = DocumentsCorePackServerConfig.AppContext;
 
     internal class SubfolderConfigForm : Form
     {

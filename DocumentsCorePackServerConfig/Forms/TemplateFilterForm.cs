@@ -1,4 +1,4 @@
-namespace ___codefort
+namespace DocumentsCorePackServerConfig.Forms
 {
     using System;
     using System.Collections.Generic;
@@ -14,6 +14,7 @@ namespace ___codefort
     using Microsoft.Xrm.Sdk.Messages;
     using Microsoft.Xrm.Sdk.Query;
     using Microsoft.Xrm.Sdk.Metadata;
+    using AppContext = DocumentsCorePackServerConfig.AppContext;
 
     public class TemplateFilterForm : Form
     {

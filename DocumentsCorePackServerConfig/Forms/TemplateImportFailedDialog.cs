@@ -1,4 +1,4 @@
-namespace ___codefort
+namespace DocumentsCorePackServerConfig.Forms
 {
     using DocumentsCorePackServerConfig;
     using System;

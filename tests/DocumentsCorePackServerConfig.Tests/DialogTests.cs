@@ -10,7 +10,6 @@ using DocumentsCorePackServerConfig.Forms;
 using Microsoft.Xrm.Sdk.Metadata;
 using Tests;
 using Xunit;
-using AppContext = ___codefort.AppContext;
 using Crypto = ALVORIA.Plugins.NoSandbox.Common.LicenseCryptography;
 
 namespace DocumentsCorePackServerConfig.Tests
@@ -181,7 +180,7 @@ namespace DocumentsCorePackServerConfig.Tests
         internal static string[] Saved(params string[] keys)
         {
             string error = null;
-            EventHandler<___codefort.ErrorEventArgs> failed = delegate (object sender, ___codefort.ErrorEventArgs e) { error = e.Message; };
+            EventHandler<Controller.ErrorEventArgs> failed = delegate (object sender, Controller.ErrorEventArgs e) { error = e.Message; };
             SettingsController.Instance.SettingsNotSaved += failed;
             SettingsController.Instance.Save();
             SettingsController.Instance.SettingsNotSaved -= failed;
@@ -307,7 +306,7 @@ namespace DocumentsCorePackServerConfig.Tests
         [Fact]
         public void TheFolderChoiceEndsWithEitherButton()
         {
-            using (___codefort.ChooseFolderForm form = new ___codefort.ChooseFolderForm())
+            using (ChooseFolderForm form = new ChooseFolderForm())
             {
                 form.Show();
                 Assert.Equal(new[] { DialogResult.OK, DialogResult.Cancel }, new[] { "Select", "Cancel" }.Select(text =>

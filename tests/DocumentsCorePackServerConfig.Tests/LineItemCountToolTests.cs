@@ -12,7 +12,6 @@ using DocumentsCorePackServerConfig.LineItemCount.XMLConfigurationTool;
 using Microsoft.Xrm.Sdk;
 using Tests;
 using Xunit;
-using AppContext = ___codefort.AppContext;
 
 namespace DocumentsCorePackServerConfig.Tests
 {

@@ -8,7 +8,6 @@ using DocumentsCorePackServerConfig.Forms;
 using Microsoft.Xrm.Sdk;
 using Tests;
 using Xunit;
-using AppContext = ___codefort.AppContext;
 
 namespace DocumentsCorePackServerConfig.Tests
 {
@@ -31,7 +30,7 @@ namespace DocumentsCorePackServerConfig.Tests
             settings.SetValue("subfolderaccount", "Contracts;Invoices;");
             settings.SetValue("SPSNewFolderForEachRowcontact", "false");
 
-            SettingsController.Instance.SettingsNotLoaded += delegate (object sender, ___codefort.ErrorEventArgs e) { Error = e.Message; };
+            SettingsController.Instance.SettingsNotLoaded += delegate (object sender, Controller.ErrorEventArgs e) { Error = e.Message; };
             SettingsController.Instance.Load();
         }
 
@@ -112,7 +111,7 @@ namespace DocumentsCorePackServerConfig.Tests
             AppContext context = AppContext.Instance;
             ManagedConnection.Instance.InitParameters = new InitParameters { CrmServerUrl = "http://127.0.0.1:" + AspNetHost.FreePort(), OrganisationName = "dcp" };
             string error = null;
-            SettingsController.Instance.SettingsNotLoaded += delegate (object sender, ___codefort.ErrorEventArgs e) { error = e.Message; };
+            SettingsController.Instance.SettingsNotLoaded += delegate (object sender, Controller.ErrorEventArgs e) { error = e.Message; };
             SettingsController.Instance.Load();
             Assert.NotNull(error);
 

@@ -5,7 +5,7 @@ using System.IO.Compression;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
 using System.Xml;
-using ___codefort;
+using DocumentsCorePackServerConfig.Classes;
 using ALVORIA.CrmDataProvider;
 using ALVORIA.CrmDataProvider.MetaData;
 using DocumentFormat.OpenXml.Packaging;
@@ -14,7 +14,6 @@ using DocumentsCorePackServerConfig.Forms;
 using Microsoft.Xrm.Sdk;
 using Microsoft.Xrm.Sdk.Metadata;
 using Xunit;
-using AppContext = ___codefort.AppContext;
 
 namespace DocumentsCorePackServerConfig.Tests
 {
@@ -115,7 +114,7 @@ namespace DocumentsCorePackServerConfig.Tests
             settings.Frse.SaveXmlToMemory();
             settings.Frse.LoadXmlIntoController();
             string error = null;
-            EventHandler<___codefort.ErrorEventArgs> notSaved = delegate (object sender, ___codefort.ErrorEventArgs e) { error = e.Message; };
+            EventHandler<Controller.ErrorEventArgs> notSaved = delegate (object sender, Controller.ErrorEventArgs e) { error = e.Message; };
             settings.SettingsNotSaved += notSaved;
             try
             {

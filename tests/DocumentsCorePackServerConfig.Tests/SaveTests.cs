@@ -9,7 +9,6 @@ using DocumentsCorePackServerConfig.Controller;
 using Microsoft.Xrm.Sdk;
 using Tests;
 using Xunit;
-using AppContext = ___codefort.AppContext;
 
 // SettingsController and AppContext are singletons of the process: the test classes take turns.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -38,7 +37,7 @@ namespace DocumentsCorePackServerConfig.Tests
             ManagedConnection.Instance.CrmCommunicator.Create(account);
             settings = SettingsController.Instance;
             settings.SettingsSaved += delegate { outcome = "saved"; };
-            settings.SettingsNotSaved += delegate (object sender, ___codefort.ErrorEventArgs e) { outcome = "not saved: " + e.Message; };
+            settings.SettingsNotSaved += delegate (object sender, Controller.ErrorEventArgs e) { outcome = "not saved: " + e.Message; };
             settings.SaveRequirementsNotFulfilled += delegate (object sender, ListErrorEventArgs e) { outcome = e.Message; };
             settings.FileExplorerDocumentsEntities.Add("account");
             settings.FileExplorerDocumentsDefaultFolder = documents;

@@ -135,7 +135,7 @@ namespace DocumentsCorePackServerConfig.Tests
         [Fact]
         public void CrmIntegratedSharePointIsRefusedWhereNoEntityHasDocumentManagement()
         {
-            var enabled = ___codefort.AppContext.Instance.CRMConn.CustomizeableEntities.Where(m => m.IsDocumentManagementEnabled == true).ToList();
+            var enabled = AppContext.Instance.CRMConn.CustomizeableEntities.Where(m => m.IsDocumentManagementEnabled == true).ToList();
             enabled.ForEach(m => m.IsDocumentManagementEnabled = false);
             try
             {
