@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using DocumentsCorePackServerConfig.Forms;
-using AppContext = ___codefort.AppContext;
 
 namespace DocumentsCorePackServerConfig
 {

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using AppContext = ___codefort.AppContext;
 
 namespace DocumentsCorePackServerConfig
 {

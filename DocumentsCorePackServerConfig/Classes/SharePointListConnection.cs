@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using DocumentsCorePackServerConfig.Classes;
 using DocumentsCorePackServerConfig.Controller;
 using DocumentsCorePackServerConfig.SiteDataSvc;
-using AppContext = ___codefort.AppContext;
 
 namespace DocumentsCorePackServerConfig
 {

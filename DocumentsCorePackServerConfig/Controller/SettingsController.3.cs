@@ -11,7 +11,6 @@ using ALVORIA.CrmDataProvider;
 using Microsoft.Xrm.Sdk;
 using Microsoft.Xrm.Sdk.Client;
 using System.Reflection;
-using AppContext = ___codefort.AppContext;
 
 
 namespace DocumentsCorePackServerConfig.Controller

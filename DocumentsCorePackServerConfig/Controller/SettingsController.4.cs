@@ -17,7 +17,6 @@ using Microsoft.Xrm.Sdk;
 using Microsoft.Xrm.Sdk.Messages;
 using Microsoft.Xrm.Sdk.Query;
 using Debugging = ALVORIA.CrmDataProvider.ManagedConnection;
-using AppContext = ___codefort.AppContext;
 
 // ReSharper disable ConditionIsAlwaysTrueOrFalse
 // ReSharper disable HeuristicUnreachableCode

@@ -7,8 +7,6 @@ using System.Xml.Serialization;
 using ALVORIA.CrmDataProvider;
 using ALVORIA.ConfigurationManagement;
 using Telerik.WinControls;
-using ___codefort;
-using AppContext = ___codefort.AppContext;
 using Microsoft.Xrm.Sdk;
 
 namespace DocumentsCorePackServerConfig.Controller

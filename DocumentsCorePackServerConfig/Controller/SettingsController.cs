@@ -9,8 +9,6 @@ using ALVORIA.CrmDataProvider.Crm5.Solutions;
 using ALVORIA.CrmDataProvider.Crm5.Solutions.CustomizationXMLClasses;
 using ALVORIA.CrmDataProvider.Crm5.Solutions.CustomizationXMLClasses.RuleDefinitions;
 using ALVORIA.CrmDataProvider.Forms;
-using ___codefort;
-using ErrorEventArgs = ___codefort.ErrorEventArgs;
 
 namespace DocumentsCorePackServerConfig.Controller
 {

@@ -2,7 +2,6 @@ namespace DocumentsCorePackServerConfig.Controller {
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using ___codefort;
     using ALVORIA.CrmDataProvider;
     using ALVORIA.CrmDataProvider.Crm5;
     using ALVORIA.CrmDataProvider.Crm5.Solutions.CustomizationXMLClasses;
@@ -14,7 +13,7 @@ namespace DocumentsCorePackServerConfig.Controller {
     using DocumentsCorePackServerConfig.Classes.Enums;
     using System.Xml;
     using Microsoft.Xrm.Sdk.Metadata;
-    using AppContext = ___codefort.AppContext;
+    using AppContext = DocumentsCorePackServerConfig.AppContext;
     using PasswordEncryptor = ALVORIA.Plugins.NoSandbox.Common.LicenseCryptography;
 
     public partial class SettingsController {
@@ -426,7 +425,7 @@ namespace DocumentsCorePackServerConfig.Controller {
                     }
 						
 					if (this.SettingsNotLoaded != null) {
-						this.SettingsNotLoaded(this, new ___codefort.ErrorEventArgs(exception.Message));
+						this.SettingsNotLoaded(this, new ErrorEventArgs(exception.Message));
 					}
 				} finally {
 					ALVORIA.CrmDataProvider.ManagedConnection.OnRaiseMessage -= new ALVORIA.CrmDataProvider.ManagedConnection.MessageEvent(this.ManagedConnection_OnRaiseMessage);

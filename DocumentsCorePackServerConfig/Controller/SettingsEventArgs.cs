@@ -20,7 +20,7 @@ namespace DocumentsCorePackServerConfig.Controller
     /// <summary>
     /// The list of settings a save still needs, as one message.
     /// </summary>
-    public class ListErrorEventArgs : ___codefort.ErrorEventArgs
+    public class ListErrorEventArgs : ErrorEventArgs
     {
         public ListErrorEventArgs(string message) : base(message)
         {

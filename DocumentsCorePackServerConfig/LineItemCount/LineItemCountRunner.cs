@@ -1,6 +1,5 @@
 using System.Xml;
 using DocumentsCorePackServerConfig.LineItemCount.XMLConfigurationTool;
-using AppContext = ___codefort.AppContext;
 
 namespace DocumentsCorePackServerConfig
 {

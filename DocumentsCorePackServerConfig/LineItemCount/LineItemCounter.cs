@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Xml;
 using DocumentsCorePackServerConfig.Controller;
-using AppContext = ___codefort.AppContext;
 
 namespace DocumentsCorePackServerConfig.LineItemCount.XMLConfigurationTool
 {
