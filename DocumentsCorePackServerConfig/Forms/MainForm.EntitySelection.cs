@@ -185,7 +185,7 @@ namespace DocumentsCorePackServerConfig.Forms
 		{
 			// An empty server name blocks the browser, since the SharePoint address is built from
 			// it.
-			if (!(SettingsController.Instance.SPSServerName != string.Empty))
+			if (SettingsController.Instance.SPSServerName == string.Empty)
 			{
 				MessageBox.Show(this, "Please specify the SharePoint-Servername", "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 			}
@@ -202,11 +202,10 @@ namespace DocumentsCorePackServerConfig.Forms
 					// "site/list/folder".
 					if (selectFolderForm.SelectedSite == string.Empty)
 					{
-						string selectedListName = selectFolderForm.SelectedListName;
-						string str = selectedListName;
+						string str = selectFolderForm.SelectedListName;
 						if (selectFolderForm.SelectedFolderName != string.Empty)
 						{
-							str = selectedListName + "/" + selectFolderForm.SelectedFolderName;
+							str = selectFolderForm.SelectedListName + "/" + selectFolderForm.SelectedFolderName;
 						}
 						this.defaultDocumentsFolderTextBox.Text = str;
 					}
@@ -240,9 +239,9 @@ namespace DocumentsCorePackServerConfig.Forms
 			entitySpecificSelectForm.SpsFolderEntitySpecificFolders.Clear();
 			// Entries are copied one by one so the dialog edits its own dictionary. Settings
 			// change only on OK.
-			foreach (KeyValuePair<string, ListLocation> current in SettingsController.Instance.SpsFolderEntitySpecificFolders)
+			foreach (KeyValuePair<string, ListLocation> pair in SettingsController.Instance.SpsFolderEntitySpecificFolders)
 			{
-				entitySpecificSelectForm.SpsFolderEntitySpecificFolders.Add(current.Key, current.Value);
+				entitySpecificSelectForm.SpsFolderEntitySpecificFolders.Add(pair.Key, pair.Value);
 			}
 			if (DebugFlags.IsDebug())
 			{
@@ -251,9 +250,9 @@ namespace DocumentsCorePackServerConfig.Forms
 			if (entitySpecificSelectForm.ShowDialog() == DialogResult.OK)
 			{
 				SettingsController.Instance.SpsFolderEntitySpecificFolders.Clear();
-				foreach (KeyValuePair<string, ListLocation> current2 in entitySpecificSelectForm.SpsFolderEntitySpecificFolders)
+				foreach (KeyValuePair<string, ListLocation> pair in entitySpecificSelectForm.SpsFolderEntitySpecificFolders)
 				{
-					SettingsController.Instance.SpsFolderEntitySpecificFolders.Add(current2.Key, current2.Value);
+					SettingsController.Instance.SpsFolderEntitySpecificFolders.Add(pair.Key, pair.Value);
 				}
 			}
 		}
@@ -356,15 +355,15 @@ namespace DocumentsCorePackServerConfig.Forms
 					// Credentials are set on the proxy object itself, so a retry with new
 					// credentials replaces the ones used before.
 					this._uploadService.Credentials = credentials;
-					string text = this._uploadService.WebServiceVersion();
-					string[] array = text.Split(new char[]
+					string version = this._uploadService.WebServiceVersion();
+					string[] parts = version.Split(new char[]
 					{
 						'.'
 					}, StringSplitOptions.RemoveEmptyEntries);
 					// Only the second part of the version string is compared. For example, "1.3.0"
 					// gives 3 and returns true, while "2.4" returns false. A string with fewer
 					// than two parts throws, and the catch below turns that into false.
-					if (Convert.ToInt32(array[1]) == 3)
+					if (Convert.ToInt32(parts[1]) == 3)
 					{
 						result = true;
 					}
@@ -444,9 +443,9 @@ namespace DocumentsCorePackServerConfig.Forms
 					SettingsController.Instance.SpsNewFolderForEntitiesSelected.Clear();
 					SettingsController.Instance.SpsNewFolderForEntitiesNotSelected.Clear();
 					SettingsController.Instance.SpsNewFolderForEntitiesDefault.Clear();
-					foreach (EntityMetadata current in AppContext.Instance.OrgMetadata.CustomizeableEntities)
+					foreach (EntityMetadata entity in AppContext.Instance.OrgMetadata.CustomizeableEntities)
 					{
-						SettingsController.Instance.SpsNewFolderForEntitiesDefault.Add(current.LogicalName);
+						SettingsController.Instance.SpsNewFolderForEntitiesDefault.Add(entity.LogicalName);
 					}
 					SettingsController.Instance.SharePointDocumentsEntities.Clear();
 					this.rootSiteTextBox.Text = string.Empty;
@@ -533,39 +532,37 @@ namespace DocumentsCorePackServerConfig.Forms
 		private void LoadEntityTree(TreeView v)
 		{
 			v.Nodes.Clear();
-			foreach (EntityMetadata current in AppContext.Instance.OrgMetadata.CustomizeableEntities)
+			foreach (EntityMetadata entity in AppContext.Instance.OrgMetadata.CustomizeableEntities)
 			{
 				// An entity without a display name in the user's language gets no node.
-				if (current.DisplayName == null || current.DisplayName.UserLocalizedLabel == null)
+				if (entity.DisplayName == null || entity.DisplayName.UserLocalizedLabel == null)
 					continue;
-				// Skip entities whose type code is 1071. An entity with no type code gets 0 from
-				// GetValueOrDefault, so it is kept.
-				if (!(current.ObjectTypeCode.GetValueOrDefault() == 1071) || current.ObjectTypeCode == null)
+				// Skip entities whose type code is 1071. An entity with no type code is kept.
+				if (entity.ObjectTypeCode != 1071)
 				{
 					// Skip entities whose type code is 4201. Null type codes pass through here as
 					// well.
-					if (!(current.ObjectTypeCode.GetValueOrDefault() == 4201) || current.ObjectTypeCode == null)
+					if (entity.ObjectTypeCode != 4201)
 					{
 						TreeNode treeNode = new TreeNode();
-						treeNode.Tag = current;
-						treeNode.Text = current.DisplayName.UserLocalizedLabel.Label;
-						treeNode.Name = current.LogicalName;
+						treeNode.Tag = entity;
+						treeNode.Text = entity.DisplayName.UserLocalizedLabel.Label;
+						treeNode.Name = entity.LogicalName;
 						// IsManaged is read with .Value, so an entity without that flag throws
 						// here. Unmanaged entities are drawn in crimson with white text.
-						bool? isManaged = current.IsManaged;
-						if (!isManaged.Value)
+						if (!entity.IsManaged.Value)
 						{
 							treeNode.BackColor = Color.Crimson;
 							treeNode.ForeColor = Color.White;
 						}
-						foreach (OneToManyRelationshipMetadata current2 in current.OneToManyRelationshipsOnDemand(AppContext.Instance.OrgMetadata))
+						foreach (OneToManyRelationshipMetadata relationship in entity.OneToManyRelationshipsOnDemand(AppContext.Instance.OrgMetadata))
 						{
-							EntityMetadata entityMetadata = AppContext.Instance.OrgMetadata[current2.ReferencingEntity];
+							EntityMetadata entityMetadata = AppContext.Instance.OrgMetadata[relationship.ReferencingEntity];
 							if (entityMetadata != null && entityMetadata.DisplayName != null && entityMetadata.DisplayName.UserLocalizedLabel != null && AppContext.Instance.OrgMetadata.CustomizeableEntities.Contains(entityMetadata) && !this.IsExcludedActivity(entityMetadata))
 							{
 								TreeNode treeNode2 = new TreeNode();
 								treeNode2.Tag = new List<OneToManyRelationshipMetadata>();
-								(treeNode2.Tag as List<OneToManyRelationshipMetadata>).Add(current2);
+								(treeNode2.Tag as List<OneToManyRelationshipMetadata>).Add(relationship);
 								treeNode2.Text = entityMetadata.DisplayCollectionName.UserLocalizedLabel.Label;
 								treeNode2.Name = entityMetadata.LogicalName;
 								// Several one-to-many relationships can point at the same child
@@ -573,10 +570,10 @@ namespace DocumentsCorePackServerConfig.Forms
 								// gathers every such relationship. For example, two lookups from
 								// "contact" back to "account" give a single "contact" node whose
 								// list holds both relationships.
-								TreeNode[] array = treeNode.Nodes.Find(entityMetadata.LogicalName, false);
-								if (array.Length > 0)
+								TreeNode[] existingNodes = treeNode.Nodes.Find(entityMetadata.LogicalName, false);
+								if (existingNodes.Length > 0)
 								{
-									(array[0].Tag as List<OneToManyRelationshipMetadata>).Add(current2);
+									(existingNodes[0].Tag as List<OneToManyRelationshipMetadata>).Add(relationship);
 								}
 								else
 								{
@@ -584,16 +581,16 @@ namespace DocumentsCorePackServerConfig.Forms
 								}
 							}
 						}
-						if (!current.IsManaged.Value)
+						if (!entity.IsManaged.Value)
 						{
 							// Summaries are built from the child nodes only after the relationship
 							// loop has filled them.
-							XmlDocument documentSummaryFromEntity = this.BuildDocumentSummary(current, treeNode.Nodes, true);
+							XmlDocument documentSummaryFromEntity = this.BuildDocumentSummary(entity, treeNode.Nodes, true);
 							if (DebugFlags.IsDebug())
 							{
-								ManagedConnection.Instance.DebugMsg("get xml for: " + current.LogicalName + " \\ " + documentSummaryFromEntity);
+								ManagedConnection.Instance.DebugMsg("get xml for: " + entity.LogicalName + " \\ " + documentSummaryFromEntity);
 							}
-							SettingsController.Instance.DocumentSummarySettings.Add(current.LogicalName, documentSummaryFromEntity, true);
+							SettingsController.Instance.DocumentSummarySettings.Add(entity.LogicalName, documentSummaryFromEntity, true);
 						}
 						// Only entities with at least one shown child relationship are added to
 						// the tree. The document summary for an unmanaged entity is still stored
@@ -633,37 +630,37 @@ namespace DocumentsCorePackServerConfig.Forms
 				{
 					continue;
 				}
-				TreeNode[] array = this.entitiesTreeView.Nodes.Find(attribute.Value, false);
-				if (array.Length > 0)
+				TreeNode[] entityNodes = this.entitiesTreeView.Nodes.Find(attribute.Value, false);
+				if (entityNodes.Length > 0)
 				{
 					foreach (XmlNode xmlNode2 in xmlNode.ChildNodes)
 					{
 						XmlAttribute attribute2 = xmlNode2.Attributes["Name"];
 						// Child entries are looked up by Name without a null check on the
 						// attribute.
-						TreeNode[] array2 = array[0].Nodes.Find(attribute2.Value, false);
-						if (array2.Length > 0)
+						TreeNode[] relationshipNodes = entityNodes[0].Nodes.Find(attribute2.Value, false);
+						if (relationshipNodes.Length > 0)
 						{
-							array2[0].Checked = true;
+							relationshipNodes[0].Checked = true;
 							// The parent is expanded so restored checked children are visible.
-							array2[0].Parent.Expand();
+							relationshipNodes[0].Parent.Expand();
 						}
 					}
 				}
 			}
 			foreach (TreeNode treeNode in this.entitiesTreeView.Nodes)
 			{
-				int num = 0;
+				int checkedCount = 0;
 				foreach (TreeNode treeNode2 in treeNode.Nodes)
 				{
 					if (treeNode2.Checked)
 					{
-						num++;
+						checkedCount++;
 					}
 				}
 				// A parent is checked only when all of its children are checked. A parent with no
 				// children counts as fully checked, since 0 equals 0.
-				if (num == treeNode.Nodes.Count)
+				if (checkedCount == treeNode.Nodes.Count)
 				{
 					treeNode.Checked = true;
 				}
@@ -673,7 +670,7 @@ namespace DocumentsCorePackServerConfig.Forms
 				}
 				// Every root node adds one entry to the list. The flag is true when at least one
 				// child is checked. Entries are appended, so calling this twice adds duplicates.
-				if (num != 0)
+				if (checkedCount != 0)
 				{
 					AppContext.Instance.Settings.LineItemFormattingEntityList.Add(new LineItemCountTreeEntity((treeNode.Tag as EntityMetadata).LogicalName, (treeNode.Tag as EntityMetadata).LogicalName, true));
 				}
