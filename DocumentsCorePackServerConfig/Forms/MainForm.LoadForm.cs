@@ -40,37 +40,37 @@ namespace DocumentsCorePackServerConfig.Forms
                 ALVORIA.CrmDataProvider.ManagedConnection.Instance.DebugMsg("MainForm for insert entities into dw");
             }
 
-            foreach (Microsoft.Xrm.Sdk.Metadata.EntityMetadata xea in AppContext.Instance.CrmMetadata.CustomizeableEntities)
+            foreach (Microsoft.Xrm.Sdk.Metadata.EntityMetadata entity in AppContext.Instance.CrmMetadata.CustomizeableEntities)
             {
                 // Entities with no display name in the user's language get no row, so they cannot
                 // get a print button on this screen.
-                if (xea.DisplayName != null && xea.DisplayName.UserLocalizedLabel != null)
+                if (entity.DisplayName != null && entity.DisplayName.UserLocalizedLabel != null)
                 {
                     if (ALVORIA.CrmDataProvider.ManagedConnection.DebugMode)
                     {
-                        ALVORIA.CrmDataProvider.ManagedConnection.Instance.DebugMsg("EntityAttribute found: " + xea.SchemaName);
+                        ALVORIA.CrmDataProvider.ManagedConnection.Instance.DebugMsg("EntityAttribute found: " + entity.SchemaName);
                     }
 
                     // row is always 0 because each new row is inserted at the top. The Sort call
                     // below then puts the rows in display-name order.
                     int row = 0;
                     dataGridViewEntities.Rows.Insert(0, 1);
-                    dataGridViewEntities.Rows[row].Cells[colDisplayNameEntities.Index].Value = xea.DisplayName.UserLocalizedLabel.Label;
-                    dataGridViewEntities.Rows[row].Cells[colLogicalNameEntities.Index].Value = xea.LogicalName;
+                    dataGridViewEntities.Rows[row].Cells[colDisplayNameEntities.Index].Value = entity.DisplayName.UserLocalizedLabel.Label;
+                    dataGridViewEntities.Rows[row].Cells[colLogicalNameEntities.Index].Value = entity.LogicalName;
 
                     // The stored entity names are compared with the lower-cased logical name, so
                     // they are expected to be stored in lower case.
-                    if (DocumentsCorePackServerConfig.Controller.SettingsController.Instance.PrintInWordButtonEntities.Contains(xea.LogicalName.ToLower()))
+                    if (DocumentsCorePackServerConfig.Controller.SettingsController.Instance.PrintInWordButtonEntities.Contains(entity.LogicalName.ToLower()))
                     {
                         dataGridViewEntities.Rows[row].Cells[colPrintInWordActive.Index].Value = true;
                     }
 
-                    dataGridViewEntities.Rows[row].Tag = xea;
+                    dataGridViewEntities.Rows[row].Tag = entity;
 
                     // The entities a template filter can be set for (TemplateFilterForm), ticked
                     // where one is set.
-                    row = lbSharepointEntityBasedConfigurationExt.Rows.Add(xea.DisplayName.UserLocalizedLabel.Label, AppContext.Instance.PropertyServer.GetKeys("AdditionalOpenTemplateFilter" + xea.LogicalName).Count > 0, xea.SchemaName);
-                    lbSharepointEntityBasedConfigurationExt.Rows[row].Tag = xea;
+                    row = lbSharepointEntityBasedConfigurationExt.Rows.Add(entity.DisplayName.UserLocalizedLabel.Label, AppContext.Instance.PropertyServer.GetKeys("AdditionalOpenTemplateFilter" + entity.LogicalName).Count > 0, entity.SchemaName);
+                    lbSharepointEntityBasedConfigurationExt.Rows[row].Tag = entity;
                 }
             }
 

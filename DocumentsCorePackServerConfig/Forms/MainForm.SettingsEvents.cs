@@ -32,7 +32,7 @@ namespace DocumentsCorePackServerConfig.Forms
             SettingsController.Instance.SaveRequirementsNotFulfilled += Instance_SaveRequirementsNotFulfilled;
             SettingsController.Instance.UpdateProgress += Instance_UpdateProgress;
             SettingsController.Instance.TemplateImportFailed += Instance_TemplateImportFailed;
-            MessageDialogs.AddRequestHandler(Common_ConfigurationChanged);
+            MessageDialogs.AddRequestHandler(ShowMessageDialog);
         }
 
         /// <summary>
@@ -87,11 +87,11 @@ namespace DocumentsCorePackServerConfig.Forms
         /// <summary>
         /// Shows a message of the controller on this window's thread.
         /// </summary>
-        private DialogResult Common_ConfigurationChanged(MessageDialogs.MessageDialogRequest request)
+        private DialogResult ShowMessageDialog(MessageDialogs.MessageDialogRequest request)
         {
             if (InvokeRequired)
             {
-                return (DialogResult)Invoke(new MessageDialogs.RequestHandler(Common_ConfigurationChanged), request);
+                return (DialogResult)Invoke(new MessageDialogs.RequestHandler(ShowMessageDialog), request);
             }
             return MessageBox.Show(this, request.Text, request.Caption, request.Buttons, request.Icon);
         }

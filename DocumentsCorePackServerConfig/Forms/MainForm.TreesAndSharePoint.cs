@@ -832,7 +832,7 @@ namespace DocumentsCorePackServerConfig.Forms
             SettingsController.Instance.SaveRequirementsNotFulfilled -= Instance_SaveRequirementsNotFulfilled;
             SettingsController.Instance.UpdateProgress -= Instance_UpdateProgress;
             SettingsController.Instance.TemplateImportFailed -= Instance_TemplateImportFailed;
-            MessageDialogs.RemoveRequestHandler(Common_ConfigurationChanged);
+            MessageDialogs.RemoveRequestHandler(ShowMessageDialog);
         }
 
         /// <summary>
