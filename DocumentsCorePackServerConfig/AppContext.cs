@@ -58,16 +58,15 @@ namespace DocumentsCorePackServerConfig
 				if (string.IsNullOrEmpty(installationDirectory))
 				{
 					ALVORIA.CrmDataProvider.ManagedConnection.GetManagedConnection(ALVORIA.CrmDataProvider.Titan.Settings.eProduct.DocumentsCorePackServer, ALVORIA.CrmDataProvider.Titan.Settings.eProductType.Professional);
-					string text1 = null;
-					text1= ServiceProviderFactory.GetRegistryKeyPath();
+					string keyPath = ServiceProviderFactory.GetRegistryKeyPath();
 					try
 					{
-						Microsoft.Win32.RegistryKey Key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(text1);
+						Microsoft.Win32.RegistryKey Key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(keyPath);
                         if (Key == null)
                         {
                             // Throwing here sends a missing key into the catch below, so it falls
                             // back to the assembly folder.
-                            throw new Exception("Registrykey " + text1 + " could not be opened!");
+                            throw new Exception("Registrykey " + keyPath + " could not be opened!");
                         }
 						installationDirectory = Key.GetValue("path", "").ToString();
 						Key.Close();
