@@ -140,19 +140,19 @@ namespace DocumentsCorePackServerConfig.Forms
         { 
             get 
             {
-                return bec;
+                return subfolders;
             } 
             set 
             {
-                bec = new AdvancedList<EntitySubfolderSetting>();
+                subfolders = new AdvancedList<EntitySubfolderSetting>();
                 // Assigning null throws here.
                 foreach (EntitySubfolderSetting s in value)
                 {
-                    bec.Add((EntitySubfolderSetting)s.Clone());
+                    subfolders.Add((EntitySubfolderSetting)s.Clone());
                 }
             }
         }
-        private AdvancedList<EntitySubfolderSetting> bec = new AdvancedList<EntitySubfolderSetting>();
+        private AdvancedList<EntitySubfolderSetting> subfolders = new AdvancedList<EntitySubfolderSetting>();
         #endregion
 
         public SubfolderConfigForm()
@@ -190,7 +190,7 @@ namespace DocumentsCorePackServerConfig.Forms
 
             // Looks up the settings by entity logical name; null means nothing is stored for this
             // entity yet.
-            EntitySubfolderSetting subfolderSetting = EntitySubfolderSetting.FindByEntityName(((ComboBoxItem)this.cbxEntities.SelectedItem).DataValue, bec);
+            EntitySubfolderSetting subfolderSetting = EntitySubfolderSetting.FindByEntityName(((ComboBoxItem)this.cbxEntities.SelectedItem).DataValue, subfolders);
             if (subfolderSetting != null)
             {
                 // The list box binds to the setting's own list, so later changes only show after
@@ -224,7 +224,7 @@ namespace DocumentsCorePackServerConfig.Forms
             DialogResult result = uw.ShowDialog(this);
             if (result == DialogResult.OK)
             {
-                EntitySubfolderSetting subfolderSetting = EntitySubfolderSetting.FindByEntityName(((ComboBoxItem)this.cbxEntities.SelectedItem).DataValue, bec);
+                EntitySubfolderSetting subfolderSetting = EntitySubfolderSetting.FindByEntityName(((ComboBoxItem)this.cbxEntities.SelectedItem).DataValue, subfolders);
                 // The first folder for an entity creates its setting; adding the same name again
                 // gives a duplicate entry.
                 if (subfolderSetting == null)
@@ -232,7 +232,7 @@ namespace DocumentsCorePackServerConfig.Forms
                     List<string> li = new List<string>();
                     li.Add(uw.FolderName);
                     subfolderSetting = new EntitySubfolderSetting(((ComboBoxItem)this.cbxEntities.SelectedItem).DataValue, li);
-                    bec.Add(subfolderSetting);
+                    subfolders.Add(subfolderSetting);
                 }
                 else
                 {
@@ -257,13 +257,13 @@ namespace DocumentsCorePackServerConfig.Forms
             DialogResult result = uw.ShowDialog(this);
             if (result == DialogResult.OK)
             {
-                EntitySubfolderSetting subfolderSetting = EntitySubfolderSetting.FindByEntityName(((ComboBoxItem)this.cbxEntities.SelectedItem).DataValue, bec);
+                EntitySubfolderSetting subfolderSetting = EntitySubfolderSetting.FindByEntityName(((ComboBoxItem)this.cbxEntities.SelectedItem).DataValue, subfolders);
                 if (subfolderSetting == null)
                 {
                     List<string> li = new List<string>();
                     li.Add(uw.FolderName);
                     subfolderSetting = new EntitySubfolderSetting(((ComboBoxItem)this.cbxEntities.SelectedItem).DataValue, li);
-                    bec.Add(subfolderSetting);
+                    subfolders.Add(subfolderSetting);
                 }
                 else
                 {
@@ -288,7 +288,7 @@ namespace DocumentsCorePackServerConfig.Forms
                 return;
             }
             string selectedValue = this.lbxFolders.SelectedValue.ToString();
-            EntitySubfolderSetting subfolderSetting = EntitySubfolderSetting.FindByEntityName(((ComboBoxItem)this.cbxEntities.SelectedItem).DataValue, bec);
+            EntitySubfolderSetting subfolderSetting = EntitySubfolderSetting.FindByEntityName(((ComboBoxItem)this.cbxEntities.SelectedItem).DataValue, subfolders);
             if (subfolderSetting != null)
             {
                 // List.Remove takes away only the first matching name.
@@ -296,7 +296,7 @@ namespace DocumentsCorePackServerConfig.Forms
                 if (subfolderSetting.SubfolderList.Count == 0)
                 {
                     // A setting left with no folders is removed, so empty settings are never kept.
-                    bec.Remove(subfolderSetting);
+                    subfolders.Remove(subfolderSetting);
                 }
                 this.OnCbxEntities_SelectedIndexChanged(this.cbxEntities, new EventArgs());
             }
