@@ -29,7 +29,7 @@ namespace DocumentsCorePackServerConfig.Forms
         private bool showManagedWarning =false;
         private bool threeState;
         private AdvancedList<string> list = new AdvancedList<string>();
-        private AdvancedList<string> fullList = new AdvancedList<string>();
+        private AdvancedList<string> uncheckedList = new AdvancedList<string>();
         private AdvancedList<string> indList = new AdvancedList<string>();
         public bool multiSelect;
 
@@ -69,39 +69,39 @@ namespace DocumentsCorePackServerConfig.Forms
                 // The hidden schema column holds the logical name, which is the key used in all
                 // three lists.
                 string item = row.Cells[this.clmEntitySchemaName.Index].Value.ToString();
-                CheckState unchecked1 = CheckState.Unchecked;
-                bool flag = false;
+                CheckState state = CheckState.Unchecked;
+                bool isChecked = false;
                 if (this.threeState)
                 {
                     // A three-state cell formats to a CheckState, while a two-state cell formats
                     // to a bool. The cast has to follow how Load configured the cells.
-                    unchecked1 = (CheckState) row.Cells[this.clmSelect.Index].FormattedValue;
+                    state = (CheckState) row.Cells[this.clmSelect.Index].FormattedValue;
                 }
                 else
                 {
-                    flag = (bool) row.Cells[this.clmSelect.Index].FormattedValue;
+                    isChecked = (bool) row.Cells[this.clmSelect.Index].FormattedValue;
                 }
-                // In two-state mode unchecked1 stays Unchecked, so an unticked row goes to
+                // In two-state mode state stays Unchecked, so an unticked row goes to
                 // UncheckedEntities.
-                if ((flag || (unchecked1 == CheckState.Checked)))
+                if ((isChecked || (state == CheckState.Checked)))
                 {
                     this.list.Add(item);
-                    this.fullList.Remove(item);
+                    this.uncheckedList.Remove(item);
                     this.indList.Remove(item);
                 }
-                else if(!flag && ((unchecked1 == CheckState.Unchecked || (unchecked1 == CheckState.Indeterminate))))
+                else if(!isChecked && ((state == CheckState.Unchecked || (state == CheckState.Indeterminate))))
                 {
-                    if(unchecked1 == CheckState.Unchecked)
+                    if(state == CheckState.Unchecked)
                     {
-                        this.fullList.Add(item);
+                        this.uncheckedList.Add(item);
                         this.list.Remove(item);
                         this.indList.Remove(item);
                     }
-                    else if(unchecked1 == CheckState.Indeterminate)
+                    else if(state == CheckState.Indeterminate)
                     {
                         this.indList.Add(item);
                         this.list.Remove(item);
-                        this.fullList.Remove(item);
+                        this.uncheckedList.Remove(item);
                     }
                 }
             }
@@ -181,7 +181,7 @@ namespace DocumentsCorePackServerConfig.Forms
                                 this.dwEntityList.Rows[index].Cells[this.clmSelect.Index].Value = true;
                             }
                         }
-                        else if (this.fullList.Contains(entity.LogicalName))
+                        else if (this.uncheckedList.Contains(entity.LogicalName))
                         {
                             if (this.threeState)
                             {
@@ -363,7 +363,7 @@ namespace DocumentsCorePackServerConfig.Forms
         {
             get
             {
-                return this.fullList;
+                return this.uncheckedList;
             }
         }
 
