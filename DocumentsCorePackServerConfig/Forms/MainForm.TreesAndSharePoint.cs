@@ -428,13 +428,13 @@ namespace DocumentsCorePackServerConfig.Forms
 
         private void EditSubFolderSettings(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            SubfolderConfigForm subFolderController = new SubfolderConfigForm();
-            subFolderController.Subfolders = SettingsController.Instance.SubFolderSettings;
+            SubfolderConfigForm subfolderForm = new SubfolderConfigForm();
+            subfolderForm.Subfolders = SettingsController.Instance.SubFolderSettings;
 
-            if (subFolderController.ShowDialog() == DialogResult.OK)
+            if (subfolderForm.ShowDialog() == DialogResult.OK)
             {
                 SettingsController.Instance.SubFolderSettings.Clear();
-                SettingsController.Instance.SubFolderSettings.AddRange(subFolderController.Subfolders);
+                SettingsController.Instance.SubFolderSettings.AddRange(subfolderForm.Subfolders);
             }
         }
 
@@ -516,12 +516,12 @@ namespace DocumentsCorePackServerConfig.Forms
             // check because only string.Empty is rejected.
             if (SettingsController.Instance.SPSServerName != string.Empty)
             {
-                SiteSelectionDialog selectTemplateForm = new SiteSelectionDialog(SettingsController.Instance.SPSServerName,SettingsController.Instance.SpsHttps,AppContext.CertificatePath, AppContext.Instance.InstallationDirectory);
-                selectTemplateForm.Text = @"Select Root Document Site";
+                SiteSelectionDialog selectSiteForm = new SiteSelectionDialog(SettingsController.Instance.SPSServerName,SettingsController.Instance.SpsHttps,AppContext.CertificatePath, AppContext.Instance.InstallationDirectory);
+                selectSiteForm.Text = @"Select Root Document Site";
 
-                if (selectTemplateForm.ShowDialog() == DialogResult.OK)
+                if (selectSiteForm.ShowDialog() == DialogResult.OK)
                 {
-                    rootSiteTextBox.Text = selectTemplateForm.SpsUrl;
+                    rootSiteTextBox.Text = selectSiteForm.SpsUrl;
                 }
             }
             else
