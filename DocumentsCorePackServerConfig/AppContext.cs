@@ -11,7 +11,6 @@ using System.ServiceModel;
 using DocumentsCorePackServerConfig.Classes;
 using DocumentsCorePackServerConfig.Controller;
 using System.Windows.Forms;
-using MemberDebugLogger = ALVORIA.CrmDataProvider.BrimeZa.MemberDebugger;
 
 namespace DocumentsCorePackServerConfig
 {
@@ -116,7 +115,7 @@ namespace DocumentsCorePackServerConfig
 								DebugFlags.GetSettings().DebugFileName = "config.log";
 							}
 							if (IsDebugEnabled)
-								((MemberDebugLogger)DebugFlags.GetLogger()).Information("globalcontroller instance: " + InstanceName);
+								DebugFlags.GetLogger().Information("globalcontroller instance: " + InstanceName);
 							// An empty InstanceName uses the default connection; otherwise the
 							// named instance is opened.
 							if (string.IsNullOrEmpty(InstanceName))
