@@ -8,11 +8,11 @@ using Microsoft.Xrm.Sdk.Query;
 using Microsoft.Xrm.Sdk.Metadata;
 using Microsoft.Xrm.Sdk.Discovery;
 using System.ServiceModel;
+using DocumentsCorePackServerConfig.Classes;
 using DocumentsCorePackServerConfig.Controller;
 using System.Windows.Forms;
-using MemberDebugLogger = ALVORIA.CrmDataProvider.BrimeZa.MemberDebugger;
 
-namespace ___codefort
+namespace DocumentsCorePackServerConfig
 {
 	internal partial class AppContext : Object
 	{
@@ -57,16 +57,15 @@ namespace ___codefort
 				if (string.IsNullOrEmpty(installationDirectory))
 				{
 					ALVORIA.CrmDataProvider.ManagedConnection.GetManagedConnection(ALVORIA.CrmDataProvider.Titan.Settings.eProduct.DocumentsCorePackServer, ALVORIA.CrmDataProvider.Titan.Settings.eProductType.Professional);
-					string text1 = null;
-					text1= ___codefort.ServiceProviderFactory.GetRegistryKeyPath();
+					string keyPath = ServiceProviderFactory.GetRegistryKeyPath();
 					try
 					{
-						Microsoft.Win32.RegistryKey Key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(text1);
+						Microsoft.Win32.RegistryKey Key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(keyPath);
                         if (Key == null)
                         {
                             // Throwing here sends a missing key into the catch below, so it falls
                             // back to the assembly folder.
-                            throw new Exception("Registrykey " + text1 + " could not be opened!");
+                            throw new Exception("Registrykey " + keyPath + " could not be opened!");
                         }
 						installationDirectory = Key.GetValue("path", "").ToString();
 						Key.Close();
@@ -116,7 +115,7 @@ namespace ___codefort
 								DebugFlags.GetSettings().DebugFileName = "config.log";
 							}
 							if (IsDebugEnabled)
-								((MemberDebugLogger)DebugFlags.GetLogger()).Information("globalcontroller instance: " + InstanceName);
+								DebugFlags.GetLogger().Information("globalcontroller instance: " + InstanceName);
 							// An empty InstanceName uses the default connection; otherwise the
 							// named instance is opened.
 							if (string.IsNullOrEmpty(InstanceName))

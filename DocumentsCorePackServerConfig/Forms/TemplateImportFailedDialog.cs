@@ -1,4 +1,4 @@
-namespace ___codefort
+namespace DocumentsCorePackServerConfig.Forms
 {
     using DocumentsCorePackServerConfig;
     using System;
@@ -72,13 +72,13 @@ namespace ___codefort
             this.dataGridView1.ReadOnly = true;
             this.dataGridView1.SelectionMode = DataGridViewSelectionMode.FullRowSelect;
             this.dataGridView1.ShowEditingIcon = false;
-            this.dataGridView1.Size = new Size(0x216, 0xe8);
+            this.dataGridView1.Size = new Size(534, 232);
             this.dataGridView1.TabIndex = 0;
             this.button1.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
             this.button1.DialogResult = DialogResult.OK;
-            this.button1.Location = new Point(0x1be, 250);
+            this.button1.Location = new Point(446, 250);
             this.button1.Name = "button1";
-            this.button1.Size = new Size(100, 0x17);
+            this.button1.Size = new Size(100, 23);
             this.button1.TabIndex = 1;
             this.button1.Text = "OK";
             this.button1.UseVisualStyleBackColor = true;
@@ -94,14 +94,14 @@ namespace ___codefort
             this.TemplatePath.HeaderText = "Template Path";
             this.TemplatePath.Name = "TemplatePath";
             this.TemplatePath.ReadOnly = true;
-            this.TemplatePath.Width = 0x137;
+            this.TemplatePath.Width = 311;
             this.Error.HeaderText = "Error";
             this.Error.Name = "Error";
             this.Error.ReadOnly = true;
             this.Error.Width = 150;
             base.AutoScaleDimensions = new SizeF(6f, 13f);
             base.AutoScaleMode = AutoScaleMode.Font;
-            base.ClientSize = new Size(0x22f, 0x11c);
+            base.ClientSize = new Size(559, 284);
             base.ControlBox = false;
             base.Controls.Add(this.button1);
             base.Controls.Add(this.dataGridView1);
